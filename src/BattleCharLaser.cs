@@ -1,0 +1,63 @@
+using UnityEngine;
+
+public sealed class BattleCharLaser : BattleCharState
+{
+  public LineRenderer laserSight { get; private set; }
+
+  private const int speedPenalty = 10;
+
+  private GameObject chargeFx;
+  private GameObject sightFx;
+
+  public override void ExitState()
+  {
+    // Gives back the speed penalty, assumed taken when charging began.
+    party.status.extraSPD += speedPenalty;
+
+    if (sightFx)
+    {
+      party.RemoveFx(sightFx);
+      Destroy(sightFx);
+    }
+
+    if (chargeFx)
+    {
+      party.RemoveFx(chargeFx);
+      // A living party lets the charge effect stop gracefully; a dead one destroys it at once.
+      if (party.isAlive)
+      {
+        chargeFx.GetComponentInChildren<ParticleSystem>().Stop();
+        chargeFx.audio.Stop();
+      }
+      else
+      {
+        Destroy(chargeFx);
+      }
+    }
+
+    DestroyImmediate(this);
+  }
+
+  private void OnDisable()
+  {
+    chargeFx.audio.Pause();
+  }
+
+  private void Update()
+  {
+    party.Reveal();
+
+    if (chargeFx)
+    {
+      if (party.isFreezing)
+        chargeFx.audio.Pause();
+      else
+      {
+        if (!chargeFx.audio.isPlaying)
+          chargeFx.audio.Play();
+        // Volume is reapplied each frame so setting changes take effect.
+        chargeFx.audio.volume = SoundManager.volumeSE * SoundManager.masterVolume;
+      }
+    }
+  }
+}

@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public sealed class BuffBishamonten : UberBuff
+{
+    const int exATK = 2;
+    const int exSPD = 1;
+
+    GameObject[] specaFx;
+    int numGrazed;
+
+    protected override void OnInitialize()
+    {
+        base.OnInitialize();
+
+        specaFx = casterChar.specaFx;
+
+        victim.status.extraATK += 10;
+        victim.status.extraINT += 10;
+        victim.status.extraSPD += 3;
+        victim.status.extraGrazeChance += 33;
+        victim.NotifyStatusUpdate();
+
+        victim.onDamage += OnDamage;
+    }
+
+    protected override void OnDestroy()
+    {
+        if (!BattleManager.exists)
+            return;
+
+        victim.onDamage -= OnDamage;
+
+        // Also takes away the stacked graze gains: 2 ATK and 1 SPD for each graze.
+        victim.status.extraATK -= 10 + exATK * numGrazed;
+        victim.status.extraINT -= 10;
+        victim.status.extraSPD -= 3 + exSPD * numGrazed;
+        victim.status.extraGrazeChance -= 33;
+        victim.NotifyStatusUpdate();
+
+        base.OnDestroy();
+    }
+}

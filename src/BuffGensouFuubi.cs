@@ -1,0 +1,54 @@
+using UnityEngine;
+
+/// <summary>スペカ〜吹体《幻巣飛影陣》</summary>
+public sealed class BuffGensouFuubi : UberBuff
+{
+	private GameObject[] specaFx;
+	private GameObject fx;
+
+	/*************/
+	// public methods
+
+	public void StopFx ()
+	{
+		// Detaches the effect and lets the particles finish before they destroy themselves.
+		// Clearing fx afterwards makes OnDestroy skip it.
+		victimParty.RemoveFx (fx);
+		fx.particleSystem.Stop ();
+		fx.AddComponent<AutoDestroyParticle> ();
+		fx = null;
+	}
+
+	/***************/
+	// protected methods
+
+	protected override void OnInitialize ()
+	{
+		base.OnInitialize ();
+
+		specaFx = casterChar.specaFx;
+		victim.status.extraSPD += 3;
+		victim.NotifyStatusUpdate ();
+		// Rampage is only switched when the party has a dash skill; OnDestroy checks the same way.
+		if ((bool)victimParty.dashSkill) victimParty.dashSkill.Rampage (true);
+	}
+
+	protected override void OnDestroy ()
+	{
+		if (!BattleManager.exists) return;
+		if ((bool)victimParty.dashSkill) victimParty.dashSkill.Rampage (false);
+		victim.status.extraSPD -= 3;
+		victim.NotifyStatusUpdate ();
+
+		base.OnDestroy ();
+		if ((bool)fx) {
+			victimParty.RemoveFx (fx);
+			// A living victim lets the effect fade out. A dead one has it destroyed at once.
+			if (victim.isAlive) {
+				fx.AddComponent<AutoDestroyParticle> ();
+			} else {
+				GameObject.Destroy (fx);
+			}
+		}
+	}
+}

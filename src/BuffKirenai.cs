@@ -1,0 +1,43 @@
+using UnityEngine;
+
+/// <summary>スペカ〜殺戮噐ン天・切れ内界男女差</summary>
+public sealed class BuffKirenai : UberBuff
+{
+	private GameObject fx;
+	private ParticleSystem fxParticle;
+
+	/*****************/
+	// private methods
+
+	private new void OnDamage (BattleActor attacker, int damage, int actualDamage, bool isCritical)
+	{
+		// Zero damage is read as a dodged hit, so only that plays the effect and its sound.
+		if (damage == 0) {
+			fxParticle.Play ();
+			SoundManager.PlaySE (fx.audio.clip);
+		}
+	}
+
+	/***************/
+	// protected methods
+
+	protected override void OnDestroy ()
+	{
+		if (!BattleManager.exists) return;
+
+		// Unsubscribe first so a late hit cannot reach a handler whose fx is already destroyed.
+		victim.onDamage -= OnDamage;
+		if ((bool)fx) {
+			victimParty.RemoveFx (fx);
+			GameObject.Destroy (fx);
+		}
+		// These fixed amounts must match what was added when the buff was applied, or the stats
+		// drift on every cast.
+		victimParty.meleeDamageBonus -= 50;
+		if ((bool)victimParty.meleeSkill) victimParty.meleeSkill.Rampage (false);
+		victimParty.RemoveSkill<SkillDash> ();
+		victim.status.extraGrazeChance -= 85;
+
+		base.OnDestroy ();
+	}
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+
+/// <summary>スペカ〜演回《不定芽異人》</summary>
+public sealed class BuffPhoenix : UberBuff
+{
+	private GameObject fx;
+
+	/***************/
+	// protected methods
+
+	protected override void OnDestroy ()
+	{
+		if (!BattleManager.exists) return;
+
+		// Nothing here adds these values, so they must be added somewhere else for the buff. The
+		// 0.6 divisor has to match the multiplier used when it was applied.
+		victim.status.extraATK -= 10;
+		victim.status.fireIntervalRate /= 0.6f;
+		victimParty.meleeDamageBonus -= 25;
+		victimParty.NotifyStatusUpdate ();
+
+		// The fx is removed only after the base teardown has run.
+		base.OnDestroy ();
+		if ((bool)fx) {
+			victimParty.RemoveFx (fx);
+			GameObject.Destroy (fx);
+		}
+	}
+}

@@ -1,0 +1,28 @@
+public sealed class DebuffThirdEye : Debuff
+{
+    protected override void OnInitialize()
+    {
+        base.OnInitialize();
+
+        // Every value here is reversed one for one in OnDestroy.
+        victim.status.extraATK -= 6;
+        victim.status.extraINT -= 6;
+        victim.status.extraRNG -= 2;
+        victim.status.extraSPD -= 3;
+        victim.NotifyStatusUpdate();
+    }
+    
+    protected override void OnDestroy()
+    {
+        if (!BattleManager.exists)
+            return;
+
+        victim.status.extraATK += 6;
+        victim.status.extraINT += 6;
+        victim.status.extraRNG += 2;
+        victim.status.extraSPD += 3;
+        victim.NotifyStatusUpdate();
+        
+        base.OnDestroy();
+    }
+}

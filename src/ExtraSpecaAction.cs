@@ -1,0 +1,9 @@
+public enum ExtraSpecaAction
+{
+	/// <summary>
+	/// NotYet is the default value 0, before Yes or No is set.
+	/// </summary>
+	NotYet,
+	Yes,
+	No
+}
