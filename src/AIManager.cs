@@ -107,7 +107,7 @@ public class AIManager : MonoBehaviour {
 		battleData = batman.battleData;
 
 		// Story battles keep the difficulty unclamped, so it may fall outside 1 to DifficultyMax.
-		if (battleData.gameMode == GameDefine.Mode_Enum.SingleStoryBattle)
+		if (battleData.gameMode == BattleData.GameMode.SingleScenario)
 			difficulty = battleData.AIDifficulty;
 		else
 			difficulty = Mathf.Clamp(battleData.AIDifficulty, 1, DifficultyMax);
@@ -123,7 +123,7 @@ public class AIManager : MonoBehaviour {
 			yield return null;
 
 		foreach (var party in batman.AllParties(teamID)) {	// member register
-			party.onDead += CleanupStates;
+			party.onDead += attacker => CleanupStates(party);
 			if (EventManager.exists) {
 				var time = EventManager.instance.GetEnemySpecaEventTime(party);
 				if (time >= 0f) {
@@ -165,9 +165,9 @@ public class AIManager : MonoBehaviour {
 		}
 	}
 
-	void CleanupStates(BattleActor attacker) {
+	void CleanupStates(PartyBehaviour party) {
 		// Event-scheduled card states survive a death; every other state is dropped.
-		foreach (var state in GetComponents<AIState>().Where(s => !(s is AIStateSpeca) || !(s as AIStateSpeca).isEventSpeca))
+		foreach (var state in party.GetComponents<AIState>().Where(s => !(s is AIStateSpeca) || !(s as AIStateSpeca).isEventSpeca))
 			Destroy(state);
 	}
 

@@ -37,7 +37,7 @@ public class AIStrategyOffense : AIStrategy {
 					}
 
 					AITacticsSiege siege = null;
-					var siegeOutposts = batman.AllOutposts(party.teamID).Where(o => o.isAlive)
+					var siegeOutposts = batman.AllOutposts(1 - party.teamID).Where(o => o.isAlive)
 						.OrderBy(o => (o.position - party.position).sqrMagnitude);
 					foreach(var outpost in siegeOutposts){
 						if(!tactics.Values.Any(t => t is AITacticsSiege && ((AITacticsSiege)t).target == outpost)){

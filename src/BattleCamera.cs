@@ -37,6 +37,19 @@ public sealed class BattleCamera : MonoBehaviour
 
   public bool isBirdviewMode { get; private set; }
 
+  /// <summary>
+  /// The battle's camera (BattleManager.battleCamera).
+  /// </summary>
+  public static BattleCamera main
+  {
+    get { return BattleManager.instance.battleCamera; }
+  }
+
+  /// <summary>
+  /// While set, the camera holds its place and does not follow its target.
+  /// </summary>
+  public bool blockMove { get; set; }
+
   private float targetAngle
   {
     set { angleQuaternion = Quaternion.Euler(value, 0f, 0f); }
@@ -286,7 +299,7 @@ public sealed class BattleCamera : MonoBehaviour
   private void LateUpdate()
   {
     // Camera stays frozen until battle time has started.
-    if (BattleTime.time == 0f)
+    if (BattleTime.time == 0f || blockMove)
       return;
 
     if (target)

@@ -16,6 +16,10 @@ public sealed class BattleChar : MonoBehaviour
   public Texture2D[] specaCutin = new Texture2D[3];
   public MovieTexture specaMovie;
   public GameObject[] specaFx = new GameObject[0];
+  /// <summary>
+  /// Which character the spell cards take this one for (set on the prefab).
+  /// </summary>
+  public Character character;
 
   public CharStatus status { get; private set; }
 

@@ -11,6 +11,19 @@ public sealed class BattleCharDash : ExclusiveBattleCharState
 
   private GameObject fx;
 
+  public void Initialize(Vector3 destination, float speed, bool effective)
+  {
+    party.AssignExclusiveState(this);
+
+    this.destination = destination;
+    this.speed = speed;
+    this.effective = effective;
+
+    // The trail rides on this character root until ExitState lets it go.
+    fx = (GameObject)Instantiate(party.dashPrefab);
+    fx.transform.SetParent(transform, false);
+  }
+
   /// <summary>
   /// Stops buff effects and detaches fx so its particles can fade after this component is gone.
   /// </summary>

@@ -9,6 +9,24 @@ public sealed class BattleCharLaser : BattleCharState
   private GameObject chargeFx;
   private GameObject sightFx;
 
+  /// <summary>
+  /// laserPrefab[0] is the charge effect on the character, laserPrefab[1] the sight (a
+  /// LineRenderer) that SkillLaser stretches and turns toward the aim.
+  /// </summary>
+  public void Initialize(Quaternion rotation)
+  {
+    // Taken back in ExitState.
+    party.status.extraSPD -= speedPenalty;
+
+    chargeFx = (GameObject)Instantiate(party.laserPrefab[0]);
+    party.AddFx(chargeFx, false);
+
+    sightFx = (GameObject)Instantiate(party.laserPrefab[1]);
+    party.AddFx(sightFx, true);
+    laserSight = sightFx.GetComponentInChildren<LineRenderer>();
+    laserSight.transform.rotation = rotation;
+  }
+
   public override void ExitState()
   {
     // Gives back the speed penalty, assumed taken when charging began.

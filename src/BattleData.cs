@@ -15,6 +15,9 @@ public sealed class BattleData : ScriptableObject {
 		MultiIPMatch,
 		MultiLobbyMatch,		// 部屋作成によるオンライン対戦
 		MultiRandomMatch,		// ランダムマッチメイキング
+		Public = MultiTest,		// ここから上はネットワーク対戦
+		MultiFree = MultiTest,
+		Community = MultiTest,
 	}
 	public enum ControllerType {
 		Player1, Player2, Spectator,

@@ -17,6 +17,17 @@ public sealed class BattleManager : MonoBehaviour
 	static public readonly Vector2 FieldSize = new Vector2(21.0f, 18.0f);
 
 	const int MaxSpecaPower = 12;
+
+	// 旧名 (ネットワーク対戦の境界とネットワークグループ)
+	public enum GameMode
+	{
+		LocalMultiCPU = (int)BattleData.GameMode.Public,
+	}
+
+	public enum RPCGroup
+	{
+		Host = NetworkGroupID,
+	}
 	#endregion
 
 	#region Static
@@ -206,6 +217,102 @@ public sealed class BattleManager : MonoBehaviour
 		}
 	}
 
+	#region Spell card queries
+	/// <summary>
+	/// Living parties of the team.
+	/// </summary>
+	public IEnumerable<BattleActor> GetPeople(int teamID)
+	{
+		return AllParties(teamID).Where(p => p.isAlive).Cast<BattleActor>();
+	}
+
+	/// <summary>
+	/// Living parties of the team within radius of center.
+	/// </summary>
+	public IEnumerable<BattleActor> GetPeople(int teamID, Vector3 center, float radius)
+	{
+		return GetPeople(teamID).Where(p => (p.position - center).sqrMagnitude <= radius * radius);
+	}
+
+	/// <summary>
+	/// Living parties of the team in a band of the given length and full width that runs from
+	/// origin toward the team's own half of the field (team 0 holds -x, team 1 +x). An absolute
+	/// band runs both ways.
+	/// </summary>
+	public IEnumerable<BattleActor> GetPeople(int teamID, Vector3 origin, float length, bool absoluteForward, float width)
+	{
+		var dir = teamID == 0 ? Vector3.left : Vector3.right;
+		return GetPeople(teamID).Where(p => BattleActor.IsInBand(p.position - origin, dir, length, absoluteForward, width));
+	}
+
+	/// <summary>
+	/// The nearest living enemy of actor within range, inside a cone of angle degrees around dir.
+	/// </summary>
+	public BattleActor GetPerson(BattleActor actor, Vector3 dir, float range, float angle)
+	{
+		return actor.GetPerson(dir, range, angle);
+	}
+
+	/// <summary>
+	/// As above, for enemies between minRange and maxRange.
+	/// </summary>
+	public BattleActor GetPerson(BattleActor actor, Vector3 dir, float minRange, float maxRange, float angle)
+	{
+		return actor.GetPerson(dir, minRange, maxRange, angle);
+	}
+
+	/// <summary>
+	/// Summoned creatures and trap objects of both teams.
+	/// </summary>
+	public IEnumerable<MonoBehaviour> GetAllCreatures()
+	{
+		return allActors.OfType<CreatureBehaviour>().Cast<MonoBehaviour>()
+			.Concat(FindObjectsOfType<TrapObjectBehaviour>().Where(t => t.summoner).Cast<MonoBehaviour>());
+	}
+
+	/// <summary>
+	/// Summoned creatures and trap objects of the team.
+	/// </summary>
+	public IEnumerable<MonoBehaviour> GetAllCreatures(int teamID)
+	{
+		return GetAllCreatures().Where(o => o is CreatureBehaviour ?
+			(o as CreatureBehaviour).teamID == teamID : (o as TrapObjectBehaviour).summoner.teamID == teamID);
+	}
+
+	/// <summary>
+	/// Parties on the field (alive and out of base).
+	/// </summary>
+	public IEnumerable<BattleActor> GetAllActiveParty()
+	{
+		return allParties.Where(p => p.isAlive).Cast<BattleActor>();
+	}
+
+	public IEnumerable<BattleActor> GetAllActiveParty(int teamID)
+	{
+		return GetPeople(teamID);
+	}
+
+	/// <summary>
+	/// The team's outpost; 1 is the home base.
+	/// </summary>
+	public OutpostBehaviour GetOutpost(int teamID, int outpostID = 1)
+	{
+		return outposts[teamID, outpostID];
+	}
+
+	/// <summary>
+	/// Mask of the layers the team's actors' colliders are on.
+	/// </summary>
+	public static int GetLayer(int teamID)
+	{
+		int mask = 0;
+		foreach (var actor in instance.allActors.Where(a => a.teamID == teamID))
+			foreach (var c in actor.GetComponentsInChildren<Collider>())
+				mask |= 1 << c.gameObject.layer;
+		return mask;
+	}
+	#endregion
+
 	public BattleActor GetBattleActorByID(int actorID)
 	{
 		return actorID == -1 ? null : actorTable[actorID];
@@ -376,12 +483,12 @@ public sealed class BattleManager : MonoBehaviour
 		if (!caster.isAlive || caster.isFreezing || isCastingSpellCard)
 			return;
 
-		isCastingSpellCard = true;
-
 		var chara = caster.GetCharByIndex(charIndex);
 		var speca = chara.speca;
 		if (!speca || string.IsNullOrEmpty(speca.specaEffect))
 			return;
+
+		isCastingSpellCard = true;
 
 		if (targets == null)
 		{
@@ -564,6 +671,14 @@ public sealed class BattleManager : MonoBehaviour
 	void SetExtraSpecaActionRP(int value)
 	{
 		extraSpecaAction = (ExtraSpecaAction)value;
+	}
+
+	public void BeginUberFx()
+	{
+		if (currentUberFxCount++ <= 0 && !currentUberFx)
+		{
+			currentUberFx = Instantiate(uberFxPrefab) as GameObject;
+		}
 	}
 
 	public void EndUberFx()

@@ -152,10 +152,8 @@ public static class BattleTime
         // later unfreeze covers them too.
         if (!isPaused) return;
 
-        // The root's own components are added without the filter, so they are stored as frozen
-        // even though their state was not changed; unfreeze then applies the restore values to
-        // them.
-        freezed.AddRange(root.GetComponents<Component>().Concat(root.GetComponentsInChildren<Component>().Where(FreezeComponent)));
+        // GetComponentsInChildren includes the root's own components.
+        freezed.AddRange(root.GetComponentsInChildren<Component>().Where(FreezeComponent));
     }
 
     private static void FreezeAllComponent()

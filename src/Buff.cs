@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using AttackEntry = BattleManager.AttackEntry;
 
 /// <summary>
 /// Shared base for buffs with the party buff effect; the effect plays on start and stops only when
@@ -161,7 +160,7 @@ public sealed class BuffCritical : Buff {
 }
 
 /// <summary>
-/// The 70 absorb removed here is added outside this class; the add and the remove must stay equal.
+/// Barrier on an outpost: 70 absorb and the barrier fx; the add and the remove must stay equal.
 /// </summary>
 public sealed class BuffDaikekkai : BuffBase {
     private GameObject fx;
@@ -169,6 +168,13 @@ public sealed class BuffDaikekkai : BuffBase {
     public BuffDaikekkai()
         : base()
     {}
+
+    protected override void OnInitialize() {
+        victim.status.damageAbsorb += 70;
+
+        fx = (GameObject)Instantiate(casterChar.specaFx[0], victim.position, Quaternion.identity);
+        fx.transform.SetParent(victim.transform);
+    }
 
     protected override void OnDestroy() {
         if (!BattleManager.exists) return;
@@ -284,10 +290,20 @@ public sealed class BuffDanmakuKekkai : BuffBase {
         : base()
     {}
 
+    protected override void OnInitialize() {
+        victim.status.damageAbsorb += 50;
+
+        fx = (GameObject)Instantiate(casterChar.specaFx[0]);
+        victimParty.AddFx(fx, true);
+
+        nextAttackTime = BattleTime.time + AttackInterval;
+        onUpdate += OnUpdate;
+    }
+
     protected override void OnDestroy() {
         if (!BattleManager.exists) return;
 
-        // The 50 absorb removed here is added outside this class; keep the two values equal.
+        // The 50 absorb added in OnInitialize; keep the two values equal.
         victim.status.damageAbsorb -= 50;
 
         if (fx) {
@@ -621,13 +637,26 @@ public sealed class BuffRaiunKyokugyo : Buff {
         : base()
     {}
 
+    protected override void OnInitialize() {
+        base.OnInitialize();
+
+        victim.status.extraATK += 10;
+        victim.NotifyStatusUpdate();
+
+        if (victimParty.meleeSkill) {
+            victimParty.meleeSkill.Rampage(true);
+        }
+
+        fx = (GameObject)Instantiate(casterChar.specaFx[0]);
+        victimParty.AddFx(fx, true);
+    }
+
     protected override void OnDestroy() {
         if (!BattleManager.exists) return;
 
         victim.status.extraATK -= 10;
         victim.NotifyStatusUpdate();
 
-        // Rampage is turned off here, but this class never turns it on itself.
         if (victimParty.meleeSkill) {
             victimParty.meleeSkill.Rampage(false);
         }
@@ -698,6 +727,18 @@ public sealed class BuffGensokyoEngi : Buff {
         nextUpdateTime = BattleTime.time + UpdateInterval;
         BattleManager.instance.AddSpecaPower(caster.teamID, PowerGain);
     }
+
+    /// <summary>
+    /// Another character cast a spell card: the holder records it and gains half its cost.
+    /// </summary>
+    public void Invoke(int specaCost) {
+        var fx = (GameObject)Instantiate(fxPrefab, victim.position, Quaternion.identity);
+        fx.AddComponent<AutoDestroyParticle>();
+
+        if (caster.isUnderControl) {
+            BattleManager.instance.AddSpecaPower(caster.teamID, specaCost * 0.5f);
+        }
+    }
 }
 
 // 全体攻撃バフ
@@ -714,6 +755,13 @@ public abstract class BuffAttackAll : UberBuff {
     }
 
     protected virtual void AttackOutpost(OutpostBehaviour target) {}
+
+    protected override void OnInitialize() {
+        base.OnInitialize();
+
+        fx = (GameObject)Instantiate(casterChar.specaFx[1]);
+        victimParty.AddFx(fx, true);
+    }
 
     protected override void OnDestroy() {
         if (!BattleManager.exists) return;
@@ -1005,8 +1053,10 @@ public sealed class BuffSensensange : BuffCloak {
         victim.status.fireIntervalRate /= 0.75f;
 
         // Missing-power state stays on while another buff of that type still needs it.
-        if (victimParty.meleeSkill && !IsExistOther<BuffMissingPower>()) {
-            victimParty.meleeSkill.isMissingPower = false;
+        if (victimParty.meleeSkill) {
+            if (!IsExistOther<BuffMissingPower>()) {
+                victimParty.meleeSkill.isMissingPower = false;
+            }
             victimParty.meleeSkill.Rampage(false);
         }
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AttackEntry = BattleManager.AttackEntry;
 
 
 // バフ基底クラス

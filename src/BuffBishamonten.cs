@@ -8,6 +8,18 @@ public sealed class BuffBishamonten : UberBuff
     GameObject[] specaFx;
     int numGrazed;
 
+    void OnDamage(BattleActor attacker, int damage, int actualDamage, bool isCritical)
+    {
+        // A grazed hit (damage 0) stacks 2 ATK and 1 SPD until the buff ends.
+        if (damage == 0)
+        {
+            numGrazed++;
+            victim.status.extraATK += exATK;
+            victim.status.extraSPD += exSPD;
+            victim.NotifyStatusUpdate();
+        }
+    }
+
     protected override void OnInitialize()
     {
         base.OnInitialize();

@@ -9,6 +9,13 @@ public sealed class BuffGensouFuubi : UberBuff
 	/*************/
 	// public methods
 
+	public void StartFx ()
+	{
+		// The dash effect follows the leader while the dash lasts; StopFx lets it fade.
+		fx = (GameObject)GameObject.Instantiate (specaFx [1]);
+		victimParty.AddFx (fx, false);
+	}
+
 	public void StopFx ()
 	{
 		// Detaches the effect and lets the particles finish before they destroy themselves.

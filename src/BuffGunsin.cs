@@ -25,4 +25,17 @@ public sealed class BuffGunsin : UberBuff
 		fxPrefab = casterChar.specaFx[1];
 		lastCount = count;
 	}
+
+	protected override void OnDestroy ()
+	{
+		if (!BattleManager.exists) return;
+
+		victim.status.extraATK -= 10;
+		victim.status.extraINT -= 5;
+		victim.status.fireIntervalRate /= 0.75f;
+		victim.status.damageAbsorb -= 25;
+		victim.NotifyStatusUpdate ();
+
+		base.OnDestroy ();
+	}
 }

@@ -21,6 +21,20 @@ public sealed class BuffKirenai : UberBuff
 	/***************/
 	// protected methods
 
+	protected override void OnInitialize ()
+	{
+		base.OnInitialize ();
+
+		victim.status.extraGrazeChance += 85;
+		victimParty.AddSkill<SkillDash> (1);
+		if ((bool)victimParty.meleeSkill) victimParty.meleeSkill.Rampage (true);
+		victimParty.meleeDamageBonus += 50;
+		fx = (GameObject)GameObject.Instantiate (casterChar.specaFx [1]);
+		fxParticle = fx.GetComponentInChildren<ParticleSystem> ();
+		victimParty.AddFx (fx, true);
+		victim.onDamage += OnDamage;
+	}
+
 	protected override void OnDestroy ()
 	{
 		if (!BattleManager.exists) return;

@@ -37,4 +37,41 @@ public sealed class BuffMissingPower : UberBuff {
             "time", 1,
             "easetype", iTween.EaseType.easeInOutBounce));
     }
+    protected override void OnDestroy () {
+
+        if (!BattleManager.exists) {
+            return;
+        }
+
+        // Keep cursor attacks blocked if another attack-blocking effect remains.
+        if (!IsExistOther<BuffDontAttack>() && !IsExistOther<BuffMissingPower>() && !IsExistOther<BuffHydroCamo>()) {
+            victim.dontAttack = false;
+        }
+
+        victim.status.extraATK -= 18;
+        victim.status.damageAbsorb -= 50;
+        victim.NotifyStatusUpdate ();
+
+        if (victimParty.meleeSkill) {
+            if (!IsExistOther<BuffMissingPower>() && !IsExistOther<BuffSensensange>()) {
+                victimParty.meleeSkill.isMissingPower = false;
+            }
+            victimParty.meleeSkill.Rampage(false);
+        }
+
+        victimParty.HideFellow (false);
+
+        // Back to the normal size and height over one second.
+        iTween.ScaleTo (casterChar.gameObject, iTween.Hash(
+            "scale", Vector3.one,
+            "time", 1,
+            "easetype", iTween.EaseType.easeInOutBounce));
+        iTween.MoveTo (casterChar.gameObject, iTween.Hash(
+            "islocal", true,
+            "y", 0f,
+            "time", 1,
+            "easetype", iTween.EaseType.easeInOutBounce));
+
+        base.OnDestroy ();
+    }
 }

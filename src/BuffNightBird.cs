@@ -58,7 +58,7 @@ public sealed class BuffNightBird : BuffDontAttack {
         
         int count = 0;
         // sqrDistance of 1 means a range of one unit.
-        foreach (var p in victimParty.otherParties.Where(o=>o.party.IsSelectable(victim.teamID) && o.sqrDistance <= 1f).Select(o=>o.party)) {
+        foreach (var p in victimParty.otherParties.Where(o=>o.party.teamID != victim.teamID && o.party.IsSelectable(victim.teamID) && o.sqrDistance <= 1f).Select(o=>o.party)) {
             count++;
             p.Damage (victim, 20, false);
         }

@@ -8,12 +8,24 @@ public sealed class BuffPhoenix : UberBuff
 	/***************/
 	// protected methods
 
+	protected override void OnInitialize ()
+	{
+		base.OnInitialize ();
+
+		fx = (GameObject)GameObject.Instantiate (casterChar.specaFx [1]);
+		victimParty.AddFx (fx, true);
+
+		victim.status.extraATK += 10;
+		victim.status.fireIntervalRate *= 0.6f;
+		victimParty.meleeDamageBonus += 25;
+		victimParty.NotifyStatusUpdate ();
+	}
+
 	protected override void OnDestroy ()
 	{
 		if (!BattleManager.exists) return;
 
-		// Nothing here adds these values, so they must be added somewhere else for the buff. The
-		// 0.6 divisor has to match the multiplier used when it was applied.
+		// The 0.6 divisor has to match the multiplier used in OnInitialize.
 		victim.status.extraATK -= 10;
 		victim.status.fireIntervalRate /= 0.6f;
 		victimParty.meleeDamageBonus -= 25;

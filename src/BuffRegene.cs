@@ -48,7 +48,10 @@ public abstract class BuffEffect : MonoBehaviour {
         return false;
     }
 
-    public void Initialize(PartyBehaviour caster, BattleChar casterChar, int amount, float duration) {
+    public void Initialize(PartyBehaviour caster, int amount, float duration) {
+        Initialize(caster, caster.leaderChar, amount, duration);
+    }
+    public void Initialize(PartyBehaviour caster, BattleChar casterChar, int amount, float duration = -1f) {
         victim = GetComponent<BattleActor> ();
         victimParty = victim as PartyBehaviour;
         this.caster = caster;

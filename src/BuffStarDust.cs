@@ -5,6 +5,12 @@ public sealed class BuffStarDust : UberBuff
     GameObject[] specaFx;
     GameObject fx;
 
+    public void StartFx()
+    {
+        fx = (GameObject)Instantiate(specaFx[1]);
+        victimParty.AddFx(fx, false);
+    }
+
     public void StopFx()
     {
         victimParty.RemoveFx(fx);

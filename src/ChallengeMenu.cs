@@ -63,8 +63,8 @@ public class ChallengeMenu : MonoBehaviour {
 		if(battleData.sceneName == StageData.Random.sceneName) {
 			battleData.sceneName = stageDB.GetRandomStageData().sceneName;
 		}
-		// Randomizing happens only when some member slot still holds -1.
-		if(battleData.member.Contains(-1)) {
+		// Randomizing happens only when some enemy slot still holds -1.
+		if(battleData.member.Skip(6).Contains(-1)) {
 			RandomizeEnemyParty();
 		}
 		StageDB.GotoScene("Matching");

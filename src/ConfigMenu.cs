@@ -112,7 +112,13 @@ public class ConfigMenu : MonoBehaviour {
 			SoundManager.NoticeSE();
 			SystemMenu.ShowYesNoDialog(
 				"変更されています", "変更内容を保存せずに戻りますか？",
-				"ＯＫ", () => { SoundManager.CancelSE(); StageDB.GotoPreviousScene(); },
+				"ＯＫ", () => {
+					// The previewed volumes are put back to the saved ones.
+					SoundManager.masterVolume = SaveData.masterVolume;
+					SoundManager.volumeBGM = SaveData.volumeBGM;
+					SoundManager.volumeSE = SaveData.volumeSE;
+					SoundManager.CancelSE(); StageDB.GotoPreviousScene();
+				},
 				"戻らない", null
 			);
 		} else {

@@ -41,6 +41,38 @@ public abstract class CreatureBehaviour : BattleActor
     public override void BeginDepop() { }
     // implements BattleActor(END)
 
+    /// <summary>
+    /// Sets the creature up for its summoner on every peer: the summoner's team, stats from the
+    /// prefab's HP/ATK/INT/RNG/SPD, full HP and time seconds to live.
+    /// </summary>
+    public void Initialize(PartyBehaviour summoner, int charIndex, float time)
+    {
+        this.summoner = summoner;
+        this.summonerChar = summoner.GetCharByIndex(charIndex);
+        teamID = summoner.teamID;
+        timeRemain_ = time;
+
+        status = new Status(HP, ATK, INT, RNG, SPD);
+        maxHP = currentHP = status.MaxHP;
+
+        actorID = batman.RegisterBattleActor(this);
+        onDead += Vanish;
+
+        Instantiate(summonFxPrefab, transform.position, transform.rotation);
+
+        // Subclasses read summoner, summonerChar and status here.
+        OnInitialize();
+    }
+
+    /// <summary>
+    /// A dead or expired creature bursts into its death particle and is gone.
+    /// </summary>
+    private void Vanish(BattleActor attacker)
+    {
+        Instantiate(deadParticlePrefab, transform.position, Quaternion.identity);
+        Destroy(gameObject);
+    }
+
     public override int CalcDamage(BattleActor attacker, ref bool isCritical)
     {
         isCritical = false;

@@ -8,6 +8,18 @@ public sealed class DebuffGionSama : DebuffFreeze
     GameObject fx;
     float nextAttackTime;
 
+    protected override void OnInitialize()
+    {
+        base.OnInitialize();
+
+        fx = (GameObject)UnityEngine.Object.Instantiate(casterChar.specaFx[0], victim.position, Quaternion.identity);
+
+        // Only the controlling side deals the damage.
+        nextAttackTime = BattleTime.time + AttackInterval;
+        if (caster.isUnderControl)
+            onUpdate += OnUpdate;
+    }
+
     protected override void OnDestroy()
     {
         if (!BattleManager.exists)

@@ -247,10 +247,15 @@ public sealed class DebuffChoirsMaster : Debuff {
 public sealed class DebuffTensaiYakusi : Debuff {
 	public DebuffTensaiYakusi () {
 	}
-	/// <summary>
-	/// Only restores stats on removal and raises the fire interval rate divisor by 1.4, so the
-	/// values must be applied by whoever adds it.
-	/// </summary>
+	protected override void OnInitialize() {
+		base.OnInitialize();
+		victim.status.extraATK -= 10;
+		victim.status.extraINT -= 5;
+		victim.status.extraSPD -= 2;
+		victim.status.extraRNG -= 2;
+		victim.status.fireIntervalRate *= 1.4f;
+		victim.NotifyStatusUpdate();
+	}
 	protected override void OnDestroy() {
 		
 		if (!BattleManager.exists) {

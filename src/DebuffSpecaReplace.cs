@@ -9,6 +9,12 @@ public class DebuffSpecaReplace : BuffEffect
     /// </summary>
     public int replacedCharIndex { get { return amount; } }
 
+    protected override void OnInitialize()
+    {
+        fx = (GameObject)Instantiate(casterChar.specaFx[1]);
+        victimParty.AddFx(fx, true);
+    }
+
     protected override void OnDestroy()
     {
         if (!BattleManager.exists)

@@ -5,6 +5,14 @@ public sealed class DebuffTsurube : DebuffFreeze
 {
     GameObject fx;
 
+    protected override void OnInitialize()
+    {
+        base.OnInitialize();
+
+        fx = (GameObject)UnityEngine.Object.Instantiate(casterChar.specaFx[1]);
+        victimParty.AddFx(fx, true);
+    }
+
     protected override void OnDestroy()
     {
         if (!BattleManager.exists)

@@ -5,6 +5,16 @@ public sealed class DebuffYakujinSama : DebuffDontEnterBase
 {
     GameObject fx;
 
+    protected override void OnInitialize()
+    {
+        base.OnInitialize();
+
+        victim.status.damageAbsorb -= 50;
+
+        fx = (GameObject)UnityEngine.Object.Instantiate(casterChar.specaFx[0]);
+        victimParty.AddFx(fx, true);
+    }
+
     protected override void OnDestroy()
     {
         if (!BattleManager.exists)

@@ -53,7 +53,7 @@ public sealed class DeckData {
     {
         if (name != other.name) return false;
         for (int i = 0; i < member.Length; ++i) {
-            if ((object)member[i] != (object)other.member[i]) return false;
+            if (!member[i].Equals(other.member[i])) return false;
         }
 
         return true;

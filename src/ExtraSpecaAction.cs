@@ -5,5 +5,8 @@ public enum ExtraSpecaAction
 	/// </summary>
 	NotYet,
 	Yes,
-	No
+	No,
+	OnReady = NotYet,
+	True = Yes,
+	False = No,
 }

@@ -80,12 +80,19 @@ public class HyakumanBehaviour : TrapObjectBehaviour
 
     protected override IEnumerator DieCoroutine()
     {
-        var pos = this.position;
-        foreach (var target in batman.allParties.Where(p => p.isAlive && (p.position - pos).sqrMagnitude < sqrRange))
+        var pos = transform.position;
+        Instantiate(dieFxPrefab, pos, Quaternion.identity);
+        SoundManager.PlaySE(exploSE);
+        // Only the controlling side deals the blast, so each hit is applied once.
+        if (isUnderControl)
         {
-            target.Damage(this, damage, false);
-            // Hits are spread over frames, one party per frame.
-            yield return BattleTime.WaitForSeconds(BattleTime.deltaTime);
+            foreach (var target in batman.allParties.Where(p => p.isAlive && (p.position - pos).sqrMagnitude < sqrRange))
+            {
+                target.Damage(this, damage, false);
+                // Hits are spread over frames, one party per frame.
+                yield return BattleTime.WaitForSeconds(BattleTime.deltaTime);
+            }
         }
+        Destroy(gameObject);
     }
 }

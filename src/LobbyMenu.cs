@@ -234,6 +234,10 @@ public class LobbyMenu : MonoBehaviour {
         if (!item.roomData.isConnectable && roomData.isConnectable) {
           newHostDetected = true;
         }
+        // The row keeps its RoomData, so the measured ping and the last password survive the
+        // refresh; only the host data is replaced.
+        item.roomData.hostData = data;
+        roomData = item.roomData;
         item.UpdateData(roomData);
       }
 

@@ -68,7 +68,7 @@ public class MatchingMenu : MonoBehaviour {
 
 
 		// 陰陽玉の仕掛けのセットアップ
-		if (battleData.controllerType < PlayerController.Type.prebuild)
+		if (battleData.controllerType < BattleData.ControllerType.Spectator)
 		{
 			int ownerTeam = battleData.controllerTeamID;
 			int enemyTeam = 1 - ownerTeam;
@@ -239,7 +239,7 @@ public class MatchingMenu : MonoBehaviour {
 			// Online, the player has 30 seconds. The loop also ends when the label is hidden,
 			// which Exit does, so an early decision stops the countdown.
 			timer = 30;
-			if (battleData.controllerType < PlayerController.Type.prebuild)
+			if (battleData.controllerType < BattleData.ControllerType.Spectator)
 			{
 				decideButton.SetActive(true);
 			}
@@ -289,7 +289,7 @@ public class MatchingMenu : MonoBehaviour {
 	{
 		if (NetworkManager.isOnline)
 		{
-			if (battleData.controllerType < PlayerController.Type.prebuild)
+			if (battleData.controllerType < BattleData.ControllerType.Spectator)
 			{
 				NetworkManager.SyncOnmyoDama();
 			}
@@ -299,7 +299,7 @@ public class MatchingMenu : MonoBehaviour {
 			while (NetworkManager.isBusy) yield return null;
 		}
 		timerLabel.gameObject.SetActive(false);
-		if (battleData.controllerType < PlayerController.Type.prebuild)
+		if (battleData.controllerType < BattleData.ControllerType.Spectator)
 		{
 			int enemyTeam = 1 - battleData.controllerTeamID;
 			// The enemy charm is revealed only after the sync, so it holds the other player's

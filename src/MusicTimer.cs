@@ -69,6 +69,31 @@ public const int MusicLevelMax = 3;
 		controller = FindObjectOfType<PlayerController>();
 	}
 
+	/// <summary>
+	/// On a music spell card's effect: the length of a beat in seconds (the card plays four) and
+	/// the wait before the music starts.
+	/// </summary>
+	public double pace;
+	public double start;
+
+	/// <summary>
+	/// Starts the effect's music.
+	/// </summary>
+	public void PrepareSoundPlayer() {
+		var player = GetComponent<AudioSource>();
+		if (player) {
+			player.volume = SoundManager.volumeSE * SoundManager.masterVolume;
+			player.Play();
+		}
+	}
+
+	/// <summary>
+	/// Advances the time played by a frame.
+	/// </summary>
+	public void PlayMusic(ref float time) {
+		time += Time.deltaTime;
+	}
+
 	// 演奏レベル(0～3)
 	public int level {
 		// Concurrent players beyond three do not raise the level.

@@ -47,6 +47,14 @@ public class OnmyoDama {
 		this.yan = src.yan;
 	}
 
+	/// <summary>
+	/// 陰と陽の番号 (SaveData.IsOnmyoDamaUnlocked の yinYan)
+	/// </summary>
+	public static class Type {
+		public const int yin = 0;
+		public const int yan = 1;
+	}
+
 	[Serializable]
 	public class Settings {
 		/// <summary>

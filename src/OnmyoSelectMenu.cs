@@ -65,6 +65,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 
 		var onmyoDama2 = new OnmyoDama(selectedYin, selectedYan);
 		SaveData.SetOnmyoDama(slot2, onmyoDama2);
+		SaveData.Save();
 		// The saved-list button for a slot is tied to that slot's index, so a new save shows up in
 		// its own position.
 		savedItems[slot2].gameObject.SetActive(true);
@@ -98,6 +99,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 		// Clearing a slot does not change lastSelectedOnmyoSlot, even when it points at the
 		// deleted slot.
 		SaveData.SetOnmyoDama(onmyoSlot, null);
+		SaveData.Save();
 		savedItems[onmyoSlot].gameObject.SetActive(false);
 	}
 
@@ -110,7 +112,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 	public void Back()
 	{
 		// The warning is only for a negative last slot; if the player agrees, the data is saved
-		// before going back, unlike the normal path.
+		// before going back, as on the normal path.
 		if (SaveData.lastSelectedOnmyoSlot < 0)
 		{
 			SoundManager.NoticeSE();
@@ -125,6 +127,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 			return;
 		}
 		SoundManager.CancelSE();
+		SaveData.Save();
 		StageDB.GotoPreviousScene();
 	}
 

@@ -117,6 +117,27 @@ public sealed class OutpostBehaviour : BattleActor
 		JALDADOR.NetworkUtility.RPC<int, int> (this, RPCMode.All, InitializeRP, teamID, partyID);
 	}
 
+	[RPC]
+	void InitializeRP (int team, int party)
+	{
+		teamID = team;
+		partyID = party;
+		actorID = batman.RegisterBattleActor (this);
+		transform.SetParent (batman.teamRoot [teamID], true);
+
+		// 本陣は 1000、他は 250
+		maxHP = partyID == HomebaseID ? HomebaseHP : OutpostHP;
+		currentHP = maxHP;
+		status = new Status (maxHP, OutpostATK, 0, 0, 0);
+
+		sqrOuterRingSize = outerRingSize * outerRingSize;
+		outerRingColor = BattleManager.GetTeamColor (teamID, 1);
+		siegedColor = BattleManager.GetTeamColor (1 - teamID, 1);
+
+		blobShadow = (GameObject)Instantiate (batman.blobShadowPrefab, transform.position, transform.rotation);
+		blobShadow.transform.SetParent (transform, true);
+	}
+
 	// 退却処理
 	public override void BeginDepop ()
 	{
@@ -343,4 +364,6 @@ public sealed class OutpostBehaviour : BattleActor
 	public const int HomebaseID = 1;
 	public const int HomebaseHP = 1000;
 	public const int OutpostHP = 250;
+	// 防護範囲内の敵へのダメージ (最大HPの%)
+	public const int OutpostATK = 5;
 }

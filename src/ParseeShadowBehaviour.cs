@@ -221,6 +221,22 @@ public class ParseeShadowBehaviour : CreatureBehaviour
         }
     }
 
+    /// <summary>
+    /// A party that kills the shadow takes its counter: damage of the shadow's MaxHP (half the
+    /// summoner's), shown by the counter sequence. The card is ready again once the shadow is gone.
+    /// </summary>
+    void OnDead(BattleActor attacker)
+    {
+        var party = attacker as PartyBehaviour;
+        if (party && ! batman.isGameOver)
+        {
+            if (isUnderControl) party.Damage(summoner, status.MaxHP, false);
+            batman.QueueEvent(new CounterDamageSequence(counterFx, damageFxPrefab, summoner, party));
+        }
+
+        summonerChar.speca.SetCooldownTime(0f);
+    }
+
     class CounterDamageSequence : BattleManager.IEventSequence
     {
         GameObject counterFx;

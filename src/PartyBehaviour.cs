@@ -630,7 +630,10 @@ public sealed partial class PartyBehaviour : BattleActor
 					yield break;
 				}
 				else
+				{
 					NetworkUtility.RPC(this, RPCMode.All, (System.Action<int>)JumpToBase, 1);
+					outpostID = 1;
+				}
 			}
 			// The countdown is not resent while freezing. Elapsed time still counts against
 			// exitTimerStart, so the shown value may jump once the freeze ends.
@@ -1005,7 +1008,7 @@ public sealed partial class PartyBehaviour : BattleActor
 
 	public void InstantiateCreatureOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, float time)
 	{
-		NetworkUtility.RPC(this, RPCMode.All, new Action<NetworkViewID, int, int, Vector3, Quaternion, float>(InstantiateCreatureRP), 
+		NetworkUtility.RPC(this, RPCMode.All, new System.Action<NetworkViewID, int, int, Vector3, Quaternion, float>(InstantiateCreatureRP), 
 			Network.AllocateViewID(), charIndex, fxID, pos, rot, time);
 	}
 	[RPC]
@@ -1019,7 +1022,7 @@ public sealed partial class PartyBehaviour : BattleActor
 	
 	public void InstantiateTrapObjectOverNetwork(int charIndex, int fxID, Vector3 pos, Quaternion rot, float time)
 	{
-		NetworkUtility.RPC(this, RPCMode.All, new Action<NetworkViewID, int, int, Vector3, Quaternion, float>(InstantiateTrapObjectRP),
+		NetworkUtility.RPC(this, RPCMode.All, new System.Action<NetworkViewID, int, int, Vector3, Quaternion, float>(InstantiateTrapObjectRP),
 			Network.AllocateViewID(), charIndex, fxID, pos, rot, time);
 	}
 	

@@ -72,9 +72,9 @@ public class PartyMenu : MonoBehaviour
 		if (member.status.specaPrefab) {
 			string specaName = member.status.specaPrefab.specaName;
 			memberStatusSpecaName.text = specaName;
-			// A name ending in '々' is shifted 4 units right; the same rule is used for every speca
+			// A name ending in '」' is shifted 4 units right; the same rule is used for every speca
 			// name label.
-			memberStatusSpecaName.transform.localPosition = (specaName[specaName.Length-1] == '々') ? Vector3.right*4f : Vector3.zero;
+			memberStatusSpecaName.transform.localPosition = (specaName[specaName.Length-1] == '」') ? Vector3.right*4f : Vector3.zero;
 			UTG.Utils.AdjustLabelWidth(memberStatusSpecaName, memberStatusSpecaNameWidth);
 			memberStatusSpecaCost.text = member.status.specaPrefab.cost.ToString();
 		}
@@ -329,7 +329,7 @@ public class PartyMenu : MonoBehaviour
 		// read.
 		string specaName = speca.specaName;
 		detailSpecaName.text = specaName;
-		detailSpecaName.transform.localPosition = (specaName[specaName.Length-1] == '々') ? Vector3.right*4f : Vector3.zero;
+		detailSpecaName.transform.localPosition = (specaName[specaName.Length-1] == '」') ? Vector3.right*4f : Vector3.zero;
 		UTG.Utils.AdjustLabelWidth(detailSpecaName, detailSpecaNameWidth);
 
 		detailSpecaDesc.text = speca.specaDesc;

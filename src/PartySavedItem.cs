@@ -36,7 +36,7 @@ public class PartySavedItem : MonoBehaviour
 			string sName = status.specaPrefab.specaName;
 			specaName[i].text = sName;
 			specaName[i].transform.localPosition =
-				(sName[sName.Length-1] == '々') ? Vector3.right*4f : Vector3.zero;
+				(sName[sName.Length-1] == '」') ? Vector3.right*4f : Vector3.zero;
 			UTG.Utils.AdjustLabelWidth(specaName[i], specaNameWidth);
 		}
 	}

@@ -478,7 +478,7 @@ public static class SaveData
 		var target = instance.onmyoDama[slotIndex];
 		
 		if (data == null) {
-			isDirty = (target != null);
+			isDirty |= (target != null);
 			instance.onmyoDama[slotIndex] = null;
 			
 			if (target != null && instance.lastSelectedOnmyoSlot == slotIndex) {
@@ -634,7 +634,7 @@ public static class SaveData
 	{
 		var index = (short)(scenarioID - 1);
 		instance.chapterFlags[index, chapterID - 1] = unlock;
-		isDirty = instance.chapterFlags.isDirty;
+		isDirty |= instance.chapterFlags.isDirty;
 	}
 
 	public static bool WasChapterUnlocked(int scenarioID, int chapterID)
@@ -664,6 +664,6 @@ public static class SaveData
 	{
 		var key = SaveInstance.CalcTriggerKey(scenarioID, chapterID);
 		instance.triggerFlags[key, triggerID - 1] = open;
-		isDirty = instance.triggerFlags.isDirty;
+		isDirty |= instance.triggerFlags.isDirty;
 	}
 }

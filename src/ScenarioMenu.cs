@@ -293,7 +293,8 @@ public class ScenarioMenu : MonoBehaviour
 		// Flag objects are named by their 1-based number; the trigger index is 0-based.
 		currentTriggerIndex = int.Parse (go.name) - 1;
 
-		var charIDArray = eventDB.GetEventChar (currentScenarioID, currentChapterID, currentTriggerIndex);
+		// A chapter without flags has no event characters to ask for.
+		var charIDArray = eventFlagSelector.activeSelf ? eventDB.GetEventChar (currentScenarioID, currentChapterID, currentTriggerIndex) : new CharID[]{};
 		eventFaceTitle.SetActive (charIDArray.Length > 0);
 		// At most four face icons are shown; unknown characters leave the slot hidden.
 		for (var i = 0; i < 4; i++) {

@@ -18,6 +18,10 @@ public sealed class SpecaBehaviour : MonoBehaviour
         public float width_radius;
         public float height_angle;
         public float freeRange;
+        /// <summary>
+        /// How far ahead of the caster the card's effect reaches.
+        /// </summary>
+        public float forward_distance;
 
         public override bool Equals(object obj)
         {
@@ -53,6 +57,16 @@ public sealed class SpecaBehaviour : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Size of the card's hit volume, set on the prefab for the cards that measure with it.
+    /// </summary>
+    [Serializable]
+    public class ColliderHack
+    {
+        public float height;
+        public float forward_distance;
+    }
+
     public enum EffectType
     {
         None, Buff, Debuff, Damage, Heal, Dispel, Purify, Summon, Revive, Music
@@ -73,6 +87,7 @@ public sealed class SpecaBehaviour : MonoBehaviour
     [SpecaEffects]
     public string specaEffect = System.String.Empty;
     public SpecaArea area;
+    public ColliderHack colliderHack = new ColliderHack();
     public FilterType filter;
     public EffectType effectType;
     public bool isRandomTarget;

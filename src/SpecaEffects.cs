@@ -214,11 +214,7 @@ public static class SpecaEffects
 		if (param.caster.isUnderControl)
 		{
 			foreach (BattleActor target in param.targets)
-			{
-				BuffHitDamage buf = BuffHitDamage.Add(target);
-				// Squared radius truncated: a width radius of 4.5 gives 20.
-				buf.Initialize(param.caster, Mathf.FloorToInt(speca.area.width_radius * speca.area.width_radius), 16);
-			}
+				target.AddBuff<BuffKairiki>(param.caster, 0, 16);
 		}
 	}
 
@@ -251,14 +247,10 @@ public static class SpecaEffects
 			yield return null;
 		}
 
-		if (param.caster.isUnderControl)
-		{
-			foreach (BattleActor target in System.Linq.Enumerable.Where(param.targets, t => t.isAlive))
-			{
-				BuffSampoHissatsu buf = BuffSampoHissatsu.Add(target);
-				buf.Initialize(param.caster, 0, 16);
-			}
-		}
+		// The buff casts the card again every 2.5 s from the caster; those casts do not add
+		// another one.
+		if (param.caster.isUnderControl && !param.caster.FindBuff<BuffSampoHissatsu>())
+			param.caster.AddBuff<BuffSampoHissatsu>(param.caster, param.caster.GetCharIndex(param.casterChar), 16);
 	}
 
 	// スペルカードの発動。
@@ -280,10 +272,7 @@ public static class SpecaEffects
 		speca.SetCooldownTime(InstantCoolDown);
 
 		if (param.caster.isUnderControl)
-		{
-			BuffSpecaCounterSatori buf = BuffSpecaCounterSatori.Add(param.caster);
-			buf.Initialize(param.caster, 0, time);
-		}
+			param.caster.AddBuff<BuffSpecaCounterSatori>(param.caster, 0, time);
 	}
 
 	// スペルカードの発動。
@@ -306,8 +295,7 @@ public static class SpecaEffects
 
 		if (param.caster.isUnderControl)
 		{
-			BuffMindWash buf = BuffMindWash.Add(target);
-			buf.Initialize(param.caster, caster.teamID, 15);
+			target.AddBuff<BuffMindWash>(param.caster, caster.teamID, 15);
 			param.caster.gameObject.AddActorBuff<BuffMindWasher>(param.caster, 0, 15);
 		}
 	}
@@ -372,7 +360,7 @@ public static class SpecaEffects
 			{
 				target.Damage(param.caster, 120, false);
 				param.caster.InstantiateSpecaFxOverNetwork(
-					(int)param.caster.character, 1, target.position, Quaternion.identity, true);
+					param.caster.GetCharIndex(param.casterChar), 1, target.position, Quaternion.identity, true);
 			}
 		}
 	}
@@ -404,7 +392,7 @@ public static class SpecaEffects
 			}
 
 			param.caster.InstantiateSpecaFxOverNetwork(
-				(int)param.caster.character, 0, targetParty.position, Quaternion.identity, true);
+				param.caster.GetCharIndex(param.casterChar), 0, targetParty.position, Quaternion.identity, true);
 		}
 
 		yield return new WaitForSeconds(0.5f);
@@ -434,7 +422,7 @@ public static class SpecaEffects
 			}
 
 			param.caster.InstantiateSpecaFxOverNetwork(
-				(int)param.caster.character, 0, param.caster.position, Quaternion.identity, false);
+				param.caster.GetCharIndex(param.casterChar), 0, param.caster.position, Quaternion.identity, false);
 		}
 	}
 
@@ -538,8 +526,7 @@ public static class SpecaEffects
 
 		if (param.caster.isUnderControl)
 		{
-			BuffLittleBugStorm buf = BuffLittleBugStorm.Add(param.caster);
-			buf.Initialize(param.caster, 0, time);
+			param.caster.AddBuff<BuffLittleBugStorm>(param.caster, 0, time);
 			param.caster.GetComponent<AcquiredSkillList>().Add(speca);
 		}
 	}
@@ -550,7 +537,7 @@ public static class SpecaEffects
 		BattleManager batman = BattleManager.instance;
 		float time = 3;
 		BattleCamera batcam = batman.battleCamera;
-		BattleActor[] others = batman.GetAllParty().OfType<BattleActor>()
+		BattleActor[] others = batman.allParties.OfType<BattleActor>()
 			.Concat(batman.GetAllCreatures().OfType<BattleActor>())
 			.Where(o => o != param.caster).ToArray();
 
@@ -568,7 +555,7 @@ public static class SpecaEffects
 	{
 		BattleManager batman = BattleManager.instance;
 		BattleCamera batcam = batman.battleCamera;
-		BattleActor[] others = batman.GetAllParty().OfType<BattleActor>()
+		BattleActor[] others = batman.allParties.OfType<BattleActor>()
 			.Concat(batman.GetAllCreatures().OfType<BattleActor>())
 			.Where(b => b != param.caster).ToArray();
 
@@ -595,8 +582,7 @@ public static class SpecaEffects
 
 			foreach (BattleActor o in others)
 			{
-				BuffHitDamage buf = BuffHitDamage.Add(o);
-				buf.Initialize(param.caster, 0, 30);
+				o.AddActorBuff<BuffHitDamage>(param.caster, 0, 30);
 			}
 
 			float time = 0;
@@ -621,7 +607,11 @@ public static class SpecaEffects
 				yield return null;
 			}
 
-			rot.position = batman.GetPerson(param.caster, param.direction, 20, 50, 120).position;
+			// Nobody may stand in the cone; the caster then stays where it faces.
+			BattleActor person = batman.GetPerson(param.caster, param.direction, 20, 50, 120);
+
+			if (person != null)
+				rot.position = person.position;
 
 			foreach (BattleActor o in others)
 			{
@@ -648,12 +638,11 @@ public static class SpecaEffects
 
 		if (param.caster.isUnderControl)
 		{
-			BuffSpecaCounterKeine buf = BuffSpecaCounterKeine.Add(param.caster);
 			GameObject specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 				frontPos, Quaternion.LookRotation(param.direction));
 			// Half the collider height, squared: height 10 gives 25.
 			int sqrRange = Mathf.FloorToInt(Mathf.Pow(speca.colliderHack.height / 2, 2));
-			buf.Initialize(param.caster, sqrRange, int.MaxValue);
+			param.caster.AddBuff<BuffSpecaCounterKeine>(param.caster, sqrRange, int.MaxValue);
 		}
 
 		speca.SetCooldownTime(InstantCoolDown);
@@ -685,10 +674,7 @@ public static class SpecaEffects
 			else
 			{
 				if (pb.teamID == param.caster.teamID)
-				{
-					BuffPunishmentChaserCanvas buf = BuffPunishmentChaserCanvas.Add(pb);
-					buf.Initialize(param.caster, 0, time);
-				}
+					pb.AddBuff<BuffPunishmentChaserCanvas>(param.caster, 0, time);
 
 				if (pb.character == Character.reimu || pb.character == Character.satoriHuman || pb.character == Character.satoriKokoro || pb.character == Character.satoriKomeiji)
 					pb.AddBuff<BuffPunishmentChaser>(param.caster, time, time);
@@ -833,7 +819,7 @@ public static class SpecaEffects
 		// カメラワーク。
 		batcam.SetDistance(30, true);
 
-		BattleActor[] others = BattleManager.instance.GetAllParty().OfType<BattleActor>()
+		BattleActor[] others = BattleManager.instance.allParties.OfType<BattleActor>()
 			.Concat(BattleManager.instance.GetAllCreatures().OfType<BattleActor>())
 			.Where(a => a != param.caster).ToArray();
 
@@ -923,10 +909,10 @@ public static class SpecaEffects
 		batcam.SetDistance(CamDistWide);
 		batcam.SetPos((param.caster.position + batman.outposts[param.caster.teamID, 1].position) / 2);
 
-		BattleObject[] others = batman.GetAllParty().OfType<BattleObject>()
-			.Concat(batman.GetAllCreatures().OfType<BattleObject>()).ToArray();
+		BattleActor[] others = batman.allParties.OfType<BattleActor>()
+			.Concat(batman.GetAllCreatures().OfType<BattleActor>()).ToArray();
 
-		foreach (BattleObject p in others)
+		foreach (BattleActor p in others)
 			if (param.caster.direction == p.ToDirection(batman.GetOutpost(param.caster.teamID, 1)))
 				p.Damage(param.caster, 13, false);
 
@@ -955,7 +941,7 @@ public static class SpecaEffects
 		BattleCamera batcam = BattleManager.instance.battleCamera;
 		batcam.SetDistance(55);
 
-		BattleActor[] others = batman.GetAllBattleActors();
+		BattleActor[] others = batman.allActors.ToArray();
 
 		foreach (BattleActor o in others)
 			if (param.caster.direction == o.ToDirection(batman.GetOutpost(param.caster.teamID, 0)))
@@ -1016,7 +1002,7 @@ public static class SpecaEffects
 		specaFx.transform.parent = param.caster.transform;
 		speca.SetCooldownTime(InstantCoolDown);
 
-		int lastRot = 1;
+		int lastRot = 0;
 
 		while (true)
 		{
@@ -1028,10 +1014,10 @@ public static class SpecaEffects
 			int nowRot = System.Math.Sign(Vector3.Cross((pos2 - pos1).normalized, Vector3.forward).y);
 			int sum = nowRot + lastRot;
 
-			// Ends the dash on the first moving frame whose x direction is opposite to lastRot.
-			// Starting from 1, that is the first frame moving toward +x. pos1 != pos2 keeps a
-			// stationary frame from stopping it.
-			if (sum == 0 && pos1 != pos2)
+			// lastRot takes the x direction of the first moving frame. The dash ends on the first
+			// moving frame whose x direction is opposite to it, after bouncing off the field's
+			// edge. pos1 != pos2 keeps a stationary frame from stopping it.
+			if (lastRot != 0 && sum == 0 && pos1 != pos2)
 			{
 				param.caster.SetVelocity(new Vector3());
 				specaFx.transform.parent = null;
@@ -1065,13 +1051,13 @@ public static class SpecaEffects
 			// A target becomes eligible at 1.7 × index + 0.5 s. Index 2 starts at 3.9 s, and only
 			// if it is within 8 units of the point 3.5 past the collider's forward reach.
 			foreach (BattleActor target in param.targets
-				.Where(a => Mathf.Max(0, time * a.index + a.index * 0.5f + 0.5f) <= llerpTime &&
+				.Where(a => Mathf.Max(0, time * a.partyID + a.partyID * 0.5f + 0.5f) <= llerpTime &&
 					(param.caster.position + param.direction * speca.colliderHack.forward_distance +
 					param.direction * 3.5f - a.position).magnitude < 8f))
 			{
 				// Burn is applied only until 1.7 × index + 2 s, which gives each target a 1.5 s
 				// window. Burn is re-added every frame inside that window.
-				if (llerpTime < time * target.index + target.index * 0.5f + 2f)
+				if (llerpTime < time * target.partyID + target.partyID * 0.5f + 2f)
 				{
 					target.AddBuff<DebuffBurn>(param.caster, 0, 3f);
 				}
@@ -1094,8 +1080,8 @@ public static class SpecaEffects
 
 		GameObject specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 			param.caster.position, Quaternion.LookRotation(param.direction));
-		BuffSpecaCounterTewi buf = BuffSpecaCounterTewi.Add(param.caster);
-		buf.Initialize(param.caster, 2500 * 5, 5);
+		if (param.caster.isUnderControl)
+			param.caster.AddBuff<BuffSpecaCounterTewi>(param.caster, 2500 * 5, 5);
 	}
 
 	// スペルカードの発動。
@@ -1167,7 +1153,7 @@ public static class SpecaEffects
 		// Ticks are sequential per actor: every actor takes 5 × 0.33 s in turn, so the total grows
 		// with actor count.
 		if (param.caster.isUnderControl)
-			foreach (BattleActor target in BattleManager.instance.GetAllBattleActors())
+			foreach (BattleActor target in BattleManager.instance.allActors)
 				for (int i = 0; i < 5; i++)
 				{
 					yield return new WaitForSeconds(0.33f);
@@ -1199,12 +1185,12 @@ public static class SpecaEffects
 
 			while (llerpTime <= 1.6f)
 			{
-				foreach (BattleActor item in BattleManager.instance.GetAllBattleActors())
+				foreach (BattleActor item in BattleManager.instance.allActors)
 				{
 					foreach (BattleActor target in item.CircleRange(param.direction, 10, 360))
-						if (item.teamID != param.caster.teamID)
+						if (target.teamID != param.caster.teamID)
 							target.Damage(param.caster, 30, false);
-						else if (item.teamID == param.caster.teamID && item is PartyBehaviour)
+						else if (target.teamID == param.caster.teamID && target is PartyBehaviour)
 							target.Heal(param.caster, 10);
 				}
 
@@ -1388,7 +1374,7 @@ public static class SpecaEffects
 		speca.SetCooldownTime(InstantCoolDown);
 
 		if (param.caster.isUnderControl)
-			param.caster.AddBuff<BuffOnbashira>(param.caster, 0, 8);
+			param.caster.AddBuff<BuffOnbasira>(param.caster, 0, 8);
 	}
 
 	// スペルカードの発動。
@@ -1523,7 +1509,7 @@ public static class SpecaEffects
 		batcam.SetDistance(CamDistWide);
 		batcam.SetPos(param.caster.position + param.direction * range / 2);
 
-		BattleActor[] debuffTargets = batman.GetAllBattleActors();
+		BattleActor[] debuffTargets = batman.allActors.ToArray();
 		BattleActor[] damageTargets = debuffTargets.Where(t => t.teamID != param.caster.teamID).ToArray();
 		BattleActor[] killTargets = debuffTargets.Where(
 			t => t.teamID == param.caster.teamID && t is PartyBehaviour).ToArray();
@@ -1698,8 +1684,8 @@ public static class SpecaEffects
 
 		speca.SetCooldownTime(time);
 
-		BuffSage buf = BuffSage.Add(target);
-		buf.Initialize(param.caster, range, time);
+		if (param.caster.isUnderControl)
+			target.AddBuff<DebuffOsekkyou>(param.caster, range, time);
 
 		GameObject speFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 			target.position, Quaternion.identity);
@@ -1871,7 +1857,7 @@ public static class SpecaEffects
 		if (!NetworkManager.isOnline)
 			specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 				param.caster.position, Quaternion.identity);
-		else if (param.caster.index == 0)
+		else if (param.caster.partyID == 0)
 			specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 				param.caster.position, Quaternion.identity);
 
@@ -1888,7 +1874,7 @@ public static class SpecaEffects
 
 		speca.SetCooldownTime(InstantCoolDown);
 
-		BattleActor[] others = BattleManager.instance.GetAllParty().OfType<BattleActor>()
+		BattleActor[] others = BattleManager.instance.allParties.OfType<BattleActor>()
 			.Concat(BattleManager.instance.GetAllCreatures().OfType<BattleActor>())
 			.Where(b => b != param.caster).ToArray();
 
@@ -1911,7 +1897,7 @@ public static class SpecaEffects
 		if (specaFx != null)
 		{
 			specaFx.transform.parent = null;
-			specaFx.SetLayerRecursive(300);
+			specaFx.SetLayerRecursive(24);
 		}
 	}
 
@@ -1930,7 +1916,7 @@ public static class SpecaEffects
 		speca.SetCooldownTime(InstantCoolDown);
 
 		if (param.caster.isUnderControl)
-			specaFx.AddActorBuff<BuffTenkaMusou>(param.caster, 0, 1.85f);
+			param.caster.AddBuff<BuffTenkaMusou>(param.caster, 0, 1.85f);
 	}
 
 	// スペルカードの発動。
@@ -1997,12 +1983,12 @@ public static class SpecaEffects
 		// gated.
 		foreach (BattleActor target in param.targets.Where(t => EnumerableExtension.Contains(t.gameObject
 			.GetComponentsInChildren<BuffDarksideEmbodiment>().Select(n => n.summoner), param.caster)))
-			target.Death(param.caster);
+			target.Die(param.caster);
 
 		if (param.caster.isUnderControl)
 			foreach (BattleActor target in param.targets.Where(t => EnumerableExtension.Contains(t
 				.gameObject.GetComponentsInChildren<BuffSanaKon>().Select(n => n.summoner), param.caster)))
-				target.Death(param.caster);
+				target.Die(param.caster);
 
 		// Buffs are destroyed only after both kill passes, so the lookups above still find them.
 		if (param.caster.isUnderControl)
@@ -2195,8 +2181,7 @@ public static class SpecaEffects
 		{
 			int sqrRange = Mathf.FloorToInt(
 				speca.area.width_radius * speca.area.width_radius);
-			BuffMasterSpark bounday = BuffMasterSpark.Add(param.caster);
-			bounday.Initialize(param.caster, sqrRange, 50);
+			param.caster.AddBuff<BuffKaritekuZe>(param.caster, sqrRange, 50);
 		}
 	}
 
@@ -2216,7 +2201,7 @@ public static class SpecaEffects
 		if (!NetworkManager.isOnline)
 			specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 				param.caster.position, Quaternion.identity);
-		else if (param.caster.index == 0)
+		else if (param.caster.partyID == 0)
 			specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 				param.caster.position, Quaternion.identity);
 
@@ -2250,7 +2235,7 @@ public static class SpecaEffects
 		if (specaFx != null)
 		{
 			specaFx.transform.parent = null;
-			specaFx.SetLayerRecursive(300);
+			specaFx.SetLayerRecursive(24);
 		}
 	}
 
@@ -2345,8 +2330,7 @@ public static class SpecaEffects
 		{
 			int sqrRange = Mathf.FloorToInt(
 				speca.area.width_radius * speca.area.width_radius);
-			BuffPride pride = BuffPride.Add(param.caster);
-			pride.Initialize(param.caster, sqrRange, 20);
+			param.caster.AddBuff<BuffSaikyou>(param.caster, sqrRange, 20);
 		}
 	}
 
@@ -2515,10 +2499,13 @@ public static class SpecaEffects
 	// スペルカードの発動。
 	public static IEnumerator ザワールド(SpecaBehaviour speca, Params param)
 	{
+		// Time is stopped while the clock effect stands: SpecaFxTheWorld keeps it 6.6 s and takes
+		// 0.4 s to shrink away, both in battle time.
+		const float TheWorldTime = 7;
 		BattleManager batman = BattleManager.instance;
 		BattleCamera batcam = batman.battleCamera;
 		BattleActor[] enemyActors = batman.GetAllCreatures(param.caster.teamID ^ 1).OfType<BattleActor>()
-			.Concat(batman.GetAllParty(param.caster.teamID ^ 1).OfType<BattleActor>()).ToArray();
+			.Concat(batman.AllParties(param.caster.teamID ^ 1).OfType<BattleActor>()).ToArray();
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistSelf);
@@ -2528,14 +2515,15 @@ public static class SpecaEffects
 
 		speca.SetCooldownTime(24);
 
-		SpecaFxZaWarudo specaFx = (SpecaFxZaWarudo)Object.Instantiate(param.casterChar.specaFx[0],
-			param.caster.position + param.direction * param.distance, Quaternion.LookRotation(param.direction));
+		SpecaFxTheWorld specaFx = ((GameObject)Object.Instantiate(param.casterChar.specaFx[0],
+			param.caster.position + param.direction * param.distance, Quaternion.LookRotation(param.direction)))
+			.GetComponentInChildren<SpecaFxTheWorld>();
 
 		if (!param.caster.isUnderControl)
 			yield break;
 
 		foreach (BattleActor o in enemyActors)
-			o.AddBuff<DebuffYogenJikanteishi>(param.caster);
+			o.AddBuff<DebuffLunaClock>(param.caster, 0, TheWorldTime);
 	}
 
 	// スペルカードの発動。
@@ -2584,7 +2572,7 @@ public static class SpecaEffects
 
 		if (!param.caster.isUnderControl)
 			yield break;
-		param.caster.AddBuff<BuffCompleteAndPerfectMaid>(param.caster, 0, time);
+		param.caster.AddBuff<BuffMaidsModesty>(param.caster, 0, time);
 	}
 
 	// スペルカードの発動。
@@ -2700,7 +2688,16 @@ public static class SpecaEffects
 
 		yield return new WaitForSeconds(DefaultEffectTime);
 
-		BuffSanaMeteor buf = BuffSanaMeteor.Add(param.caster);
+		// A cast by hand puts the charging buff on the caster. The cast the buff fires once charged
+		// finds it there, and ends it after the star has fallen.
+		BuffSanaMeteor buf = param.caster.FindBuff<BuffSanaMeteor>();
+		bool isCharged = buf;
+
+		if (!buf && param.caster.isUnderControl)
+		{
+			param.caster.AddBuff<BuffSanaMeteor>(param.caster, 0);
+			buf = param.caster.FindBuff<BuffSanaMeteor>();
+		}
 
 		speca.SetCooldownTime(30);
 
@@ -2729,17 +2726,18 @@ public static class SpecaEffects
 			System.Func<BattleActor, bool> criteria = a => (a.position - pos1).magnitude < 7.5f && a.isAlive;
 
 			foreach (BattleActor target in batman.GetAllActiveParty().Where(
-				a => a is PartyBehaviour && a.teamID == param.caster.teamID && a.index != param.caster.index))
+				a => a is PartyBehaviour && a.teamID == param.caster.teamID && a.partyID != param.caster.partyID))
 				if (criteria(target) && !ecneived)
 				{
 					target.Damage(param.caster, 175, false);
-					target.Death(param.caster);
+					target.Die(param.caster);
 				}
 
-			// Observers only run the friendly pass, then wait a frame without advancing llerpTime.
+			// Observers only run the friendly pass, then wait a frame.
 			if (!param.caster.isUnderControl)
 			{
 				yield return null;
+				llerpTime += Time.deltaTime;
 				continue;
 			}
 
@@ -2752,7 +2750,7 @@ public static class SpecaEffects
 						target.AddBuff<DebuffStatusEcneica>(param.caster, 175, 5);
 
 					if (target is PartyBehaviour)
-						target.Death(param.caster);
+						target.Die(param.caster);
 					else
 						target.Damage(param.caster, 175, false);
 				}
@@ -2765,6 +2763,9 @@ public static class SpecaEffects
 			yield return null;
 			llerpTime += Time.deltaTime;
 		}
+
+		if (isCharged && param.caster.isUnderControl)
+			param.caster.DismissBuff(buf);
 	}
 
 	// スペルカードの発動。
@@ -2781,11 +2782,11 @@ public static class SpecaEffects
 		GameObject specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject,
 			param.caster.position + param.direction * param.distance, Quaternion.LookRotation(param.direction));
 		speca.SetCooldownTime(llerpTime);
-		int lastHP = param.caster.status.HP;
+		int lastHP = param.caster.currentHP;
 
 		while (llerpTime >= 0)
 		{
-			int nowHP = param.caster.status.HP;
+			int nowHP = param.caster.currentHP;
 			specaFx.transform.position = param.caster.position + param.direction * param.distance;
 			llerpTime -= Time.deltaTime;
 			yield return null;
@@ -2977,7 +2978,7 @@ public static class SpecaEffects
 				target is PartyBehaviour &&
 				target.teamID == param.caster.teamID;
 			System.Collections.Generic.IEnumerable<BattleActor> partyMembers =
-				BattleManager.instance.GetAllParty()
+				BattleManager.instance.allParties
 					.OfType<BattleActor>()
 					.Where(criteria)
 				.Concat(
@@ -2997,7 +2998,7 @@ public static class SpecaEffects
 					Vector3 loc = target.position;
 					if (target is MatryoshkaBehaviour)
 						loc.y += 3.0f;
-					(SpecaFxChord.Fire(caster.GetCharIndex(param.casterChar), loc)).transform.parent = target.transform;
+					(SpecaFxChord.Fire(param.caster.GetCharIndex(param.casterChar), loc)).transform.parent = target.transform;
 				}
 
 				// バフをかける。
@@ -3194,7 +3195,7 @@ public static class SpecaEffects
 			while (true)
 			{
 				foreach (BattleActor target in BattleManager.instance
-					.GetAllParty(param.caster.teamID ^ 1))
+					.AllParties(param.caster.teamID ^ 1))
 					if ((param.caster.position - target.position).magnitude <= 20f)
 					{
 						target.Damage(param.caster, 30, false);
@@ -3317,8 +3318,8 @@ public static class SpecaEffects
 
 		int sqrRange = Mathf.FloorToInt(
 			speca.area.width_radius * speca.area.width_radius);
-		BuffDanmakKekkai bounday = (BuffDanmakKekkai)specaFx.AddActorBuff<BuffDanmakKekkai>(
-			param.caster, sqrRange, 18);
+		if (param.caster.isUnderControl)
+			param.caster.AddBuff<BuffDanmakuKekkai>(param.caster, sqrRange, 18);
 
 		foreach (BattleActor target in param.caster.BattleRange(
 			param.caster.direction, speca.area.forward_distance,
@@ -3366,8 +3367,7 @@ public static class SpecaEffects
 
 		int sqrRange = Mathf.FloorToInt(
 			speca.area.width_radius * speca.area.width_radius);
-		BuffMissingPower bounday = (BuffMissingPower)specaFx.AddActorBuff<BuffMissingPower>(
-			param.caster, sqrRange, 16);
+		param.caster.AddBuff<BuffMissingPower>(param.caster, sqrRange, 16);
 
 		foreach (BattleActor target in param.caster.BattleRange(
 			param.caster.direction, speca.area.forward_distance,

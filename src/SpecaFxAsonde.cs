@@ -13,6 +13,13 @@ public class SpecaFxAsonde : MonoBehaviour
     public Transform[] anchors = new Transform[3];
     public Rigidbody[] nodes = new Rigidbody[3];
 
+    /// <summary>
+    /// Set by the card that throws the effect: it flies at speed (units per second) and is gone
+    /// after time seconds; zero time keeps it until the tether ends.
+    /// </summary>
+    public Vector3 speed;
+    public float time;
+
     private PartyBehaviour caster, victim;
     private BuffEffect casterBuff, victimBuff;
 
@@ -63,6 +70,8 @@ public class SpecaFxAsonde : MonoBehaviour
     /// </summary>
     private IEnumerator Start()
     {
+        // The tether waits for Initialize; a thrown effect may never get one.
+        while (!caster) yield return null;
         while (!casterBuff)
         {
             casterBuff = caster.GetComponent<BuffAsondeUp>();
@@ -92,6 +101,19 @@ public class SpecaFxAsonde : MonoBehaviour
             // nodes.Length plus 2.
             for (int i = 0; i < nodes.Length; ++i) line.SetPosition(1 + i, nodes[i].position );
             line.SetPosition(4, end.position + yOffset);
+        }
+    }
+
+    /// <summary>
+    /// Moves in frame time, since cards throw it while battle time stands still.
+    /// </summary>
+    private void Update()
+    {
+        transform.position += speed * Time.deltaTime;
+        if (time > 0.0f)
+        {
+            time -= Time.deltaTime;
+            if (time <= 0.0f) Destroy(gameObject);
         }
     }
 }

@@ -216,7 +216,7 @@ public class SystemMenu : MonoBehaviour
 
     // 選択ダイアログを表示
     public static void ShowYesNoDialog(string title, string content, string yesButton, EventDelegate.Callback yesCallback,
-                                       string noButton, EventDelegate.Callback noCallback)
+                                       string noButton, EventDelegate.Callback noCallback = null)
     {
         if (instance == null) { Debug.LogError("SystemMenu.ShowDialog was called but instance == null."); return; }
         instance.mask.SetActive(true);

@@ -1,0 +1,6 @@
+/// <summary>
+/// The fire-setter: its holder is spared by 式走る.
+/// </summary>
+public sealed class BuffArsonist : Buff
+{
+}

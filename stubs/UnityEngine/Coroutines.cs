@@ -1,0 +1,73 @@
+// Stand-in for Unity's coroutine and yield types, AsyncOperation and Time.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class YieldInstruction { }
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current { get { return null; } }
+		public bool MoveNext() { return keepWaiting; }
+		public void Reset() { }
+	}
+
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; internal set; }
+		public float progress { get { return isDone ? 1f : 0f; } }
+		public bool allowSceneActivation { get; set; } = true;
+	}
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal readonly MonoBehaviour owner;
+		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		internal readonly string methodName;
+		internal object waitingFor;
+		internal float resumeTime;
+		internal int lastFrame = -1;
+		internal bool done;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		{
+			this.owner = owner;
+			this.methodName = methodName;
+			stack.Push(routine);
+		}
+
+		internal bool Runs(IEnumerator routine) { return stack.Contains(routine); }
+	}
+
+	public static class Time
+	{
+		public const float step = 1f / 60f;
+		static float scale = 1f;
+
+		public static float time { get; internal set; }
+		public static float deltaTime { get; internal set; }
+		public static float unscaledTime { get; internal set; }
+		public static float unscaledDeltaTime { get { return step; } }
+		public static float realtimeSinceStartup { get; internal set; }
+		public static float timeSinceLevelLoad { get { return time - Engine.levelLoadTime; } }
+		public static int frameCount { get; internal set; }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float smoothDeltaTime { get { return deltaTime; } }
+
+		public static float timeScale {
+			get { return scale; }
+			set { scale = Mathf.Max(0f, value); }
+		}
+	}
+}

@@ -1,0 +1,60 @@
+// Stand-in for Unity's Input: buttons, keys, axes and the mouse as the host sets them for the next frame.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttons = new HashSet<string>();
+		static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>();
+		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
+
+		public static Vector3 mousePosition { get; set; }
+
+		/// <summary>The host presses a button (by its input name) for the next frame.</summary>
+		public static void PressButton(string name) { buttonsNext.Add(name); }
+
+		/// <summary>The host presses a key for the next frame.</summary>
+		public static void PressKey(KeyCode key) { keysNext.Add(key); }
+
+		/// <summary>The host sets an axis; it stays until set again.</summary>
+		public static void SetAxis(string name, float value) { axes[name] = value; }
+
+		internal static void BeginFrame()
+		{
+			buttons.Clear();
+			buttons.UnionWith(buttonsNext);
+			buttonsNext.Clear();
+			keys.Clear();
+			keys.UnionWith(keysNext);
+			keysNext.Clear();
+		}
+
+		internal static void EndFrame() { }
+
+		internal static void Clear()
+		{
+			buttons.Clear();
+			buttonsNext.Clear();
+			keys.Clear();
+			keysNext.Clear();
+			axes.Clear();
+		}
+
+		public static bool GetButtonDown(string name) { return buttons.Contains(name); }
+		public static bool GetButton(string name) { return buttons.Contains(name); }
+		public static bool GetButtonUp(string name) { return false; }
+		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
+		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
+		public static bool GetMouseButtonDown(int button) { return buttons.Contains("Mouse" + button); }
+		public static bool GetMouseButton(int button) { return buttons.Contains("Mouse" + button); }
+
+		public static float GetAxis(string name)
+		{
+			float value;
+			return axes.TryGetValue(name, out value) ? value : 0f;
+		}
+
+		public static float GetAxisRaw(string name) { return GetAxis(name); }
+	}
+}
