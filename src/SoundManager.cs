@@ -106,6 +106,11 @@ public sealed class SoundManager : MonoBehaviour
 			seSource = instance.AddComponent<AudioSource>();
 			seSource.volume = DEFAULT_VOLUME_SE;
 			seSource.playOnAwake = false;
+			
+			// 保存された音量を適用
+			masterVolume = SaveData.masterVolume;
+			volumeBGM = SaveData.volumeBGM;
+			volumeSE = SaveData.volumeSE;
 		}
 	}
 	
