@@ -83,6 +83,8 @@ public static class Program
 			foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>())
 				if (label.enabled && !string.IsNullOrEmpty(label.text))
 					Console.WriteLine("[" + label.name + "] " + label.text.Replace("\n", " "));
+			foreach (var text in GUI.shownLabels.Concat(GUI.shownButtons))
+				Console.WriteLine("[GUI] " + text);
 			break;
 		default:
 			Console.WriteLine("unknown command: " + words[0]);

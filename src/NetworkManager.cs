@@ -55,7 +55,7 @@ public class NetworkManager : MonoBehaviour
         get
         {
             if (!current) return SaveData.teamName;
-            return current.GetTeamName(Network.isServer ? Network.player : Network.connections[0]);
+            return current.GetTeamName(Network.isClient ? Network.connections[0] : Network.player);
         }
     }
 
@@ -348,6 +348,17 @@ public class NetworkManager : MonoBehaviour
             message = null;
         if (notice != null && noticeFrame < Time.frameCount - 1)
             ClearNotice();
+
+        var color = GUI.color;
+        if (message != null)
+        {
+            GUI.color = messageIsError ? Color.red : Color.white;
+            GUILayout.Label(message);
+        }
+        GUI.color = Color.white;
+        if (notice != null)
+            GUILayout.Label(notice);
+        GUI.color = color;
 
         if (notice != null && noticeCancel != null && GUILayout.Button("キャンセル"))
         {

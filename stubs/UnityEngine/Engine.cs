@@ -476,6 +476,8 @@ namespace UnityEngine
 				return value;
 			if (depth > 8)
 				return Keep;
+			if (type.IsArray && type.GetArrayRank() > 1)
+				return Keep;
 			if (type.IsArray) {
 				var array = (Array)value;
 				var copy = Array.CreateInstance(type.GetElementType(), array.Length);

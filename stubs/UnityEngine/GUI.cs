@@ -26,7 +26,14 @@ namespace UnityEngine
 		/// <summary>The host clicks the OnGUI button of that label in the next pass.</summary>
 		public static void Click(string label) { click = label; }
 
-		internal static void BeginFrame() { shownButtons.Clear(); }
+		/// <summary>The texts of the labels shown in the last OnGUI pass.</summary>
+		public static readonly List<string> shownLabels = new List<string>();
+
+		internal static void BeginFrame()
+		{
+			shownButtons.Clear();
+			shownLabels.Clear();
+		}
 
 		internal static bool Button(string text)
 		{
@@ -41,6 +48,7 @@ namespace UnityEngine
 	public static class GUILayout
 	{
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(text); }
+		public static void Label(string text, params GUILayoutOption[] options) { GUI.shownLabels.Add(text); }
 		public static void BeginArea(Rect screenRect) { }
 		public static void BeginArea(Rect screenRect, GUIStyle style) { }
 		public static void EndArea() { }

@@ -26,12 +26,16 @@ namespace UnityEngine
 		// Message kinds on the wire.
 		const byte Hello = 1, Welcome = 2, Refuse = 3, Rpc = 4, State = 5, Bye = 6, Players = 7, PingMsg = 8, PongMsg = 9, Spawn = 10;
 
-		/// <summary>A TCP connection to another peer; written under a lock, read by its own thread.</summary>
+		/// <summary>
+		/// A TCP connection to another peer, with a thread that reads it and one that writes what is queued.
+		/// Closing sends what is queued, then the end of the stream; the socket goes when both threads are done.
+		/// </summary>
 		sealed class Link
 		{
 			public TcpClient tcp;
 			public NetworkStream stream;
-			public readonly object writeLock = new object();
+			readonly BlockingCollection<byte[]> outbox = new BlockingCollection<byte[]>();
+			int threads = 2;
 			public int index = -1;
 			public string guid = string.Empty;
 			public int port;
@@ -40,22 +44,50 @@ namespace UnityEngine
 			public volatile int lastPing = -1;
 			public long pingSent;
 
+			/// <summary>Starts the threads once the socket is connected.</summary>
+			public void Start()
+			{
+				stream = tcp.GetStream();
+				new Thread(WriteLoop) { IsBackground = true, Name = "Network write" }.Start();
+				new Thread(() => ReadLoop(this)) { IsBackground = true, Name = "Network read" }.Start();
+			}
+
 			public void Send(byte[] frame)
 			{
 				if (closed)
 					return;
 				try {
-					lock (writeLock)
-						stream.Write(frame, 0, frame.Length);
-				} catch (Exception) {
-					// A failed write is seen by the reader as a lost connection.
+					outbox.Add(frame);
+				} catch (InvalidOperationException) {
 				}
 			}
 
 			public void Close()
 			{
+				if (closed)
+					return;
 				closed = true;
-				try { tcp.Close(); } catch (Exception) { }
+				outbox.CompleteAdding();
+				if (stream == null)
+					try { tcp.Close(); } catch (Exception) { }
+			}
+
+			void WriteLoop()
+			{
+				try {
+					foreach (var frame in outbox.GetConsumingEnumerable())
+						stream.Write(frame, 0, frame.Length);
+					tcp.Client.Shutdown(SocketShutdown.Send);
+				} catch (Exception) {
+					// A failed write is seen by the reader as a lost connection.
+				}
+				Done();
+			}
+
+			public void Done()
+			{
+				if (Interlocked.Decrement(ref threads) == 0)
+					try { tcp.Close(); } catch (Exception) { }
 			}
 		}
 
@@ -140,7 +172,7 @@ namespace UnityEngine
 		internal static string GuidOf(int index)
 		{
 			string guid;
-			if (index == myIndex && myGuid != null)
+			if (index == myIndex && index >= 0)
 				return myGuid;
 			return guids.TryGetValue(index, out guid) ? guid : string.Empty;
 		}
@@ -210,23 +242,20 @@ namespace UnityEngine
 			state = NetworkPeerType.Connecting;
 			var link = new Link { tcp = new TcpClient(), port = remotePort };
 			server = link;
-			var hello = Frame(Hello, w => {
+			link.Send(Frame(Hello, w => {
 				w.Write(myGuid);
 				w.Write(password ?? string.Empty);
-			});
+			}));
 			var thread = new Thread(() => {
 				try {
 					if (!IsLoopback(IP))
 						throw new SocketException((int)SocketError.HostUnreachable);
 					link.tcp.NoDelay = true;
 					link.tcp.Connect(IP == "localhost" ? IPAddress.Loopback : IPAddress.Parse(IP), remotePort);
-					link.stream = link.tcp.GetStream();
-					link.Send(hello);
+					link.Start();
 				} catch (Exception) {
 					incoming.Enqueue(new Item { link = link, ended = true });
-					return;
 				}
-				ReadLoop(link);
 			}) { IsBackground = true, Name = "Network connect" };
 			thread.Start();
 			return NetworkConnectionError.NoError;
@@ -849,15 +878,14 @@ namespace UnityEngine
 					return;
 				}
 				tcp.NoDelay = true;
-				var link = new Link { tcp = tcp, stream = tcp.GetStream(), port = ((IPEndPoint)tcp.Client.RemoteEndPoint).Port };
+				var link = new Link { tcp = tcp, port = ((IPEndPoint)tcp.Client.RemoteEndPoint).Port };
 				incoming.Enqueue(new Item { local = () => {
 					if (listener == l)
 						links.Add(link);
 					else
 						link.Close();
 				} });
-				var thread = new Thread(() => ReadLoop(link)) { IsBackground = true, Name = "Network read" };
-				thread.Start();
+				link.Start();
 			}
 		}
 
@@ -883,6 +911,7 @@ namespace UnityEngine
 			} catch (Exception) {
 			}
 			incoming.Enqueue(new Item { link = link, ended = true });
+			link.Done();
 		}
 
 		static byte[] Frame(byte kind, Action<BinaryWriter> write)
