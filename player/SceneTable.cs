@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
-public static class SceneTable
+public static partial class SceneTable
 {
 	/// <summary>Where the Logo screen reads the newest version's text; a command-line option points it elsewhere.</summary>
 	public static string versionTextURL;
@@ -25,7 +25,16 @@ public static class SceneTable
 		Scene("Config", () => Add<ConfigMenu>());
 		foreach (var name in new[] { "Scenario", "Party", "Lobby", "Challenge", "Onmyo" })
 			Scene(name, () => { });
+		RegisterBattle();
+		RegisterMenus();
+		RegisterScenario();
+		RegisterNetwork();
 	}
+
+	static partial void RegisterBattle();
+	static partial void RegisterMenus();
+	static partial void RegisterScenario();
+	static partial void RegisterNetwork();
 
 	/// <summary>A scene: its own roots, then the objects every scene holds; all wake together, as a loaded scene does.</summary>
 	static void Scene(string name, Action build)

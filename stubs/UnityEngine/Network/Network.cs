@@ -314,6 +314,18 @@ namespace UnityEngine
 			Drop(link);
 		}
 
+		/// <summary>A fresh start for the next run (Engine.Reset): the session ends without messages and the queues empty.</summary>
+		internal static void Reset()
+		{
+			if (state != NetworkPeerType.Disconnected)
+				EndSession();
+			Item item;
+			while (incoming.TryDequeue(out item)) { }
+			inbox.Clear();
+			incomingPassword = string.Empty;
+			MasterServer.ClearHostList();
+		}
+
 		static void BeginSession(int index)
 		{
 			myIndex = index;
@@ -460,14 +472,14 @@ namespace UnityEngine
 			return null;
 		}
 
-		/// <summary>Calls the method on every script of the GameObject that has it, with the message info when it takes one.</summary>
+		/// <summary>Calls the [RPC] method on every script of the GameObject that has it, with the message info when it takes one.</summary>
 		static void Invoke(GameObject go, string name, object[] args, NetworkMessageInfo info)
 		{
 			bool found = false;
 			foreach (var mb in go.components.OfType<MonoBehaviour>().ToArray()) {
 				if (mb.destroyed)
 					continue;
-				var method = FindRPC(mb.GetType(), name, args);
+				var method = FindRPC(mb.GetType(), name, args, true);
 				if (method == null)
 					continue;
 				found = true;
@@ -485,7 +497,7 @@ namespace UnityEngine
 
 		static readonly Dictionary<Tuple<Type, string, int>, MethodInfo> rpcMethods = new Dictionary<Tuple<Type, string, int>, MethodInfo>();
 
-		static MethodInfo FindRPC(Type type, string name, object[] args)
+		static MethodInfo FindRPC(Type type, string name, object[] args, bool marked)
 		{
 			var key = Tuple.Create(type, name, args.Length);
 			MethodInfo method;
@@ -493,7 +505,7 @@ namespace UnityEngine
 				return method;
 			for (var t = type; t != null && method == null; t = t.BaseType)
 				method = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-					.FirstOrDefault(m => m.Name == name && Fits(m.GetParameters(), args));
+					.FirstOrDefault(m => m.Name == name && (!marked || m.IsDefined(typeof(RPC), true)) && Fits(m.GetParameters(), args));
 			rpcMethods[key] = method;
 			return method;
 		}
@@ -788,7 +800,7 @@ namespace UnityEngine
 				}
 				return;
 			}
-			var method = FindRPC(view.observed.GetType(), "OnSerializeNetworkView", new object[] { stream });
+			var method = FindRPC(view.observed.GetType(), "OnSerializeNetworkView", new object[] { stream }, false);
 			if (method == null)
 				return;
 			var ps = method.GetParameters();
