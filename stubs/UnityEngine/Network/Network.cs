@@ -713,12 +713,13 @@ namespace UnityEngine
 				link.Close();
 				server = null;
 				state = NetworkPeerType.Disconnected;
-				myIndex = -1;
 				timeOffset = 0;
+				// Network.player still names this peer while the scripts hear of the end.
 				if (wasConnected)
 					Engine.SendToAll("OnDisconnectedFromServer", bye ? NetworkDisconnection.Disconnected : NetworkDisconnection.LostConnection);
 				else if (!bye)
 					Engine.SendToAll("OnFailedToConnect", NetworkConnectionError.ConnectionFailed);
+				myIndex = -1;
 				return;
 			}
 			if (state == NetworkPeerType.Server && links.Contains(link)) {
