@@ -65,6 +65,7 @@ public static partial class SceneTable
 		});
 		Add<SoundManager>();
 		Add<FadeManager>();
+		Add<NetworkManager>(m => m.battleData = Asset<BattleData>("BattleData"));
 	}
 
 	/// <summary>A root object holding T, its placeholders made, then set up; it wakes when the scene is built.</summary>

@@ -60,6 +60,7 @@ namespace UnityEngine
 		/// <summary>Clears every object and coroutine: a fresh start for the next run.</summary>
 		public static void Reset()
 		{
+			Network.Reset();
 			foreach (var go in objects.Where(g => g.transform.parent == null).ToList())
 				DestroyNow(go);
 			objects.Clear();

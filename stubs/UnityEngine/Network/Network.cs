@@ -374,12 +374,14 @@ namespace UnityEngine
 			bool known = link.welcomed;
 			link.Close();
 			links.Remove(link);
-			guids.Remove(link.index);
 			if (known) {
-				SendPlayers();
 				MasterServer.PlayersChanged();
 				var p = new NetworkPlayer(link.index);
-				Post(() => Engine.SendToAll("OnPlayerDisconnected", p));
+				Post(() => {
+					Engine.SendToAll("OnPlayerDisconnected", p);
+					guids.Remove(p.index);
+					SendPlayers();
+				});
 			}
 		}
 
@@ -726,11 +728,11 @@ namespace UnityEngine
 				links.Remove(link);
 				bool known = link.welcomed;
 				link.Close();
-				guids.Remove(link.index);
 				if (known) {
-					SendPlayers();
 					MasterServer.PlayersChanged();
 					Engine.SendToAll("OnPlayerDisconnected", new NetworkPlayer(link.index));
+					guids.Remove(link.index);
+					SendPlayers();
 				}
 			}
 		}
