@@ -9,12 +9,26 @@ public static class Program
 	public static int Main(string[] args)
 	{
 		var scene = "Logo";
+		// Online play stays on this machine: the save's master server and NAT facilitator are these, never the
+		// addresses the game names; --port sets the port a hosted room listens on.
+		string master = "127.0.0.1:25263", nat = "127.0.0.1:25264";
+		int port = -1;
 		for (int i = 0; i < args.Length; i++) {
 			if (args[i] == "--version-url")
 				SceneTable.versionTextURL = args[++i];
+			else if (args[i] == "--master")
+				master = args[++i];
+			else if (args[i] == "--nat")
+				nat = args[++i];
+			else if (args[i] == "--port")
+				port = int.Parse(args[++i]);
 			else
 				scene = args[i];
 		}
+		SaveData.masterServerIP = master;
+		SaveData.natFacilitatorIP = nat;
+		if (port >= 0)
+			SaveData.listenPort = port;
 		SceneTable.Register();
 		Engine.LoadScene(scene);
 		Console.WriteLine("scene: " + scene);
@@ -66,16 +80,49 @@ public static class Program
 		case "press":
 			Input.PressButton(rest);
 			GUI.Click(rest);
-			var button = UnityEngine.Object.FindObjectsOfType<UIButton>().FirstOrDefault(b => b.GetComponentsInChildren<UILabel>().Any(l => l.text == rest) || b.name == rest);
+			// Of the buttons showing that label (or of that name), one that takes clicks.
+			var button = UnityEngine.Object.FindObjectsOfType<UIButton>().Where(b => b.GetComponentsInChildren<UILabel>().Any(l => l.text == rest) || b.name == rest)
+				.OrderBy(b => b.isEnabled ? 0 : 1).FirstOrDefault();
 			if (button != null)
 				button.SendMessage("OnClick");
 			break;
+		case "click": {
+			// click Name [right|double]: an NGUI click, left unless said, on what shows that name
+			var right = rest.EndsWith(" right");
+			var twice = rest.EndsWith(" double");
+			var name = right || twice ? rest.Substring(0, rest.LastIndexOf(' ')) : rest;
+			UICamera.currentTouchID = right ? -2 : -1;
+			try {
+				Shown(name, twice ? "OnDoubleClick" : "OnClick").SendMessage(twice ? "OnDoubleClick" : "OnClick");
+			} finally {
+				UICamera.currentTouchID = -1;
+			}
+			break;
+		}
+		case "drag": {
+			// drag Name > Target: NGUI's drag and drop, the messages in the order it sends them on release
+			var names = rest.Split(new[] { " > " }, 2, StringSplitOptions.None);
+			var dragged = Shown(names[0].Trim(), "OnDragStart");
+			var surface = Shown(names[1].Trim(), "OnDrop");
+			dragged.SendMessage("OnDragStart");
+			UICamera.hoveredObject = surface;
+			try {
+				dragged.SendMessage("OnDragEnd");
+				surface.SendMessage("OnDrop", dragged);
+			} finally {
+				UICamera.hoveredObject = null;
+			}
+			break;
+		}
 		case "key":
 			Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), rest));
 			break;
-		case "axis":
-			Input.SetAxis(words[1], float.Parse(words[2]));
+		case "axis": {
+			// axis Name Value: the name may hold spaces ("Camera Zoom")
+			var cut = rest.LastIndexOf(' ');
+			Input.SetAxis(rest.Substring(0, cut), float.Parse(rest.Substring(cut + 1)));
 			break;
+		}
 		case "mouse":
 			Input.mousePosition = new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0f);
 			break;
@@ -90,6 +137,25 @@ public static class Program
 			Console.WriteLine("unknown command: " + words[0]);
 			break;
 		}
+	}
+
+	/// <summary>The active object of that name, or the one showing that text that takes the message.</summary>
+	static GameObject Shown(string name, string message)
+	{
+		var all = UnityEngine.Object.FindObjectsOfType<GameObject>();
+		var found = all.FirstOrDefault(g => g.name == name && Takes(g, message));
+		if (found != null)
+			return found;
+		foreach (var label in UnityEngine.Object.FindObjectsOfType<UILabel>().Where(l => l.text == name))
+			for (var t = label.transform; t != null; t = t.parent)
+				if (Takes(t.gameObject, message))
+					return t.gameObject;
+		throw new ArgumentException("Nothing shows " + name + ".");
+	}
+
+	static bool Takes(GameObject go, string message)
+	{
+		return go.GetComponents<MonoBehaviour>().Any(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Any(m => m.Name == message));
 	}
 
 	static string[] Split(string typeAndMember)

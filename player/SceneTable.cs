@@ -23,7 +23,7 @@ public static partial class SceneTable
 		}));
 		Scene("Title", () => Add<TitleMenu>(m => m.battleData = Asset<BattleData>("BattleData")));
 		Scene("Config", () => Add<ConfigMenu>());
-		foreach (var name in new[] { "Scenario", "Party", "Lobby", "Challenge", "Onmyo" })
+		foreach (var name in new[] { "Scenario", "Party", "Challenge", "Onmyo" })
 			Scene(name, () => { });
 		RegisterBattle();
 		RegisterMenus();

@@ -274,7 +274,6 @@ public abstract partial class BattleActor : MonoBehaviour
 		CallHandler("OnDead", onDead, killer);
 		if (onDead != null)
 			onDead(killer);
-		BeginDepop();
 	}
 
 	public void Revive(int hp)

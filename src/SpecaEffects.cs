@@ -1048,16 +1048,17 @@ public static class SpecaEffects
 
 		while (llerpTime <= totalTime)
 		{
-			// A target becomes eligible at 1.7 × index + 0.5 s. Index 2 starts at 3.9 s, and only
-			// if it is within 8 units of the point 3.5 past the collider's forward reach.
+			// A target becomes eligible at 1.7 × index (its place among the targets) + 0.5 s. Index
+			// 2 starts at 3.9 s, and only if it is within 8 units of the point 3.5 past the
+			// collider's forward reach.
 			foreach (BattleActor target in param.targets
-				.Where(a => Mathf.Max(0, time * a.partyID + a.partyID * 0.5f + 0.5f) <= llerpTime &&
+				.Where(a => Mathf.Max(0, time * System.Array.IndexOf(param.targets, a) + System.Array.IndexOf(param.targets, a) * 0.5f + 0.5f) <= llerpTime &&
 					(param.caster.position + param.direction * speca.colliderHack.forward_distance +
 					param.direction * 3.5f - a.position).magnitude < 8f))
 			{
 				// Burn is applied only until 1.7 × index + 2 s, which gives each target a 1.5 s
 				// window. Burn is re-added every frame inside that window.
-				if (llerpTime < time * target.partyID + target.partyID * 0.5f + 2f)
+				if (llerpTime < time * System.Array.IndexOf(param.targets, target) + System.Array.IndexOf(param.targets, target) * 0.5f + 2f)
 				{
 					target.AddBuff<DebuffBurn>(param.caster, 0, 3f);
 				}

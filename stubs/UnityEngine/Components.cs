@@ -4,15 +4,46 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	/// <summary>For the mouse, a collider is a sphere around its transform (its radius scaled by the largest scale).</summary>
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
+
+		internal virtual float pickRadius { get { return 0.5f; } }
+
+		/// <summary>Distance along the ray to where it enters the collider's sphere, if it does.</summary>
+		internal bool Hit(Ray ray, out float distance)
+		{
+			var s = transform.lossyScale;
+			var r = pickRadius * Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z)));
+			var toCenter = transform.position - ray.origin;
+			var along = Vector3.Dot(toCenter, ray.direction);
+			var off = toCenter.sqrMagnitude - along * along;
+			distance = along - Mathf.Sqrt(Mathf.Max(0f, r * r - off));
+			return off <= r * r && along + r >= 0f;
+		}
 	}
 
-	public class BoxCollider : Collider { }
-	public class SphereCollider : Collider { }
-	public class CapsuleCollider : Collider { }
+	public class BoxCollider : Collider
+	{
+		public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
+		internal override float pickRadius { get { return size.magnitude * 0.5f; } }
+	}
+
+	public class SphereCollider : Collider
+	{
+		public float radius { get; set; } = 0.5f;
+		internal override float pickRadius { get { return radius; } }
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public float radius { get; set; } = 0.5f;
+		public float height { get; set; } = 2f;
+		internal override float pickRadius { get { return Mathf.Max(radius, height * 0.5f); } }
+	}
+
 	public class MeshCollider : Collider { }
 
 	public class Collider2D : Behaviour

@@ -114,6 +114,7 @@ namespace UnityEngine
 					if (result is IEnumerator)
 						StartCoroutine(mb, (IEnumerator)result);
 				}
+			MouseOver();
 			Broadcast("Update", true);
 			ResumeCoroutines(false);
 			Broadcast("LateUpdate", true);
@@ -133,6 +134,29 @@ namespace UnityEngine
 				pendingScene = null;
 				LoadScene(name);
 			}
+		}
+
+		/// <summary>OnMouseOver to the scripts of the object whose collider is nearest under the mouse, seen from the main camera
+		/// (the Ignore Raycast layer is passed over).</summary>
+		static void MouseOver()
+		{
+			var cam = Camera.main;
+			if (cam == null)
+				return;
+			var ray = cam.ScreenPointToRay(Input.mousePosition);
+			GameObject hit = null;
+			float nearest = float.PositiveInfinity, distance;
+			foreach (var go in objects.ToArray())
+				if (go.activeInHierarchy && go.layer != 2)
+					foreach (var c in go.GetComponents<Collider>())
+						if (c.enabled && c.Hit(ray, out distance) && distance < nearest) {
+							nearest = distance;
+							hit = go;
+						}
+			if (hit != null)
+				foreach (var mb in hit.GetComponents<MonoBehaviour>())
+					if (mb.isActiveAndEnabled)
+						SendMessageTo(mb, "OnMouseOver", null);
 		}
 
 		static IEnumerable<MonoBehaviour> Live() { return scripts.ToArray().Where(mb => !mb.destroyed); }
@@ -286,7 +310,7 @@ namespace UnityEngine
 		{
 			c.destroyed = true;
 			var mb = c as MonoBehaviour;
-			if (mb != null) {
+			if (!ReferenceEquals(mb, null)) {
 				scripts.Remove(mb);
 				StopCoroutines(mb, co => true);
 			}

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
 	public static class Input
 	{
-		static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttons = new HashSet<string>();
-		static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>();
+		static readonly HashSet<string> buttonsNext = new HashSet<string>(), buttons = new HashSet<string>(), buttonsBefore = new HashSet<string>();
+		static readonly HashSet<KeyCode> keysNext = new HashSet<KeyCode>(), keys = new HashSet<KeyCode>(), keysBefore = new HashSet<KeyCode>();
 		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; set; }
@@ -20,8 +20,13 @@ namespace UnityEngine
 		/// <summary>The host sets an axis; it stays until set again.</summary>
 		public static void SetAxis(string name, float value) { axes[name] = value; }
 
+		/// <summary>A button or key pressed on frames in a row is held: down on the first of them, up on the frame after.</summary>
 		internal static void BeginFrame()
 		{
+			buttonsBefore.Clear();
+			buttonsBefore.UnionWith(buttons);
+			keysBefore.Clear();
+			keysBefore.UnionWith(keys);
 			buttons.Clear();
 			buttons.UnionWith(buttonsNext);
 			buttonsNext.Clear();
@@ -36,17 +41,19 @@ namespace UnityEngine
 		{
 			buttons.Clear();
 			buttonsNext.Clear();
+			buttonsBefore.Clear();
 			keys.Clear();
 			keysNext.Clear();
+			keysBefore.Clear();
 			axes.Clear();
 		}
 
-		public static bool GetButtonDown(string name) { return buttons.Contains(name); }
+		public static bool GetButtonDown(string name) { return buttons.Contains(name) && !buttonsBefore.Contains(name); }
 		public static bool GetButton(string name) { return buttons.Contains(name); }
-		public static bool GetButtonUp(string name) { return false; }
-		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
+		public static bool GetButtonUp(string name) { return !buttons.Contains(name) && buttonsBefore.Contains(name); }
+		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !keysBefore.Contains(key); }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-		public static bool GetMouseButtonDown(int button) { return buttons.Contains("Mouse" + button); }
+		public static bool GetMouseButtonDown(int button) { return GetButtonDown("Mouse" + button); }
 		public static bool GetMouseButton(int button) { return buttons.Contains("Mouse" + button); }
 
 		public static float GetAxis(string name)
