@@ -6,7 +6,7 @@ using UnityEngine;
 public static partial class SceneTable
 {
 	/// <summary>Match length of a stage in seconds.</summary>
-	public const int BattleTime = 300;
+	public const int MatchTime = 300;
 
 	static partial void RegisterBattle()
 	{
@@ -22,6 +22,12 @@ public static partial class SceneTable
 		foreach (var root in roots)
 			foreach (var t in root.GetComponentsInChildren<Transform>(true))
 				t.gameObject.layer = LayerMask.NameToLayer("NGUI");
+		// The stage's own music, which the opening starts after its jingle.
+		foreach (var root in roots)
+			foreach (var sound in root.GetComponents<SoundManager>()) {
+				sound.defaultIntro = (AudioClip)Resources.Placeholder(typeof(AudioClip), "bgm_" + stage + "_intro");
+				sound.defaultBGM = (AudioClip)Resources.Placeholder(typeof(AudioClip), "bgm_" + stage);
+			}
 
 		var camera = Add<BattleCamera>(c => {
 			c.zoomSpeed = 5f;
@@ -59,7 +65,7 @@ public static partial class SceneTable
 			m.battleData = Asset<BattleData>("BattleData");
 			Drop(m.battleCamera);
 			m.battleCamera = camera;
-			m.time = BattleTime;
+			m.time = MatchTime;
 			// Outposts stand by the team's edge of the field, one a lane (z > 7.5, the middle, z < -7.5).
 			m.spawnPoint = new Transform[BattleManager.TeamSize * BattleManager.PartySize];
 			for (int team = 0; team < BattleManager.TeamSize; team++)

@@ -261,8 +261,12 @@ public class BattleTests : GameTest
 		Engine.Step();
 		Assert.True(batman.hud.retreatCutin.gameObject.activeSelf);
 		Assert.True(BattleTime.isPaused);
+		// The party leaves the field once, when the cut-in's camera has reached it.
+		Assert.False(party.isInBase);
+		Assert.True(RunUntil(() => party.isInBase, 0.5f));
+		Assert.Equal(2, Object.FindObjectsOfType<GameObject>().Count(g => g.name == "DeadParticle(Clone)"));
 		Assert.True(RunUntil(() => !batman.hud.retreatCutin.gameObject.activeSelf, 5f));
-		Assert.True(party.isInBase);
+		Assert.Equal(1, Object.FindObjectsOfType<AudioSource>().SelectMany(a => a.oneShots).Count(c => c == party.seDepop));
 		Assert.True(RunUntil(() => !BattleTime.isPaused, 0.1f));
 		var died = BattleTime.time;
 		Assert.True(RunUntil(() => party.partyHP.repopCount.gameObject.activeSelf, 1.5f));
