@@ -114,11 +114,12 @@ public class AIManager : MonoBehaviour {
 
 		allies = batman.AllParties(teamID).ToArray();
 		enemies = batman.AllParties(1 - teamID).ToArray();
-		powerSpot = FindObjectOfType<PowerSpotBehaviour>();
 		transform.SetParent(batman.transform, false);
 	}
 
 	IEnumerator Start() {
+		// The power spot is made after the managers are initialized, so it is looked up here.
+		powerSpot = FindObjectOfType<PowerSpotBehaviour>();
 		while (BattleTime.isPaused)
 			yield return null;
 

@@ -3,6 +3,7 @@ using System.Collections;
 
 public class AIStateHealInBase : AIState {
 	public int goal;
+	OutpostBehaviour ordered;
 
 	/// <summary>
 	/// Runs while alive: stops once regeneration is non-negative and HP has reached goal. If the
@@ -19,9 +20,11 @@ public class AIStateHealInBase : AIState {
 			if(party.isControllable){
 				var id = party.FindNearestOutpostID(party.position, party.teamID);
 				var outpost = batman.outposts[party.teamID, id];
-				// BeginEnterBase is called only when not already following this outpost.
-				if(!party.followState || party.followState.target != outpost){
+				// BeginEnterBase is called once for this outpost, and again only when the party stops
+				// following it (a follow left by an earlier state does not enter the base).
+				if(!party.followState || party.followState.target != outpost || ordered != outpost){
 					party.BeginEnterBase(outpost);
+					ordered = outpost;
 				}
 			}
 			yield return null;
