@@ -1898,7 +1898,7 @@ public static class SpecaEffects
 		if (specaFx != null)
 		{
 			specaFx.transform.parent = null;
-			specaFx.SetLayerRecursive(24);
+			specaFx.SetLayerRecursive(300);
 		}
 	}
 
@@ -2236,7 +2236,7 @@ public static class SpecaEffects
 		if (specaFx != null)
 		{
 			specaFx.transform.parent = null;
-			specaFx.SetLayerRecursive(24);
+			specaFx.SetLayerRecursive(300);
 		}
 	}
 
@@ -3211,16 +3211,15 @@ public static class SpecaEffects
 							time++;
 						}
 
-						Object.Destroy(param.caster.transform.GetChild(0).gameObject);
 						specaFx.transform.parent = null;
 						specaFx.SetLayerRecursive(24);
 					}
 
 				yield return null;
 
-				// The loop ends only once the caster has no child transforms left, so anything
-				// else parented to the caster keeps it running.
-				if (param.caster.transform.childCount == 0)
+				// The loop ends once the effect no longer rides on the caster (the party's own
+				// children stay).
+				if (specaFx.transform.parent != param.caster.transform)
 					break;
 			}
 		else
@@ -3232,8 +3231,8 @@ public static class SpecaEffects
 				yield return null;
 
 				// Non-controlling clients just make the second effect follow the caster, until the
-				// same no-children condition is met.
-				if (param.caster.transform.childCount == 0)
+				// effect leaves the caster in the same way.
+				if (specaFx.transform.parent != param.caster.transform)
 				{
 					Object.Destroy(spe2);
 					break;
