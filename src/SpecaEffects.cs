@@ -670,7 +670,7 @@ public static class SpecaEffects
 		foreach (PartyBehaviour pb in BattleManager.instance.GetAllActiveParty())
 		{
 			if (pb.teamID != param.caster.teamID)
-				pb.AddBuff<DebuffCrackDiagnosis>(param.caster, 50, time);
+				pb.AddBuff<DebuffAbsorb>(param.caster, 50, time);
 			else
 			{
 				if (pb.teamID == param.caster.teamID)
@@ -851,7 +851,7 @@ public static class SpecaEffects
 				};
 			BattleCallBack callBack = sponInf.AddComponent<BattleCallBack>();
 
-			target.AddBuff<DebuffDrown>(param.caster, 2.5f, 2.5f);
+			target.AddBuff<DebuffSPD>(param.caster, 2.5f, 2.5f);
 			callBack.onTriggerEnter += trigger;
 			rots[i] = (TimedRotation)target.AddActorBuff<TimedRotation>(param.caster, 36, 2.5f);
 		}
@@ -1518,7 +1518,7 @@ public static class SpecaEffects
 		foreach (BattleActor target in debuffTargets)
 		{
 			target.AddBuff<DebuffPalsyModoki>(param.caster, 0, 5);
-			target.AddBuff<DebuffDrown>(param.caster, 2.5f, 5);
+			target.AddBuff<DebuffSPD>(param.caster, 2.5f, 5);
 		}
 
 		yield return new WaitForSeconds(DefaultEffectTime);
@@ -1546,7 +1546,7 @@ public static class SpecaEffects
 					System.Math.Abs(s - (target.position - param.caster.position)
 					.magnitude) < 3.5f)
 				{
-					target.AddBuff<DebuffPhysicalPunishment>(param.caster, 5f, 2f);
+					target.AddBuff<DebuffATK>(param.caster, 5f, 2f);
 				}
 
 			foreach (BattleActor target in damageTargets)
@@ -1560,7 +1560,7 @@ public static class SpecaEffects
 
 			foreach (BattleActor target in killTargets)
 				if (param.caster.isUnderControl && (param.caster.position + param.direction * s - target.position).magnitude < 3.7f)
-					target.AddBuff<DebuffPhysicalPunishment>(param.caster, 2 * kp * s + 1, 2f);
+					target.AddBuff<DebuffATK>(param.caster, 2 * kp * s + 1, 2f);
 
 			yield return null;
 			llerpTime += Time.deltaTime;
@@ -1601,7 +1601,7 @@ public static class SpecaEffects
 				if (target != null)
 				{
 					if (s != 0)
-						target.AddBuff<DebuffDrown>(param.caster, 2.5f, 5f);
+						target.AddBuff<DebuffSPD>(param.caster, 2.5f, 5f);
 
 					if (5f - (llerpTime - startTime) < 0.15f)
 						target.Damage(param.caster, 33, false);
@@ -1637,7 +1637,7 @@ public static class SpecaEffects
 				if (specaFx.GetComponent<BattleCallBack>().IsRunningEvent(target.gameObject))
 					continue;
 
-				target.AddBuff<DebuffDrown>(param.caster, 2.5f, 20);
+				target.AddBuff<DebuffSPD>(param.caster, 2.5f, 20);
 				target.AddDebuffMove(param.caster, 0, 2.5f);
 			}
 	}
@@ -1661,7 +1661,7 @@ public static class SpecaEffects
 			foreach (BattleActor target in param.targets)
 				for (int i = 0; i < 3; i++)
 				{
-					target.AddBuff<DebuffDrown>(param.caster, 2.5f, 2.5f);
+					target.AddBuff<DebuffSPD>(param.caster, 2.5f, 2.5f);
 					target.Damage(param.caster, 47, false);
 					yield return new WaitForSeconds(0.35f);
 				}
@@ -1713,7 +1713,7 @@ public static class SpecaEffects
 			param.caster.teamID ^ 1, param.caster.position, speca.area.forward_distance,
 			param.caster.absoluteForward, speca.area.width_radius))
 		{
-			target.AddBuff<DebuffDrown>(param.caster, 0, 3);
+			target.AddBuff<DebuffSPD>(param.caster, 0, 3);
 			target.Damage(param.caster, 48, AttackType.Blow, false);
 			target.Reborn(param.direction * UnityEngine.Random.Range(30f, 40f));
 		}
@@ -2595,7 +2595,7 @@ public static class SpecaEffects
 			yield break;
 
 		foreach (BattleActor target in param.targets)
-			target.AddBuff<DebuffCharisma>(param.caster, 15.0f, 2.0f);
+			target.AddBuff<DebuffATK>(param.caster, 15.0f, 2.0f);
 	}
 
 	// スペルカードの発動。
@@ -3259,7 +3259,7 @@ public static class SpecaEffects
 			foreach (BattleActor target in BattleManager.instance.GetAllActiveParty(
 				param.caster.teamID ^ 1))
 			{
-				target.AddBuff<DebuffDrown>(param.caster, 2.5f, 2.5f);
+				target.AddBuff<DebuffSPD>(param.caster, 2.5f, 2.5f);
 
 				// A 0.2 s tick with float accumulation, about 12 hits of 17 per target, one target
 				// after another. It stops early if the target is destroyed.
