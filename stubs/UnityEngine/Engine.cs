@@ -75,6 +75,10 @@ namespace UnityEngine
 			Input.Clear();
 			Time.timeScale = 1f;
 			Application.isQuitting = false;
+			Random.Reset();
+			Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.deltaTime = 0f;
+			Time.frameCount = 0;
+			levelLoadTime = 0f;
 			Application.lastOpenedURL = null;
 		}
 

@@ -3,7 +3,9 @@ namespace UnityEngine
 {
 	public static class Random
 	{
-		static readonly System.Random rng = new System.Random(0);
+		static System.Random rng = new System.Random(0);
+
+		internal static void Reset() { rng = new System.Random(0); }
 
 		// max is exclusive; if max < min the result lies in (max, min].
 		public static int Range(int min, int max)
