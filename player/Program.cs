@@ -29,6 +29,10 @@ public static class Program
 		SaveData.natFacilitatorIP = nat;
 		if (port >= 0)
 			SaveData.listenPort = port;
+		if (IsLocked(scene)) {
+			Console.WriteLine("locked: " + scene + " is not open on this save");
+			return 1;
+		}
 		SceneTable.Register();
 		Engine.LoadScene(scene);
 		Console.WriteLine("scene: " + scene);
@@ -46,6 +50,16 @@ public static class Program
 				break;
 		}
 		return 0;
+	}
+
+	/// <summary>Whether the game's own checks keep this save out of the scene: a stage, challenge mode, the onmyo editor.</summary>
+	static bool IsLocked(string scene)
+	{
+		if (scene == "Challenge")
+			return !SaveData.IsChallengeModeUnlocked();
+		if (scene == "Onmyo")
+			return !SaveData.IsOnmyoBuildUnlocked();
+		return Array.IndexOf(SaveData.BattleSceneNameList, scene) >= 0 && !SaveData.IsStageSelectable(scene);
 	}
 
 	/// <summary>Carries out one input line.</summary>

@@ -71,4 +71,12 @@ public class StartTests : GameTest
 		Do("send TitleMenu.OpenConfig");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Config", 3f));
 	}
+
+	[Fact]
+	public void TheStartRefusesAStageChallengeModeAndTheOnmyoEditorThatTheSaveHasNotOpened()
+	{
+		foreach (var scene in new[] { "FoggyLake", "Challenge", "Onmyo" })
+			Assert.Equal(1, Program.Main(new[] { scene }));
+		Assert.Equal("", Application.loadedLevelName);
+	}
 }
