@@ -17,7 +17,6 @@ public class NetworkManager : MonoBehaviour
 
     static NetworkManager instance;
     static NetworkBehaviour current;
-    static HostListObserver observer;
     static bool randomTeam;
 
     #region 状態
@@ -108,7 +107,7 @@ public class NetworkManager : MonoBehaviour
 
     public static void StartHostListObserver(string gameType, float interval, Action<HostData[]> callback)
     {
-        observer = instance.gameObject.AddComponent<HostListObserver>();
+        var observer = instance.gameObject.AddComponent<HostListObserver>();
         observer.gameTypeName = gameType;
         observer.interval = interval;
         observer.callback += callback;
@@ -116,8 +115,8 @@ public class NetworkManager : MonoBehaviour
 
     public static void StopHostListObserver()
     {
-        if (observer) Destroy(observer);
-        observer = null;
+        // A one-shot refresh may run beside the repeating one: both stop.
+        foreach (var observer in instance.GetComponents<HostListObserver>()) Destroy(observer);
     }
 
     /// <summary>

@@ -2676,6 +2676,23 @@ public static class SpecaEffects
 		SpecaFxAsonde asonde = specaFx.GetComponent<SpecaFxAsonde>();
 		asonde.speed = param.direction * 42;
 		asonde.time = 2.7f;
+
+		// The thrown effect ties the caster to the first enemy party it reaches, and stays with the tether.
+		while (asonde)
+		{
+			PartyBehaviour victim = BattleManager.instance.AllParties(1 - param.caster.teamID).FirstOrDefault(
+				p => p.IsSelectable(param.caster.teamID) && (p.position - specaFx.transform.position).magnitude < speca.area.width_radius);
+
+			if (victim)
+			{
+				asonde.speed = Vector3.zero;
+				asonde.time = 0;
+				asonde.Initialize(param.caster, victim, 17);
+				yield break;
+			}
+
+			yield return null;
+		}
 	}
 
 	// スペルカードの発動。

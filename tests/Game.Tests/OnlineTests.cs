@@ -245,6 +245,8 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.True(Shows("Alice軍*の部屋"));
 		Assert.True(Shows("Bob軍*"));
 		Assert.True(ShowsOnGUI("サーバーに接続しました"));
+		// The lobby's list stops with the lobby: the refresh pressed beside the auto-refresh left nothing polling.
+		Assert.Empty(netman.GetComponents<HostListObserver>());
 	}
 
 	[Fact]

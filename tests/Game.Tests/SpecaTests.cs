@@ -114,7 +114,7 @@ public class SpecaTests : GameTest
 			Card("天狗サイコグラフィ", Thrown), Card("夢想封印", c => Thrown(c) && Hit(c)),
 			Card("三歩必殺", c => Thrown(c) && OnCaster<BuffSampoHissatsu>(c)),
 			Card("不夜城レッド", c => c.made.Any(g => g.GetComponent<CircleBehaviour>() && g.GetComponent<CircleBehaviour>().speed.magnitude > 1f)),
-			Card("遊んでくれるの", c => c.made.Any(g => g.GetComponent<SpecaFxAsonde>() && g.GetComponent<SpecaFxAsonde>().speed.magnitude > 1f))),
+			Card("遊んでくれるの", c => OnCaster<BuffAsondeUp>(c) && OnEnemy<DebuffAsondeTaunt>(c))),
 		Kind("damage",
 			Card("火焔の車輪", Hit), Card("ニュークリアフュージョン", Hit), Card("レイビーズバイト", c => Hit(c) && OnTarget<DebuffMove>(c)),
 			Card("軍神信仰", Hit), Card("エレキテルの龍宮", Hit), Card("スターダストレヴァリエ", Hit), Card("賢者の石", Hit),
