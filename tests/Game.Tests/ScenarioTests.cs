@@ -116,11 +116,13 @@ public class ScenarioTests : GameTest
 		batman.outposts[1, 1].Damage(reimu, batman.outposts[1, 1].currentHP, false);
 		Line("これで一安心ね。", 30f);
 		Line("チャプター1-2が解放されました！");
+		Line("ルーミアが編成できるようになりました！");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Scenario", 10f));
 
 		SaveData.Load();
 		Assert.True(SaveData.IsChapterUnlocked(1, 2));
 		Assert.False(SaveData.IsChapterUnlocked(1, 3));
+		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Rumia, 0)));
 		Assert.True(SaveData.IsAchivementOpen(1, 1, 1));
 		Assert.True(SaveData.IsAchivementOpen(1, 1, 2));
 		Assert.False(SaveData.IsAchivementOpen(1, 1, 3));
@@ -249,6 +251,7 @@ public class ScenarioTests : GameTest
 		Line("うう、お嬢様に叱られる……", 60f);
 		Line("チャプター1-4が解放されました！");
 		Line("チルノが編成できるようになりました！");
+		Line("小悪魔が編成できるようになりました！");
 		Line("あたいのおかげね！");
 		Line("大妖精が編成できるようになりました！");
 		Assert.True(RunUntil(() => Application.loadedLevelName == "Scenario", 10f));
@@ -257,6 +260,8 @@ public class ScenarioTests : GameTest
 		Assert.True(SaveData.IsPartyBuildUnlocked());
 		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Cirno, 0)));
 		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Daiyousei, 0)));
+		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Meirin, 0)));
+		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Koakuma, 0)));
 		// With the party build open, the next chapter goes through the Party screen.
 		Run(0.5f);
 		Assert.Equal(4, Object.FindObjectOfType<ScenarioMenu>().currentChapterID);
