@@ -16,9 +16,6 @@ public class BuffSampoHissatsu : UberBuff {
 
     public BuffSampoHissatsu () {
     }
-    public static BuffSampoHissatsu Add(BattleActor actor) {
-        return actor.gameObject.AddComponent<BuffSampoHissatsu>();
-    }
     public void CountUp() {
         count++;
     }

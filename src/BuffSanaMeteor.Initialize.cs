@@ -2,10 +2,6 @@ using UnityEngine;
 
 public partial class BuffSanaMeteor {
 
-	public static BuffSanaMeteor Add(BattleActor actor) {
-		return actor.gameObject.AddComponent<BuffSanaMeteor>();
-	}
-
 	protected override void OnInitialize () {
 
 		batman = BattleManager.instance;

@@ -54,11 +54,6 @@ namespace JALDADOR
 			else method(arg1, arg2, arg3, arg4, arg5, arg6);
 		}
 
-		public static void RPC(this MonoBehaviour target, RPCMode mode, Delegate method, params object[] args)
-		{
-			Send(target, mode, method, args);
-		}
-
 		/// <summary>
 		/// 引数の順が逆のもの
 		/// </summary>

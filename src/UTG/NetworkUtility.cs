@@ -28,22 +28,6 @@ namespace UTG
 			JALDADOR.NetworkUtility.RPC(target, mode, method, arg1, arg2, arg3);
 		}
 
-		public static void RPC<T1, T2, T3, T4, T5, T6>(this MonoBehaviour target, RPCMode mode, Action<T1, T2, T3, T4, T5, T6> method,
-			T1 arg1, T2 arg2, T3 arg3, T4 arg4, T5 arg5, T6 arg6)
-		{
-			JALDADOR.NetworkUtility.RPC(target, mode, method, arg1, arg2, arg3, arg4, arg5, arg6);
-		}
-
-		public static void RPC(this MonoBehaviour target, RPCMode mode, Delegate method, params object[] args)
-		{
-			JALDADOR.NetworkUtility.RPC(target, mode, method, args);
-		}
-
-		public static void RPC(this MonoBehaviour target, Delegate method, RPCMode mode, params object[] args)
-		{
-			JALDADOR.NetworkUtility.RPC(target, method, mode, args);
-		}
-
 		public static void RPC<T1>(Component target, Action<T1> method, T1 arg1)
 		{
 			JALDADOR.NetworkUtility.RPC(target, method, arg1);

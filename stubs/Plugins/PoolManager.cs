@@ -49,7 +49,5 @@ namespace PathologicalGames
 		}
 
 		public Transform Spawn(GameObject prefab, Vector3 pos, Quaternion rot) { return Spawn(prefab.transform, pos, rot); }
-
-		public void Despawn(Transform instance) { Destroy(instance.gameObject); }
 	}
 }

@@ -10,17 +10,8 @@ namespace UnityEngine
 		internal int fullPath, shortName;
 		internal float time;
 
-		public int fullPathHash { get { return fullPath; } }
 		public int nameHash { get { return fullPath; } }
-		public int shortNameHash { get { return shortName; } }
 		public float normalizedTime { get { return time; } }
-		public float length { get { return 1f; } }
-
-		public bool IsName(string name)
-		{
-			int hash = Animator.StringToHash(name);
-			return hash == fullPath || hash == shortName;
-		}
 	}
 
 	public class Animator : Behaviour
@@ -113,7 +104,6 @@ namespace UnityEngine
 
 		/// <summary>There is no state machine to take a trigger, so it stays set (GetBool reads it) until ResetTrigger.</summary>
 		public void SetTrigger(string name) { bools[name] = true; }
-		public void ResetTrigger(string name) { bools[name] = false; }
 	}
 
 	/// <summary>The legacy Animation: plays its clip automatically while its object is active, unless told not to.</summary>

@@ -9,7 +9,6 @@ namespace UnityEngine
 	{
 		public float length { get; internal set; } = 1f;
 		public int frequency { get; internal set; } = 44100;
-		public int samples { get { return (int)(length * frequency); } }
 	}
 
 	public static class AudioSettings
@@ -32,15 +31,11 @@ namespace UnityEngine
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 
 		/// <summary>Stand-in record: the clip last started by Play or PlayScheduled, and how many times they were called.</summary>
 		[field: NonSerialized] public AudioClip playedClip { get; private set; }
 		[field: NonSerialized] public int playCount { get; private set; }
-
-		/// <summary>Stand-in record: the clips given to PlayOneShot, in order.</summary>
-		public IList<AudioClip> oneShots { get { return oneShotList.AsReadOnly(); } }
 
 		static float Now { get { return Time.realtimeSinceStartup; } }
 

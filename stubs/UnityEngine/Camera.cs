@@ -8,11 +8,8 @@ namespace UnityEngine
 	{
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float orthographicSize { get; set; } = 5f;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
 		public DepthTextureMode depthTextureMode { get; set; }
 		internal bool orthographic { get; set; }
 
@@ -69,8 +66,6 @@ namespace UnityEngine
 			var local = new Vector3((position.x - 0.5f) * 2f * h * aspect * d, (position.y - 0.5f) * 2f * h * d, position.z);
 			return transform.position + transform.rotation * local;
 		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
 		/// <summary>A ray from the near plane through the screen point.</summary>
 		public Ray ScreenPointToRay(Vector3 position)

@@ -25,12 +25,6 @@ namespace UnityEngine
 		}
 	}
 
-	public class BoxCollider : Collider
-	{
-		public Vector3 size { get; set; } = new Vector3(1f, 1f, 1f);
-		internal override float pickRadius { get { return size.magnitude * 0.5f; } }
-	}
-
 	public class SphereCollider : Collider
 	{
 		public float radius { get; set; } = 0.5f;

@@ -32,8 +32,6 @@ namespace UnityEngine
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
-		public static bool HasScene(string name) { return scenes.ContainsKey(name); }
-
 		/// <summary>Destroys every object not kept, then builds the scene at once.</summary>
 		public static void LoadScene(string name)
 		{
@@ -88,17 +86,6 @@ namespace UnityEngine
 			int frames = Mathf.Max(1, (int)Math.Round(seconds / Time.step));
 			for (int i = 0; i < frames; i++)
 				Step();
-		}
-
-		/// <summary>Runs frames until the condition holds or the simulated seconds run out; returns whether it held.</summary>
-		public static bool RunUntil(Func<bool> condition, float seconds)
-		{
-			for (int i = 0; i < seconds / Time.step; i++) {
-				if (condition())
-					return true;
-				Step();
-			}
-			return condition();
 		}
 
 		/// <summary>One frame: Start, Update, coroutines, LateUpdate, OnGUI, end of frame, destruction, scene load.</summary>
@@ -344,16 +331,6 @@ namespace UnityEngine
 			coroutines.Add(co);
 			Advance(co);
 			return co;
-		}
-
-		internal static IEnumerator Delayed(MonoBehaviour owner, string method, float delay, float repeat)
-		{
-			yield return new WaitForSeconds(delay);
-			do {
-				SendMessageTo(owner, method, null);
-				if (repeat >= 0f)
-					yield return new WaitForSeconds(repeat);
-			} while (repeat >= 0f);
 		}
 
 		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)

@@ -6,7 +6,6 @@ namespace UnityEngine
 	public class GUIStyleState
 	{
 		public Texture2D background;
-		public Color textColor;
 	}
 
 	public class GUIStyle
@@ -49,7 +48,6 @@ namespace UnityEngine
 	{
 		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.Button(text); }
 		public static void Label(string text, params GUILayoutOption[] options) { GUI.shownLabels.Add(text); }
-		public static void BeginArea(Rect screenRect) { }
 		public static void BeginArea(Rect screenRect, GUIStyle style) { }
 		public static void EndArea() { }
 	}

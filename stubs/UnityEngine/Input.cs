@@ -50,18 +50,13 @@ namespace UnityEngine
 
 		public static bool GetButtonDown(string name) { return buttons.Contains(name) && !buttonsBefore.Contains(name); }
 		public static bool GetButton(string name) { return buttons.Contains(name); }
-		public static bool GetButtonUp(string name) { return !buttons.Contains(name) && buttonsBefore.Contains(name); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key) && !keysBefore.Contains(key); }
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
-		public static bool GetMouseButtonDown(int button) { return GetButtonDown("Mouse" + button); }
-		public static bool GetMouseButton(int button) { return buttons.Contains("Mouse" + button); }
 
 		public static float GetAxis(string name)
 		{
 			float value;
 			return axes.TryGetValue(name, out value) ? value : 0f;
 		}
-
-		public static float GetAxisRaw(string name) { return GetAxis(name); }
 	}
 }

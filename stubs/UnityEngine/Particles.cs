@@ -159,7 +159,6 @@ namespace UnityEngine
 	public class ParticleEmitter : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool emit { get; set; } = true;
 	}
 
 	public class ParticleRenderer : Renderer { }

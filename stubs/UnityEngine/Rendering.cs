@@ -11,16 +11,6 @@ namespace UnityEngine
 
 		public bool enabled { get; set; } = true;
 
-		public Material sharedMaterial {
-			get { return shared.Length > 0 ? shared[0] : null; }
-			set { SetSlot(value); }
-		}
-
-		public Material[] sharedMaterials {
-			get { return (Material[])shared.Clone(); }
-			set { shared = value != null ? (Material[])value.Clone() : new Material[0]; }
-		}
-
 		/// <summary>As in Unity, the first read gives this renderer its own copy of the shared material.</summary>
 		public Material material {
 			get {
@@ -29,16 +19,6 @@ namespace UnityEngine
 				return Own(0);
 			}
 			set { SetSlot(value); }
-		}
-
-		public Material[] materials {
-			get {
-				var list = new Material[shared.Length];
-				for (int i = 0; i < list.Length; i++)
-					list[i] = Own(i);
-				return list;
-			}
-			set { sharedMaterials = value; }
 		}
 
 		void SetSlot(Material value)
@@ -77,7 +57,6 @@ namespace UnityEngine
 		public float endWidth { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
 		public Color endColor { get; set; } = Color.white;
-		public int positionCount { get { return points.Count; } }
 
 		public void SetVertexCount(int count)
 		{
@@ -94,8 +73,6 @@ namespace UnityEngine
 				SetVertexCount(index + 1);
 			points[index] = position;
 		}
-
-		public Vector3 GetPosition(int index) { return points[index]; }
 
 		public void SetWidth(float start, float end)
 		{
@@ -114,7 +91,6 @@ namespace UnityEngine
 
 	public class Shader : Object
 	{
-		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
 	/// <summary>Keeps the colours, numbers, vectors and textures set on it; a copy takes them all.</summary>
@@ -146,7 +122,6 @@ namespace UnityEngine
 		public int renderQueue { get; set; } = 2000;
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public Vector2 mainTextureScale {
 			get { Vector2 v; return scales.TryGetValue("_MainTex", out v) ? v : new Vector2(1f, 1f); }
@@ -156,11 +131,8 @@ namespace UnityEngine
 		public void SetColor(string name, Color value) { colors[name] = value; }
 		public Color GetColor(string name) { Color c; return colors.TryGetValue(name, out c) ? c : Color.white; }
 		public void SetFloat(string name, float value) { floats[name] = value; }
-		public float GetFloat(string name) { float f; return floats.TryGetValue(name, out f) ? f : 0f; }
 		public void SetVector(string name, Vector4 value) { vectors[name] = value; }
 		public Vector4 GetVector(string name) { Vector4 v; return vectors.TryGetValue(name, out v) ? v : new Vector4(0f, 0f, 0f, 0f); }
-		public void SetTexture(string name, Texture value) { textures[name] = value; }
-		public Texture GetTexture(string name) { Texture t; return textures.TryGetValue(name, out t) ? t : null; }
 		public bool SetPass(int pass) { return true; }
 	}
 
@@ -194,17 +166,6 @@ namespace UnityEngine
 			pixels[y * width + x] = color;
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			if (pixels == null || pixels.Length != width * height)
-				return Color.clear;
-			x = Mathf.Clamp(x, 0, width - 1);
-			y = Mathf.Clamp(y, 0, height - 1);
-			return pixels[y * width + x];
-		}
-
-		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 	}
 

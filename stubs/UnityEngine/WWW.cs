@@ -32,7 +32,5 @@ namespace UnityEngine
 			}
 			isDone = true;
 		}
-
-		public void Dispose() { }
 	}
 }

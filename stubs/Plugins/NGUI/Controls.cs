@@ -43,8 +43,6 @@ public class UIButtonColor : MonoBehaviour
 		}
 	}
 
-	public State state { get { return mState; } set { SetState(value); } }
-
 	public virtual bool isEnabled { get { return enabled; } set { enabled = value; } }
 
 	public virtual void SetState(State state)
@@ -53,18 +51,6 @@ public class UIButtonColor : MonoBehaviour
 		mState = state;
 		if (widget != null)
 			widget.color = state == State.Hover ? hover : state == State.Pressed ? pressed : state == State.Disabled ? disabledColor : mDefaultColor;
-	}
-
-	protected virtual void OnHover(bool isOver)
-	{
-		if (isEnabled)
-			SetState(isOver ? State.Hover : State.Normal);
-	}
-
-	protected virtual void OnPress(bool isPressed)
-	{
-		if (isEnabled)
-			SetState(isPressed ? State.Pressed : State.Normal);
 	}
 }
 
@@ -245,22 +231,8 @@ public class UIToggle : MonoBehaviour
 
 public class UIEventTrigger : MonoBehaviour
 {
-	public static UIEventTrigger current;
-
 	public List<EventDelegate> onHoverOver = new List<EventDelegate>();
 	public List<EventDelegate> onHoverOut = new List<EventDelegate>();
-
-	void OnHover(bool isOver)
-	{
-		if (current != null)
-			return;
-		current = this;
-		try {
-			EventDelegate.Execute(isOver ? onHoverOver : onHoverOut);
-		} finally {
-			current = null;
-		}
-	}
 }
 
 // Dragging itself is not drawn: an item remembers where it came from and, when dropped, goes to

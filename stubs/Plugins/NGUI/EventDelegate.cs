@@ -47,9 +47,7 @@ public class EventDelegate
 	public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
 	public MonoBehaviour target { get { return mTarget; } set { mTarget = value; } }
-	public string methodName { get { return mMethodName; } set { mMethodName = value; } }
 	public Parameter[] parameters { get { return mParameters; } set { mParameters = value; } }
-	public bool isValid { get { return mCallback != null || mTarget != null && !string.IsNullOrEmpty(mMethodName); } }
 
 	bool Same(EventDelegate other)
 	{
@@ -105,13 +103,6 @@ public class EventDelegate
 	{
 		list.Clear();
 		list.Add(del);
-	}
-
-	public static EventDelegate Add(List<EventDelegate> list, Callback callback)
-	{
-		var del = new EventDelegate(callback);
-		Add(list, del);
-		return del;
 	}
 
 	public static void Add(List<EventDelegate> list, EventDelegate del)

@@ -23,9 +23,6 @@ public class UITweener : MonoBehaviour
 	bool mStarted;
 	float mStartTime;
 
-	public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
-	public Direction direction { get { return mDirection < 0 ? Direction.Reverse : Direction.Forward; } }
-
 	float now { get { return ignoreTimeScale ? Time.unscaledTime : Time.time; } }
 
 	void Update() { Advance(ignoreTimeScale ? Time.unscaledDeltaTime : Time.deltaTime); }
@@ -194,15 +191,6 @@ public class TweenScale : UITweener
 	public Vector3 value { get { return transform.localScale; } set { transform.localScale = value; } }
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = Vector3.Lerp(from, to, factor); }
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		var comp = Begin<TweenScale>(go, duration);
-		comp.from = comp.value;
-		comp.to = scale;
-		comp.Ready();
-		return comp;
-	}
 }
 
 public class TweenPosition : UITweener
@@ -217,13 +205,4 @@ public class TweenPosition : UITweener
 	}
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = Vector3.Lerp(from, to, factor); }
-
-	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos)
-	{
-		var comp = Begin<TweenPosition>(go, duration);
-		comp.from = comp.value;
-		comp.to = pos;
-		comp.Ready();
-		return comp;
-	}
 }

@@ -17,12 +17,8 @@ namespace UnityEngine
 
 		internal byte[] ToArray() { return ((MemoryStream)writer.BaseStream).ToArray(); }
 
-		public void Serialize(ref bool value) { if (isWriting) writer.Write(value); else value = reader.ReadBoolean(); }
-		public void Serialize(ref char value) { if (isWriting) writer.Write(value); else value = reader.ReadChar(); }
-		public void Serialize(ref short value) { if (isWriting) writer.Write(value); else value = reader.ReadInt16(); }
 		public void Serialize(ref int value) { if (isWriting) writer.Write(value); else value = reader.ReadInt32(); }
 		public void Serialize(ref float value) { if (isWriting) writer.Write(value); else value = reader.ReadSingle(); }
-		public void Serialize(ref float value, float maxDelta) { Serialize(ref value); }
 
 		public void Serialize(ref Vector3 value)
 		{
@@ -37,16 +33,6 @@ namespace UnityEngine
 			Serialize(ref value.y);
 			Serialize(ref value.z);
 			Serialize(ref value.w);
-		}
-
-		public void Serialize(ref NetworkPlayer value) { Serialize(ref value.index); }
-
-		public void Serialize(ref NetworkViewID value)
-		{
-			Serialize(ref value.id);
-			Serialize(ref value.ownerIndex);
-			Serialize(ref value.prefix);
-			Serialize(ref value.scene);
 		}
 	}
 }

@@ -56,8 +56,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public static void RegisterHost(string gameTypeName, string gameName) { RegisterHost(gameTypeName, gameName, string.Empty); }
-
 		public static void RegisterHost(string gameTypeName, string gameName, string comment)
 		{
 			if (!Reachable())

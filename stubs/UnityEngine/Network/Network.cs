@@ -128,11 +128,9 @@ namespace UnityEngine
 		public static float sendRate { get; set; } = 15f;
 		public static bool useNat { get; set; }
 		public static bool isMessageQueueRunning { get; set; } = true;
-		public static int minimumAllocatableViewIDs { get; set; } = 100;
 
 		// State
 
-		public static NetworkPeerType peerType { get { return state; } }
 		public static bool isServer { get { return state == NetworkPeerType.Server; } }
 		public static bool isClient { get { return state == NetworkPeerType.Client; } }
 		public static NetworkPlayer player { get { return new NetworkPlayer(myIndex); } }
@@ -166,8 +164,6 @@ namespace UnityEngine
 			var link = state == NetworkPeerType.Client ? (player.index == 0 ? server : null) : Find(player.index);
 			return link != null ? link.lastPing : -1;
 		}
-
-		public static int GetAveragePing(NetworkPlayer player) { return GetLastPing(player); }
 
 		internal static string GuidOf(int index)
 		{
@@ -260,8 +256,6 @@ namespace UnityEngine
 			thread.Start();
 			return NetworkConnectionError.NoError;
 		}
-
-		public static NetworkConnectionError Connect(string IP, int remotePort) { return Connect(IP, remotePort, string.Empty); }
 
 		public static NetworkConnectionError Connect(string[] IPs, int remotePort, string password)
 		{

@@ -22,7 +22,6 @@ namespace UnityEngine
 	public enum NetworkConnectionError
 	{
 		NoError = 0,
-		RSAPublicKeyMismatch = 21,
 		ConnectionFailed = 15,
 		AlreadyConnectedToServer = 16,
 		TooManyConnectedPlayers = 18,
@@ -32,10 +31,6 @@ namespace UnityEngine
 		CreateSocketOrThreadFailure = -2,
 		IncorrectParameters = -3,
 		EmptyConnectTarget = -4,
-		InternalDirectConnectFailed = -5,
-		NATTargetNotConnected = 69,
-		NATTargetConnectionLost = 71,
-		NATPunchthroughFailed = 73,
 	}
 
 	public enum NetworkDisconnection
@@ -57,7 +52,6 @@ namespace UnityEngine
 	{
 		Off = 0,
 		ReliableDeltaCompressed = 1,
-		Unreliable = 2,
 	}
 
 	/// <summary>A peer of the session: the server is 0, clients count up from 1.</summary>
@@ -67,14 +61,9 @@ namespace UnityEngine
 
 		internal NetworkPlayer(int index) { this.index = index; }
 
-		public NetworkPlayer(string ip, int port) { index = 0; }
-
 		/// <summary>The peer's unique id, as every peer of the session knows it.</summary>
 		public string guid { get { return Network.GuidOf(index); } }
-		public string ipAddress { get { return index >= 0 ? "127.0.0.1" : string.Empty; } }
 		public int port { get { return Network.PortOf(index); } }
-		public string externalIP { get { return ipAddress; } }
-		public int externalPort { get { return port; } }
 
 		public bool Equals(NetworkPlayer other) { return index == other.index; }
 		public override bool Equals(object obj) { return obj is NetworkPlayer && Equals((NetworkPlayer)obj); }
@@ -102,8 +91,6 @@ namespace UnityEngine
 			this.prefix = prefix;
 			this.scene = scene;
 		}
-
-		public static NetworkViewID unassigned { get { return default(NetworkViewID); } }
 
 		/// <summary>Scene views belong to the server.</summary>
 		public NetworkPlayer owner { get { return new NetworkPlayer(scene ? 0 : ownerIndex); } }
@@ -134,7 +121,6 @@ namespace UnityEngine
 
 		public NetworkPlayer sender { get { return senderValue; } }
 		public double timestamp { get { return timestampValue; } }
-		public NetworkView networkView { get { return view; } }
 	}
 
 	/// <summary>A room as the master server lists it.</summary>
@@ -172,7 +158,5 @@ namespace UnityEngine
 		public bool isDone { get; private set; }
 		public int time { get; private set; }
 		public string ip { get; private set; }
-
-		public void DestroyPing() { }
 	}
 }

@@ -8,11 +8,6 @@ namespace UnityEngine
 			"NGUI", "NGUI Overlay", "Manager",
 		};
 
-		int m_Mask;
-
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
-
 		public static int NameToLayer(string layerName)
 		{
 			for (int i = 0; i < names.Length; i++) if (names[i] != null && names[i] == layerName) return i;
