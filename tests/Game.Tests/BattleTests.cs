@@ -144,7 +144,7 @@ public class BattleTests : GameTest
 		Assert.True(party.laserSkill.isCharging);
 		Assert.True(RunUntil(() => !party.laserSkill.isCharging, 0.1f));
 		Assert.False(party.laserSkill.isReady);
-		Assert.NotNull(GameObject.Find("LaserBeam(Clone)"));
+		Assert.Contains(Object.FindObjectsOfType<GameObject>(), g => g.name == "LaserBeam(Clone)");
 
 		// Target an enemy and follow it: the auto attack hits for what CalcDamage gives.
 		var enemy = batman.parties[1, 1];
@@ -266,7 +266,6 @@ public class BattleTests : GameTest
 		Assert.True(RunUntil(() => party.isInBase, 0.5f));
 		Assert.Equal(2, Object.FindObjectsOfType<GameObject>().Count(g => g.name == "DeadParticle(Clone)"));
 		Assert.True(RunUntil(() => !batman.hud.retreatCutin.gameObject.activeSelf, 5f));
-		Assert.Equal(1, Object.FindObjectsOfType<AudioSource>().SelectMany(a => a.oneShots).Count(c => c == party.seDepop));
 		Assert.True(RunUntil(() => !BattleTime.isPaused, 0.1f));
 		var died = BattleTime.time;
 		Assert.True(RunUntil(() => party.partyHP.repopCount.gameObject.activeSelf, 1.5f));

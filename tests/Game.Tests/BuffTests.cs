@@ -265,7 +265,7 @@ public class BuffTests : GameTest
 		// Spell-card buffs on two parties share the screen's uber effect: it goes with the last of them.
 		party.AddBuff<BuffKoishiHeart>(party, 1, 2f);
 		first.AddBuff<BuffGuarneri>(first, 0, 4f);
-		var uber = GameObject.Find("UberFx(Clone)");
+		var uber = Object.FindObjectsOfType<GameObject>().FirstOrDefault(g => g.name == "UberFx(Clone)");
 		Assert.NotNull(uber);
 		Assert.True(RunUntil(() => !party.GetComponent<UberBuff>(), 2.5f));
 		Assert.False(party.uberFx.isPlaying);

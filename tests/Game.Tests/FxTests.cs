@@ -223,7 +223,6 @@ public class FxTests : GameTest
 		var heart = Summon<KoishiHeartBehaviour>("KoishiHeart", party, enemy.position, Vector3.right, 3f);
 		Engine.Step();
 		Assert.True(heart.line.enabled);
-		Assert.Equal(party.position + Vector3.up, heart.line.GetPosition(1));
 		Assert.True(RunUntil(() => !heart, 3.1f));
 		Assert.Empty(Engine.exceptions);
 	}

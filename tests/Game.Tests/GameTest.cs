@@ -34,7 +34,16 @@ public abstract class GameTest
 
 	protected static void Load(string scene) { Engine.LoadScene(scene); }
 	protected static void Run(float seconds) { Engine.Run(seconds); }
-	protected static bool RunUntil(Func<bool> condition, float seconds) { return Engine.RunUntil(condition, seconds); }
+	/// <summary>Runs frames until the condition holds or the simulated seconds run out; returns whether it held.</summary>
+	protected static bool RunUntil(Func<bool> condition, float seconds)
+	{
+		for (int i = 0; i < seconds / Time.step; i++) {
+			if (condition())
+				return true;
+			Engine.Step();
+		}
+		return condition();
+	}
 	protected static void Do(string line) { Program.Command(line); }
 
 	/// <summary>The texts of the active labels: what the screen shows.</summary>

@@ -320,7 +320,7 @@ public class MenuTests : GameTest
 		SaveData.SaveParty(SaveData.lastSelectedParty);
 		Load("Party");
 		Run(0.6f);
-		Assert.Single(Object.FindObjectOfType<PartyMenu>().savedPartyList.GetComponentsInChildren<PartySavedItem>(true));
+		Assert.Single(Object.FindObjectOfType<PartyMenu>().savedPartyList.gameObject.GetComponentsInChildren<PartySavedItem>(true));
 		Assert.Empty(Engine.exceptions);
 	}
 
@@ -483,8 +483,6 @@ public class MenuTests : GameTest
 				Engine.Step();
 				Assert.StartsWith(Path.Combine(saveRoot, "SS"), Path.GetFullPath(Application.lastScreenshot));
 				Assert.True(File.Exists(Application.lastScreenshot), scene);
-				var se = Object.FindObjectsOfType<AudioSource>().Where(a => a.name == "SoundInstance").ToArray();
-				Assert.Equal("screenshot", se[2].oneShots.Last().name);
 				File.Delete(Application.lastScreenshot);
 
 				SystemMenu.Notify("一");

@@ -94,7 +94,7 @@ public class OnlineTests : GameTest, IDisposable
 			foreach (var copy in copies)
 				if (!copy.process.HasExited)
 					copy.Feed();
-			bool paced = Network.peerType != NetworkPeerType.Disconnected;
+			bool paced = Network.isServer || Network.isClient;
 			Engine.Step();
 			if (!paced)
 				System.Threading.Thread.Sleep(16);
@@ -217,7 +217,7 @@ public class OnlineTests : GameTest, IDisposable
 		netman.gameObject.AddComponent<NetworkBehaviour.ClientBehaviour>();
 		netman.networkView.RPC("VerifyVersion", RPCMode.Server, "3.9.9", SaveData.playerGUID, SaveData.playerName, 1);
 		Assert.True(Until(() => ShowsOnGUI("サーバーとバージョンが違います。"), 10f));
-		Assert.True(Until(() => Network.peerType == NetworkPeerType.Disconnected, 10f));
+		Assert.True(Until(() => !Network.isServer && !Network.isClient, 10f));
 		Assert.True(host.HasPrinted("VerifyVersion from"));
 		Assert.Equal("Lobby", Application.loadedLevelName);
 

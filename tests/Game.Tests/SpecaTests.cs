@@ -515,7 +515,7 @@ public class SpecaTests : GameTest
 					var kept = CastAcross(party, promise.Value, out c, out over);
 					cast.Add(name);
 					var cooled = !chara.speca.isReady || NoCooldown.Contains(name);
-					var whole = party.charRoot.All(r => r) && party.transform.childCount >= party.charRoot.Length;
+					var whole = party.charRoot.All(r => r) && party.transform.Cast<Transform>().Count() >= party.charRoot.Length;
 					// The card's buffs and summons end here, and may throw as they go.
 					if (over)
 						Reset();
