@@ -1,6 +1,5 @@
 // Stand-in for Unity's audio: clips with a length, and sources that play nothing but record what they play and for how long.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -25,7 +24,6 @@ namespace UnityEngine
 		[NonSerialized] float position, startedAt, oneShotsEnd;
 		[NonSerialized] bool woken;
 		[NonSerialized] readonly float createdAt = Time.realtimeSinceStartup;
-		[NonSerialized] readonly List<AudioClip> oneShotList = new List<AudioClip>();
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
@@ -144,7 +142,6 @@ namespace UnityEngine
 		{
 			if (clip == null || !CanPlay())
 				return;
-			oneShotList.Add(clip);
 			if (pitch > 0f)
 				oneShotsEnd = Math.Max(oneShotsEnd, Now + clip.length / pitch);
 		}

@@ -20,7 +20,6 @@ namespace UnityEngine
 		static AsyncOperation pendingOperation;
 		static int holdAwake;
 		internal static bool buildingAsset;
-		internal static float levelLoadTime;
 
 		/// <summary>Exceptions thrown by the game's messages and coroutines, logged as Unity logs them.</summary>
 		public static readonly List<Exception> exceptions = new List<Exception>();
@@ -41,7 +40,6 @@ namespace UnityEngine
 			foreach (var go in objects.Where(g => !g.isAsset && g.transform.parent == null && !g.keepOnLoad).ToList())
 				DestroyNow(go);
 			loadedScene = name;
-			levelLoadTime = Time.time;
 			build();
 			var op = pendingOperation;
 			pendingOperation = null;
@@ -76,7 +74,6 @@ namespace UnityEngine
 			Random.Reset();
 			Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.deltaTime = 0f;
 			Time.frameCount = 0;
-			levelLoadTime = 0f;
 			Application.lastOpenedURL = null;
 		}
 
@@ -327,7 +324,7 @@ namespace UnityEngine
 				Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine(owner, routine, routine.GetType().Name);
+			var co = new Coroutine(owner, routine);
 			coroutines.Add(co);
 			Advance(co);
 			return co;

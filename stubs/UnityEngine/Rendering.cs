@@ -93,13 +93,12 @@ namespace UnityEngine
 	{
 	}
 
-	/// <summary>Keeps the colours, numbers, vectors and textures set on it; a copy takes them all.</summary>
+	/// <summary>Keeps the colours, numbers and vectors set on it; a copy takes them all.</summary>
 	public class Material : Object
 	{
 		readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 		readonly Dictionary<string, float> floats = new Dictionary<string, float>();
 		readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
-		readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
 		Material() { }
@@ -114,7 +113,6 @@ namespace UnityEngine
 			foreach (var p in source.colors) colors[p.Key] = p.Value;
 			foreach (var p in source.floats) floats[p.Key] = p.Value;
 			foreach (var p in source.vectors) vectors[p.Key] = p.Value;
-			foreach (var p in source.textures) textures[p.Key] = p.Value;
 			foreach (var p in source.scales) scales[p.Key] = p.Value;
 		}
 

@@ -432,7 +432,7 @@ namespace UnityEngine
 			bool here = mode == (int)RPCMode.All || mode == ToPlayer && target == myIndex || mode == (int)RPCMode.Server && state == NetworkPeerType.Server;
 			Forward(frame, mode, target, myIndex);
 			if (here)
-				Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = player, timestampValue = now, view = view });
+				Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = player, timestampValue = now });
 		}
 
 		/// <summary>Sends a message on its way: a client gives everything to the server; the server hands it to the clients it is for.</summary>
@@ -753,7 +753,7 @@ namespace UnityEngine
 				Debug.LogWarning("Could't invoke RPC function '" + name + "' because the networkView '" + viewID + "' doesn't exist");
 				return;
 			}
-			Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp, view = view });
+			Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp });
 		}
 
 		static void SendStates()
@@ -765,7 +765,7 @@ namespace UnityEngine
 					if (!view.enabled || view.observed == null || !view.observed || view.stateSynchronization == NetworkStateSynchronization.Off || !view.isMine)
 						continue;
 					var stream = new BitStream();
-					var info = new NetworkMessageInfo { senderValue = player, timestampValue = time, view = view };
+					var info = new NetworkMessageInfo { senderValue = player, timestampValue = time };
 					Serialize(view, stream, info);
 					var bytes = stream.ToArray();
 					if (bytes.Length == 0)
@@ -821,7 +821,7 @@ namespace UnityEngine
 			var view = FindView(viewID);
 			if (view == null || view.observed == null || !view.observed)
 				return;
-			Serialize(view, new BitStream(bytes), new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp, view = view });
+			Serialize(view, new BitStream(bytes), new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp });
 		}
 
 		static void ReceiveSpawn(Link link, byte[] data, BinaryReader r)

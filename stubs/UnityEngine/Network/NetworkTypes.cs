@@ -117,7 +117,6 @@ namespace UnityEngine
 	{
 		internal NetworkPlayer senderValue;
 		internal double timestampValue;
-		internal NetworkView view;
 
 		public NetworkPlayer sender { get { return senderValue; } }
 		public double timestamp { get { return timestampValue; } }
