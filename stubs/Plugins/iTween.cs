@@ -242,15 +242,10 @@ public class iTween : MonoBehaviour
 	{
 		switch (curve) {
 			case "Quad": return t * t;
-			case "Cubic": return t * t * t;
 			case "Quart": return t * t * t * t;
-			case "Quint": return t * t * t * t * t;
-			case "Sine": return 1f - Mathf.Cos(t * Mathf.PI / 2f);
 			case "Expo": return t <= 0f ? 0f : Mathf.Pow(2f, 10f * (t - 1f));
-			case "Circ": return 1f - Mathf.Sqrt(1f - t * t);
 			case "Back": return t * t * (2.70158f * t - 1.70158f);
 			case "Bounce": return 1f - BounceOut(1f - t);
-			case "Elastic": return t <= 0f || t >= 1f ? t : -Mathf.Pow(2f, 10f * (t - 1f)) * Mathf.Sin((t - 1.075f) * 2f * Mathf.PI / 0.3f);
 		}
 		return t;
 	}

@@ -88,22 +88,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Playback position in seconds since Play.</summary>
-		public float time {
-			get {
-				Sync();
-				if (playStart == Never)
-					return 0f;
-				float t = Math.Max(0f, clock - playStart);
-				return loop && duration > 0f ? t % duration : Math.Min(t, duration);
-			}
-			set {
-				Sync();
-				if (playStart != Never)
-					playStart = clock - value;
-			}
-		}
-
 		IEnumerable<ParticleSystem> Systems(bool withChildren)
 		{
 			return withChildren && owner != null ? owner.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };

@@ -46,7 +46,6 @@ public class EventDelegate
 	public EventDelegate(Callback call) { mCallback = call; }
 	public EventDelegate(MonoBehaviour target, string methodName) { mTarget = target; mMethodName = methodName; }
 
-	public MonoBehaviour target { get { return mTarget; } set { mTarget = value; } }
 	public Parameter[] parameters { get { return mParameters; } set { mParameters = value; } }
 
 	bool Same(EventDelegate other)

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum KeyCode
 	{
-		None = 0,
 		Backspace = 8,
 		Return = 13,
 		Alpha4 = 52,
@@ -11,7 +10,6 @@ namespace UnityEngine
 		Alpha6 = 54,
 		Alpha7 = 55,
 		Backslash = 92,
-		N = 110,
 		F12 = 293,
 		LeftShift = 304,
 	}
@@ -30,14 +28,12 @@ namespace UnityEngine
 	[System.Flags]
 	public enum HideFlags
 	{
-		None = 0,
 		HideInHierarchy = 1,
 	}
 
 	[System.Flags]
 	public enum DepthTextureMode
 	{
-		None = 0,
 		Depth = 1,
 	}
 
