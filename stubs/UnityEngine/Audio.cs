@@ -1,6 +1,5 @@
 // Stand-in for Unity's audio: clips with a length, and sources that play nothing but record what they play and for how long.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -9,7 +8,6 @@ namespace UnityEngine
 	{
 		public float length { get; internal set; } = 1f;
 		public int frequency { get; internal set; } = 44100;
-		public int samples { get { return (int)(length * frequency); } }
 	}
 
 	public static class AudioSettings
@@ -26,21 +24,16 @@ namespace UnityEngine
 		[NonSerialized] float position, startedAt, oneShotsEnd;
 		[NonSerialized] bool woken;
 		[NonSerialized] readonly float createdAt = Time.realtimeSinceStartup;
-		[NonSerialized] readonly List<AudioClip> oneShotList = new List<AudioClip>();
 
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
 		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
-		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 
 		/// <summary>Stand-in record: the clip last started by Play or PlayScheduled, and how many times they were called.</summary>
 		[field: NonSerialized] public AudioClip playedClip { get; private set; }
 		[field: NonSerialized] public int playCount { get; private set; }
-
-		/// <summary>Stand-in record: the clips given to PlayOneShot, in order.</summary>
-		public IList<AudioClip> oneShots { get { return oneShotList.AsReadOnly(); } }
 
 		static float Now { get { return Time.realtimeSinceStartup; } }
 
@@ -149,7 +142,6 @@ namespace UnityEngine
 		{
 			if (clip == null || !CanPlay())
 				return;
-			oneShotList.Add(clip);
 			if (pitch > 0f)
 				oneShotsEnd = Math.Max(oneShotsEnd, Now + clip.length / pitch);
 		}

@@ -20,7 +20,6 @@ namespace UnityEngine
 		static AsyncOperation pendingOperation;
 		static int holdAwake;
 		internal static bool buildingAsset;
-		internal static float levelLoadTime;
 
 		/// <summary>Exceptions thrown by the game's messages and coroutines, logged as Unity logs them.</summary>
 		public static readonly List<Exception> exceptions = new List<Exception>();
@@ -32,8 +31,6 @@ namespace UnityEngine
 
 		public static void RegisterScene(string name, Action build) { scenes[name] = build; }
 
-		public static bool HasScene(string name) { return scenes.ContainsKey(name); }
-
 		/// <summary>Destroys every object not kept, then builds the scene at once.</summary>
 		public static void LoadScene(string name)
 		{
@@ -43,7 +40,6 @@ namespace UnityEngine
 			foreach (var go in objects.Where(g => !g.isAsset && g.transform.parent == null && !g.keepOnLoad).ToList())
 				DestroyNow(go);
 			loadedScene = name;
-			levelLoadTime = Time.time;
 			build();
 			var op = pendingOperation;
 			pendingOperation = null;
@@ -78,7 +74,6 @@ namespace UnityEngine
 			Random.Reset();
 			Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.deltaTime = 0f;
 			Time.frameCount = 0;
-			levelLoadTime = 0f;
 			Application.lastOpenedURL = null;
 		}
 
@@ -88,17 +83,6 @@ namespace UnityEngine
 			int frames = Mathf.Max(1, (int)Math.Round(seconds / Time.step));
 			for (int i = 0; i < frames; i++)
 				Step();
-		}
-
-		/// <summary>Runs frames until the condition holds or the simulated seconds run out; returns whether it held.</summary>
-		public static bool RunUntil(Func<bool> condition, float seconds)
-		{
-			for (int i = 0; i < seconds / Time.step; i++) {
-				if (condition())
-					return true;
-				Step();
-			}
-			return condition();
 		}
 
 		/// <summary>One frame: Start, Update, coroutines, LateUpdate, OnGUI, end of frame, destruction, scene load.</summary>
@@ -340,20 +324,10 @@ namespace UnityEngine
 				Debug.LogWarning("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
 				return null;
 			}
-			var co = new Coroutine(owner, routine, routine.GetType().Name);
+			var co = new Coroutine(owner, routine);
 			coroutines.Add(co);
 			Advance(co);
 			return co;
-		}
-
-		internal static IEnumerator Delayed(MonoBehaviour owner, string method, float delay, float repeat)
-		{
-			yield return new WaitForSeconds(delay);
-			do {
-				SendMessageTo(owner, method, null);
-				if (repeat >= 0f)
-					yield return new WaitForSeconds(repeat);
-			} while (repeat >= 0f);
 		}
 
 		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)

@@ -88,22 +88,6 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Playback position in seconds since Play.</summary>
-		public float time {
-			get {
-				Sync();
-				if (playStart == Never)
-					return 0f;
-				float t = Math.Max(0f, clock - playStart);
-				return loop && duration > 0f ? t % duration : Math.Min(t, duration);
-			}
-			set {
-				Sync();
-				if (playStart != Never)
-					playStart = clock - value;
-			}
-		}
-
 		IEnumerable<ParticleSystem> Systems(bool withChildren)
 		{
 			return withChildren && owner != null ? owner.GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
@@ -159,7 +143,6 @@ namespace UnityEngine
 	public class ParticleEmitter : Component
 	{
 		public bool enabled { get; set; } = true;
-		public bool emit { get; set; } = true;
 	}
 
 	public class ParticleRenderer : Renderer { }

@@ -128,11 +128,9 @@ namespace UnityEngine
 		public static float sendRate { get; set; } = 15f;
 		public static bool useNat { get; set; }
 		public static bool isMessageQueueRunning { get; set; } = true;
-		public static int minimumAllocatableViewIDs { get; set; } = 100;
 
 		// State
 
-		public static NetworkPeerType peerType { get { return state; } }
 		public static bool isServer { get { return state == NetworkPeerType.Server; } }
 		public static bool isClient { get { return state == NetworkPeerType.Client; } }
 		public static NetworkPlayer player { get { return new NetworkPlayer(myIndex); } }
@@ -166,8 +164,6 @@ namespace UnityEngine
 			var link = state == NetworkPeerType.Client ? (player.index == 0 ? server : null) : Find(player.index);
 			return link != null ? link.lastPing : -1;
 		}
-
-		public static int GetAveragePing(NetworkPlayer player) { return GetLastPing(player); }
 
 		internal static string GuidOf(int index)
 		{
@@ -260,8 +256,6 @@ namespace UnityEngine
 			thread.Start();
 			return NetworkConnectionError.NoError;
 		}
-
-		public static NetworkConnectionError Connect(string IP, int remotePort) { return Connect(IP, remotePort, string.Empty); }
 
 		public static NetworkConnectionError Connect(string[] IPs, int remotePort, string password)
 		{
@@ -438,7 +432,7 @@ namespace UnityEngine
 			bool here = mode == (int)RPCMode.All || mode == ToPlayer && target == myIndex || mode == (int)RPCMode.Server && state == NetworkPeerType.Server;
 			Forward(frame, mode, target, myIndex);
 			if (here)
-				Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = player, timestampValue = now, view = view });
+				Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = player, timestampValue = now });
 		}
 
 		/// <summary>Sends a message on its way: a client gives everything to the server; the server hands it to the clients it is for.</summary>
@@ -759,7 +753,7 @@ namespace UnityEngine
 				Debug.LogWarning("Could't invoke RPC function '" + name + "' because the networkView '" + viewID + "' doesn't exist");
 				return;
 			}
-			Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp, view = view });
+			Invoke(view.gameObject, name, args, new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp });
 		}
 
 		static void SendStates()
@@ -771,7 +765,7 @@ namespace UnityEngine
 					if (!view.enabled || view.observed == null || !view.observed || view.stateSynchronization == NetworkStateSynchronization.Off || !view.isMine)
 						continue;
 					var stream = new BitStream();
-					var info = new NetworkMessageInfo { senderValue = player, timestampValue = time, view = view };
+					var info = new NetworkMessageInfo { senderValue = player, timestampValue = time };
 					Serialize(view, stream, info);
 					var bytes = stream.ToArray();
 					if (bytes.Length == 0)
@@ -827,7 +821,7 @@ namespace UnityEngine
 			var view = FindView(viewID);
 			if (view == null || view.observed == null || !view.observed)
 				return;
-			Serialize(view, new BitStream(bytes), new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp, view = view });
+			Serialize(view, new BitStream(bytes), new NetworkMessageInfo { senderValue = new NetworkPlayer(sender), timestampValue = stamp });
 		}
 
 		static void ReceiveSpawn(Link link, byte[] data, BinaryReader r)
