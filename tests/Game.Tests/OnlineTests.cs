@@ -387,10 +387,30 @@ public class OnlineTests : GameTest, IDisposable
 	[Fact]
 	public void APlayerOnNoTeamWatchesTheBattleFromTheSpectatorsSeat()
 	{
-		SceneTable.Asset<BattleData>("BattleData").controllerType = BattleData.ControllerType.Spectator;
-		Load("Hakurei");
+		// Two copies play: one hosts a room for three, the other joins; this copy joins too and takes no team. What
+		// one client sends goes to the others through the host.
+		var host = Start("Lobby", OtherSave("Alice", () => TakeDeck(CharType.Reimu, CharType.Marisa, CharType.Rumia, CharType.Daiyousei, CharType.Cirno, CharType.Meirin)));
+		var other = Start("Lobby", OtherSave("Carol", () => TakeDeck(CharType.Meirin, CharType.Cirno, CharType.Sakuya, CharType.Koakuma, CharType.Patchouli, CharType.Daiyousei)));
+		OwnSave("Bob");
+		host.Send("send LobbyMenu.CreateServer", "type LobbyMenu.maxConnectionInput 3", "send LobbyMenu.BeginServer");
+		Assert.True(Printed(host, "scene: Room", 20f));
+		other.Send("wait 0.5", "press ConnectButton");
+		Assert.True(Printed(other, "scene: Room", 20f));
+		Load("Lobby");
+		Assert.True(Until(() => Row("Alice軍*") != null, 5f));
+		Do("press ConnectButton");
+		Assert.True(Until(() => Application.loadedLevelName == "Room" && NetworkManager.activePlayerIDs.Count() == 3, 10f));
+		host.Send("send StageSelectButton.StartSelectStage", "press Stage Hakurei", "press CheckButton");
+		Assert.True(Until(() => NetworkManager.activePlayerIDs.Any(id => NetworkManager.GetTeamID(id) == 0), 10f));
+		other.Send("press CheckButton");
+		Assert.True(Until(() => NetworkManager.isReady, 10f));
+		host.Send("send RoomMenu.StartBattle");
+		Assert.True(Until(() => Application.loadedLevelName == "Matching", 20f));
+		host.Send("press Decide");
+		other.Send("press Decide");
 		var batman = BattleManager.instance;
-		Assert.True(RunUntil(() => batman.hud.shown && BattleTime.time > 0f, 10f));
+		Assert.True(Until(() => Application.loadedLevelName == "Hakurei" && BattleManager.exists && (batman = BattleManager.instance).hud.shown && BattleTime.time > 0f, 40f));
+		Assert.Equal(BattleData.ControllerType.Spectator, batman.battleData.controllerType);
 		var spectator = UnityEngine.Object.FindObjectOfType<SpectatorController>();
 		Assert.NotNull(spectator);
 		Assert.Null(UnityEngine.Object.FindObjectOfType<PlayerController>());

@@ -744,7 +744,7 @@ namespace UnityEngine
 				args[i] = ReadArg(r);
 			if (state == NetworkPeerType.Server) {
 				sender = link.index;
-				Forward(data, mode, target, sender);
+				Forward(Framed(data), mode, target, sender);
 				if (mode == ToPlayer && target != myIndex)
 					return;
 			}
@@ -816,7 +816,7 @@ namespace UnityEngine
 			var bytes = r.ReadBytes(r.ReadInt32());
 			if (state == NetworkPeerType.Server) {
 				sender = link.index;
-				Forward(data, (int)RPCMode.Others, -1, sender);
+				Forward(Framed(data), (int)RPCMode.Others, -1, sender);
 			}
 			var view = FindView(viewID);
 			if (view == null || view.observed == null || !view.observed)
@@ -835,7 +835,7 @@ namespace UnityEngine
 			for (int i = 0; i < ids.Length; i++)
 				ids[i] = (NetworkViewID)ReadArg(r);
 			if (state == NetworkPeerType.Server)
-				Forward(data, (int)RPCMode.Others, -1, link.index);
+				Forward(Framed(data), (int)RPCMode.Others, -1, link.index);
 			var prefab = Resources.Loaded().OfType<GameObject>().FirstOrDefault(g => g.name == name)
 				?? Engine.objects.FirstOrDefault(g => g.isAsset && !g.destroyed && g.transform.parent == null && g.name == name);
 			if (prefab == null) {
@@ -921,6 +921,15 @@ namespace UnityEngine
 			}
 			incoming.Enqueue(new Item { link = link, ended = true });
 			link.Done();
+		}
+
+		/// <summary>A message read off a link, with its length before it again, to be handed on to the other clients.</summary>
+		static byte[] Framed(byte[] data)
+		{
+			var bytes = new byte[data.Length + 4];
+			BitConverter.GetBytes(data.Length).CopyTo(bytes, 0);
+			data.CopyTo(bytes, 4);
+			return bytes;
 		}
 
 		static byte[] Frame(byte kind, Action<BinaryWriter> write)
