@@ -390,10 +390,11 @@ public class OnlineTests : GameTest, IDisposable
 		// Two copies play: one hosts a room for three, the other joins; this copy joins too and takes no team. What
 		// one client sends goes to the others through the host.
 		var host = Start("Lobby", OtherSave("Alice", () => TakeDeck(CharType.Reimu, CharType.Marisa, CharType.Rumia, CharType.Daiyousei, CharType.Cirno, CharType.Meirin)));
-		var other = Start("Lobby", OtherSave("Carol", () => TakeDeck(CharType.Meirin, CharType.Cirno, CharType.Sakuya, CharType.Koakuma, CharType.Patchouli, CharType.Daiyousei)));
+		var save = OtherSave("Carol", () => TakeDeck(CharType.Meirin, CharType.Cirno, CharType.Sakuya, CharType.Koakuma, CharType.Patchouli, CharType.Daiyousei));
 		OwnSave("Bob");
 		host.Send("send LobbyMenu.CreateServer", "type LobbyMenu.maxConnectionInput 3", "send LobbyMenu.BeginServer");
 		Assert.True(Printed(host, "scene: Room", 20f));
+		var other = Start("Lobby", save);
 		other.Send("wait 0.5", "press ConnectButton");
 		Assert.True(Printed(other, "scene: Room", 20f));
 		Load("Lobby");
@@ -406,10 +407,11 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.True(Until(() => NetworkManager.isReady, 10f));
 		host.Send("send RoomMenu.StartBattle");
 		Assert.True(Until(() => Application.loadedLevelName == "Matching", 20f));
-		host.Send("press Decide");
-		other.Send("press Decide");
+		// Both players decide as soon as their screens let them.
+		host.watch = other.watch = "press Decide";
 		var batman = BattleManager.instance;
 		Assert.True(Until(() => Application.loadedLevelName == "Hakurei" && BattleManager.exists && (batman = BattleManager.instance).hud.shown && BattleTime.time > 0f, 40f));
+		host.watch = other.watch = null;
 		Assert.Equal(BattleData.ControllerType.Spectator, batman.battleData.controllerType);
 		var spectator = UnityEngine.Object.FindObjectOfType<SpectatorController>();
 		Assert.NotNull(spectator);
@@ -419,6 +421,7 @@ public class OnlineTests : GameTest, IDisposable
 		Assert.False(batman.hud.btmTween.gameObject.activeSelf);
 
 		// The seat only moves the camera: to where the cursor points, into the bird's view and out.
+		Run(1f);
 		var at = new Vector3(5f, 0f, -4f);
 		var p = Camera.main.WorldToScreenPoint(at);
 		Do("mouse " + p.x + " " + p.y);
