@@ -33,7 +33,7 @@ public class AITacticsDefense : AITactics
 	{
 		if (!target || !target.isAlive)
 		{
-			if (target.partyID == 1)
+			if (!target || target.partyID == 1)
 			{
 				Destroy(this);
 				return;

@@ -18,7 +18,7 @@ public class AITacticsSiege : AITactics
 	{
 		if (!target || !target.isAlive)
 		{
-			if (target.partyID == 1)
+			if (!target || target.partyID == 1)
 			{
 				Destroy(this);
 				return;

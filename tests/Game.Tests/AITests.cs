@@ -235,4 +235,19 @@ public class AITests : GameTest
 		Assert.Equal(party.maxHP, party.currentHP);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void ADefenseOrSiegeGivenNoOutpostGivesWayInsteadOfFailingEveryFrame()
+	{
+		Open();
+		var aiman = Object.FindObjectOfType<AIManager>();
+		aiman.StopAllCoroutines();
+		// Tactics made as the strategies make them, through AITactics.Execute, whose outpost is not set.
+		var defense = AITactics.Execute<AITacticsDefense>(aiman, batman.parties[1, 0]);
+		var siege = AITactics.Execute<AITacticsSiege>(aiman, batman.parties[1, 2]);
+		Run(0.5f);
+		Assert.False(defense);
+		Assert.False(siege);
+		Assert.Empty(Engine.exceptions);
+	}
 }
