@@ -150,7 +150,7 @@ public class AIManager : MonoBehaviour {
 			var fineAlly = allies.Count(p => !p.isDead && !IsDanger(p));
 			// Enemies leaving their base count as fine regardless of HP.
 			var fineEnemy = enemies.Count(p => (p.isInBase && p.isExiting) || (p.isAlive && !IsDanger(p)));
-			var isPowerSpotOpen = powerSpot ? powerSpot.isOpen && Mathf.Abs(powerSpot.balance * Mathf.Sign(0 - teamID)) > 0.5f : false;
+			var isPowerSpotOpen = powerSpot ? powerSpot.isOpen && powerSpot.balance * Mathf.Sign(0 - teamID) > 0.5f : false;
 
 			// if (혹시 적이 불안할 경우 or 아군이 더 안정적일 경우 or 적이 빠출되는 경우) 공격 모드
 			if (fineAlly > fineEnemy || (fineAlly >= fineEnemy && isPowerSpotOpen) || advantage > -difficulty) {
