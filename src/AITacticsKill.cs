@@ -14,7 +14,7 @@ public class AITacticsKill : AITactics
 
 	protected override void OnUpdate()
 	{
-		if (!specaOrderChance)
+		if (!target || !specaOrderChance)
 			return;
 		// Above half HP the target gets a debuff; at or below half it gets a damage card.
 		if (target.hpRatio > 0.5f)
