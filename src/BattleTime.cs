@@ -17,10 +17,12 @@ public static class BattleTime
     static Stopwatch watch = new Stopwatch();
 
     static List<Component> freezed = new List<Component>();
+    static Dictionary<Component, float> freezedSpeeds = new Dictionary<Component, float>();
 
     static double oldTime;
     static double nowTime;
     static double syncTime;
+    static double watchTime;
 
     /// <summary>
     /// バトル開始からの時間[sec]
@@ -65,6 +67,7 @@ public static class BattleTime
         syncTime = zero;
         nowTime = zero;
         oldTime = zero;
+        watchTime = zero;
     }
 
     /// <summary>
@@ -94,9 +97,11 @@ public static class BattleTime
         if (watch.IsRunning)
         {
             oldTime = nowTime;
-            // Elapsed time is scaled as a whole, so changing Time.timeScale mid-battle rescales
-            // all time already elapsed, not just the frames after the change.
-            nowTime = watch.Elapsed.TotalSeconds * Time.timeScale;
+            // Only the time since the last update is scaled, so changing Time.timeScale mid-battle
+            // applies to the frames after the change and never moves the clock back.
+            var elapsed = watch.Elapsed.TotalSeconds;
+            nowTime += (elapsed - watchTime) * Time.timeScale;
+            watchTime = elapsed;
         }
     }
 
@@ -188,6 +193,7 @@ public static class BattleTime
         }
         else if (c is Animator && (c as Animator).enabled)
         {
+            freezedSpeeds.TryAdd(c, (c as Animator).speed);
             (c as Animator).speed = 0.0f;
             return true;
         }
@@ -198,6 +204,7 @@ public static class BattleTime
         }
         else if (c is ParticleSystem && (c as ParticleSystem).isPlaying)
         {
+            freezedSpeeds.TryAdd(c, (c as ParticleSystem).playbackSpeed);
             (c as ParticleSystem).playbackSpeed = 0.0f;
             return true;
         }
@@ -228,10 +235,10 @@ public static class BattleTime
                 mr.material.SetVector("_BumpDirection", dir);
             }
             else if (c is MonoBehaviour) (c as MonoBehaviour).enabled = true;
-            else if (c is Animator) (c as Animator).speed = 1.0f;
+            else if (c is Animator) (c as Animator).speed = freezedSpeeds[c];
             else if (c is Animation) (c as Animation).enabled = true;
             else if (c is ParticleSystem) {
-                (c as ParticleSystem).playbackSpeed = 1.0f;
+                (c as ParticleSystem).playbackSpeed = freezedSpeeds[c];
             }
             else if (c is ParticleEmitter) (c as ParticleEmitter).enabled = true;
             else if (c is TrailRenderer) (c as TrailRenderer).time /= 99;
@@ -239,5 +246,6 @@ public static class BattleTime
 
         // Cleared after restoring so the next pause starts with an empty list.
         freezed.Clear();
+        freezedSpeeds.Clear();
     }
 }

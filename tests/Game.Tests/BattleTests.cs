@@ -338,4 +338,20 @@ public class BattleTests : GameTest
 		Assert.Equal(1f, Time.timeScale);
 		Assert.Empty(Engine.exceptions);
 	}
+
+	[Fact]
+	public void TheBattleClockSlowsWithTheTimeScaleFromTheChangeOnAndNeverRunsBack()
+	{
+		Open();
+		StopAI();
+		Run(2f);
+		var before = BattleTime.time;
+		Time.timeScale = 0.5f;
+		Engine.Step();
+		Assert.True(BattleTime.deltaTime >= 0f);
+		Assert.True(BattleTime.time >= before);
+		Run(2f);
+		Assert.Equal(before + 1f, BattleTime.time, 1);
+		Assert.Empty(Engine.exceptions);
+	}
 }
