@@ -537,8 +537,8 @@ public sealed partial class PartyBehaviour : BattleActor
 	{
 		// The && binds tighter than ||, so the taunt test only matters when the party is not
 		// controllable. A taunt toward this same outpost does not block entry; every other wait
-		// condition is checked on its own.
-		while (!isControllable && tauntTarget != state.target || dontEnterBase || !isMovable || !state.isInRange)
+		// condition is checked on its own. A missing follow state waits one frame and cancels below.
+		while (!state || !isControllable && tauntTarget != state.target || dontEnterBase || !isMovable || !state.isInRange)
 		{
 			yield return null;
 			// Stops waiting if the party is already in base or the follow state it depends on was

@@ -300,10 +300,8 @@ public sealed class PlayerController : ControllerBase
 					}
 				}
 			}
-			// A dead party stops here before attack mode can be toggled, and before the speca
-			// display code runs.
-			if (!currentParty.isAlive) return;
-			if (Input.GetButtonDown ("Attack Mode")) {
+			// A dead party cannot toggle attack mode.
+			if (currentParty.isAlive && Input.GetButtonDown ("Attack Mode")) {
 				currentParty.autoAttack.isActive = !currentParty.autoAttack.isActive;
 			}
 		}

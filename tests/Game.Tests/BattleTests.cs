@@ -188,6 +188,48 @@ public class BattleTests : GameTest
 		Assert.Empty(Engine.exceptions);
 	}
 
+	/// <summary>The spell card area a SpecaAreaRenderer is set to draw, or null when cleared.</summary>
+	static object DrawnSpeca(SpecaAreaRenderer area)
+	{
+		return typeof(SpecaAreaRenderer).GetField("speca", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(area);
+	}
+
+	[Fact]
+	public void TheChosenPartysDeathClearsItsSpellCardAreaAndASleepingPartyOrderedIntoBaseUnderModoribashiDropsTheOrder()
+	{
+		Open();
+		StopAI();
+		var party = batman.parties[0, 1];
+		var enemy = batman.parties[1, 1];
+		Press("Party 2");
+		party.MoveTo(new Vector3(-8f, 0f, -3f));
+		Assert.True(RunUntil(() => !party.isInBase, 6f));
+		Aim(Vector3.zero);
+		Engine.Step();
+		Assert.NotNull(DrawnSpeca(batman.battleCamera.specaAreaRenderer));
+		Assert.NotNull(DrawnSpeca(batman.hud.specaAreaRenderer));
+
+		// Killed while chosen: once the retreat is over, the aiming overlay is gone.
+		party.Damage(enemy, party.currentHP, false);
+		Engine.Step();
+		Assert.True(RunUntil(() => !BattleTime.isPaused, 10f));
+		Engine.Step();
+		Assert.Null(DrawnSpeca(batman.battleCamera.specaAreaRenderer));
+		Assert.Null(DrawnSpeca(batman.hud.specaAreaRenderer));
+
+		// A party sent toward outpost 0 by 戻り橋 and put to sleep is ordered into the home base: the follow is
+		// refused, and the order is dropped without an error.
+		var other = batman.parties[0, 2];
+		other.MoveTo(new Vector3(-8f, 0f, 8f));
+		Assert.True(RunUntil(() => !other.isInBase, 6f));
+		other.AddBuff<DebuffModoribashi>(enemy, 0, 60f);
+		other.AddBuff<DebuffSleep>(enemy, 0, 10f);
+		other.BeginEnterBase(batman.outposts[0, 1]);
+		Run(0.5f);
+		Assert.False(other.followState);
+		Assert.Empty(Engine.exceptions);
+	}
+
 	[Fact]
 	public void PartiesDieRetreatRepopAndHealInBaseOutpostsFeedTheHomeBaseTheIronWallHoldsThePowerSpotBoostsAndMusiciansPlay()
 	{
