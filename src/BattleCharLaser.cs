@@ -58,7 +58,8 @@ public sealed class BattleCharLaser : BattleCharState
 
   private void OnDisable()
   {
-    chargeFx.audio.Pause();
+    if (chargeFx)
+      chargeFx.audio.Pause();
   }
 
   private void Update()
