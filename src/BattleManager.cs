@@ -554,7 +554,10 @@ public sealed class BattleManager : MonoBehaviour
 		var counterID = (packet >> 5) & 15;
 		var counter = actorTable[counterID];
 		if (!counter.isAlive)
+		{
+			NetworkUtility.RPC(this, RPCMode.Others, CancelSpellCardRP);
 			return;
+		}
 
 		const int filterID = 15; // BattleActor.ActorIDBit (4) //for BattleManager
 		var casterID = (packet >> 1) & filterID;
@@ -563,6 +566,10 @@ public sealed class BattleManager : MonoBehaviour
 		if (caster.isAlive)
 		{
 			NetworkUtility.RPC<int, Vector3, string>(this, RPCMode.All, SpellCounter, packet, dirdis, targetIDs);
+		}
+		else
+		{
+			NetworkUtility.RPC(this, RPCMode.Others, CancelSpellCardRP);
 		}
 	}
 
@@ -612,6 +619,19 @@ public sealed class BattleManager : MonoBehaviour
 		{
 			NetworkUtility.RPC<int, Vector3, string>(this, RPCMode.All, CastSpellCardRP, packet, dirdis, targetIDs);
 		}
+		else
+		{
+			NetworkUtility.RPC(this, RPCMode.Others, CancelSpellCardRP);
+		}
+	}
+
+	/// <summary>
+	/// The server refused the client's spell card: the client may cast again.
+	/// </summary>
+	[RPC]
+	void CancelSpellCardRP()
+	{
+		isCastingSpellCard = false;
 	}
 
 	[RPC]
