@@ -5,9 +5,10 @@ public class HideWhenCloseup : MonoBehaviour {
 	public BattleCamera battleCamera;
 
 	void Start() {
-		// The component removes itself when it lacks a reference, so Update never sees null
-		// fields.
+		// The component disables and removes itself when it lacks a reference, so Update never
+		// sees null fields.
 		if(hideTarget == null || battleCamera == null) {
+			enabled = false;
 			Destroy(this);
 		}
 	}

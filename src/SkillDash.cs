@@ -39,7 +39,7 @@ public sealed class SkillDash : ActiveSkill {
 		if (Mathf.Approximately(0f, length))  return;
 
 		var range = (this.party.status.attackRange + this.extraRange) * (this.isRampage ? 1.25f : 1f);
-		var dir = diff / length * range;
+		var dir = diff / length * Mathf.Min(range, length);
 		BattleManager.ClampInField(this.party.position, ref dir);
 		var goal = this.party.position + dir;
 		// A dash is always at least 1 faster than normal movement.
