@@ -231,6 +231,24 @@ public class BattleTests : GameTest
 	}
 
 	[Fact]
+	public void ASpellCardWithNoEffectFiredForTheFellowLeavesTheLeadersCardFreeToCast()
+	{
+		Open();
+		StopAI();
+		var party = batman.parties[0, 1];
+		party.MoveTo(new Vector3(-8f, 0f, -3f));
+		Assert.True(RunUntil(() => !party.isInBase, 6f));
+		party.fellowChar.ReplaceSpeca(new GameObject("Blank Spell Card").AddComponent<SpecaBehaviour>());
+		batman.FireSpellCard(party, party.GetCharIndex(party.fellowChar), null, Vector3.forward, 1f);
+		batman.AddSpecaPower(0, 12f);
+		Press("Party 2");
+		Aim(party.position + Vector3.right * 3f);
+		Press("SpellCard");
+		Assert.True(RunUntil(() => batman.hud.specaCutin.gameObject.activeSelf, 1f));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void PartiesDieRetreatRepopAndHealInBaseOutpostsFeedTheHomeBaseTheIronWallHoldsThePowerSpotBoostsAndMusiciansPlay()
 	{
 		// Team 1's first party is two musicians; Meirin (鉄壁) guards the enemy home base.
