@@ -13,6 +13,10 @@ public sealed class BuffStarDust : UberBuff
 
     public void StopFx()
     {
+        // A dash that began before the buff came has no effect to stop.
+        if (!fx)
+            return;
+
         victimParty.RemoveFx(fx);
         fx.AddComponent<AutoDestroyParticle>();
         fx = null;

@@ -327,6 +327,29 @@ public class BuffTests : GameTest
 	}
 
 	[Fact]
+	public void StarDustTakenDuringADashLetsTheDashEndAndTheNextDashCarriesItsEffect()
+	{
+		Open();
+		var party = batman.parties[0, 1];
+		Send(party, new Vector3(-8f, 0f, -3f));
+		Assert.True(RunUntil(() => party.dashSkill.isReady, 30f));
+		party.MoveTo(new Vector3(-8f, 0f, 8f));
+		party.dashSkill.Dash();
+		Engine.Step();
+		party.AddBuff<BuffStarDust>(party, 0, 60f);
+		Assert.True(RunUntil(() => !party.dashSkill.isDashing, 5f));
+		Assert.Empty(Engine.exceptions);
+
+		Assert.True(RunUntil(() => party.dashSkill.isReady, 10f));
+		party.MoveTo(new Vector3(-8f, 0f, -3f));
+		party.dashSkill.Dash();
+		Engine.Step();
+		Assert.Contains(Object.FindObjectsOfType<GameObject>(), g => g.name == party.leaderChar.specaFx[1].name + "(Clone)");
+		Assert.True(RunUntil(() => !party.dashSkill.isDashing, 5f));
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void EnteringTheBaseCuresPoisonAndDeathTakesEveryEffectOffWithItsValues()
 	{
 		Open();
