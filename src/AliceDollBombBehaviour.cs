@@ -42,7 +42,7 @@ public sealed class AliceDollBombBehaviour : CreatureBehaviour
                 // Only the controlling side deals blast damage, so each hit is applied once.
                 if (isUnderControl)
                 {
-                    var targets = batman.allActors.Where(a => a.isAlive && (a.position - this.position).sqrMagnitude <= range);
+                    var targets = batman.allActors.Where(a => a.isAlive && a.teamID != teamID && (a.position - this.position).sqrMagnitude <= range);
                     foreach (var t in targets)
                     {
                         if (t is PartyBehaviour) t.Damage(this, damage, false);

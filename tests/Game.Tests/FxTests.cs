@@ -138,6 +138,30 @@ public class FxTests : GameTest
 	}
 
 	[Fact]
+	public void TheBombDollsBlastSparesItsOwnTeam()
+	{
+		// Alice1 (アーティフルサクリファイス: a bomb doll) leads Alice0; their second party and its turret stand by the enemy.
+		Open(23, 22);
+		var party = batman.parties[0, 0];
+		var enemy = batman.parties[1, 0];
+		Field(-6f, 8f);
+		var ally = batman.parties[0, 1];
+		ally.MoveTo(enemy.position + new Vector3(-2f, 0f, -1f));
+		Assert.True(RunUntil(() => !ally.isInBase && !ally.isMoving, 20f));
+		var turret = Summon<AliceDollTurretBehaviour>("AliceDollTurret", ally, enemy.position + Vector3.forward * 2f, Vector3.right, 30f);
+		var hits = Hits(enemy);
+		var ours = Hits(ally);
+		batman.AddSpecaPower(0, 100f);
+		Press("Party 1");
+		var doll = Cast<AliceDollBombBehaviour>(new Vector3(-3f, 0f, 12f));
+		Assert.True(RunUntil(() => !doll, 10f));
+		Assert.Contains(hits, h => h.Key == doll);
+		Assert.True(turret.isAlive);
+		Assert.DoesNotContain(ours, h => h.Key == doll);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void TheWebSlowsAnEnemyInsideItAndTheFireballBlastsTheEnemyAtItsSightEachEndingOnItsTime()
 	{
 		// Lilywhite (キャプチャーウェブ as her other card) leads Suika1 (百万同一鬼).
