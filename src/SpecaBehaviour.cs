@@ -173,9 +173,7 @@ public sealed class SpecaBehaviour : MonoBehaviour
             case FilterType.EnemyInBase: return (!isAlly && target.isDead == false && target is PartyBehaviour && (target as PartyBehaviour).isInBase);
             case FilterType.EnemyOutpost: return (!isAlly && target.isAlive && target is OutpostBehaviour);
             case FilterType.EnemyPartyAndSummon: return (!isAlly && target.isAlive && ((target is PartyBehaviour) || (target is CreatureBehaviour)));
-            // This enemy filter also accepts summoned creatures, which the ally counterpart does
-            // not.
-            case FilterType.EnemyPartyAndOutpost: return (!isAlly && target.isAlive && ((target is PartyBehaviour) || (target is CreatureBehaviour) || (target is OutpostBehaviour)));
+            case FilterType.EnemyPartyAndOutpost: return (!isAlly && target.isAlive && ((target is PartyBehaviour) || (target is OutpostBehaviour)));
             case FilterType.DeadAlly: return (isAlly && target.isDead && target is PartyBehaviour && (target as PartyBehaviour).isInBase);
             case FilterType.DeadEnemy: return (!isAlly && target.isDead && target is PartyBehaviour && (target as PartyBehaviour).isInBase);
             default: return false;

@@ -1554,7 +1554,8 @@ public static class SpecaEffects
 					System.Math.Abs(s - (target.position - param.caster.position)
 					.magnitude) < 3f)
 				{
-					if (5f - (llerpTime - startTime) < 0.2f)
+					// The ring strikes in the last 0.2 s of the loop.
+					if (1.5f - llerpTime < 0.2f)
 						target.Damage(param.caster, 18, false);
 				}
 
@@ -1603,7 +1604,8 @@ public static class SpecaEffects
 					if (s != 0)
 						target.AddBuff<DebuffSPD>(param.caster, 2.5f, 5f);
 
-					if (5f - (llerpTime - startTime) < 0.15f)
+					// The probe strikes in the last 0.15 s of the loop.
+					if (1.5f - llerpTime < 0.15f)
 						target.Damage(param.caster, 33, false);
 				}
 
@@ -3033,9 +3035,9 @@ public static class SpecaEffects
 						)
 					).magnitude
 				).First();
-				// Clamp(i − 1, 0, 2) gives level 0 for the first two notes, 1 for the third and 2
-				// from then on. The level never exceeds 2.
-				action(target, Mathf.Clamp(i - 1, 0, 2));
+				// Clamp(i − 1, 0, 3) gives level 0 for the first two notes, 1 for the third, 2 for
+				// the fourth and 3 from then on.
+				action(target, Mathf.Clamp(i - 1, 0, 3));
 			}
 		}
 	}

@@ -353,6 +353,45 @@ public class SpecaTests : GameTest
 		Assert.Empty(Engine.exceptions);
 	}
 
+	[Fact]
+	public void MusicReachesItsTopTierThunderStrikesTheEnemyItReachesTheLightHurtsNoAllyAndThePartyAndOutpostFilterSkipsSummons()
+	{
+		Open(new[] { Member(CharType.Runasa, 0), Member(CharType.Udonge, 0), Member(CharType.Meruran, 0), Member(CharType.Udonge, 1), Member(CharType.Ririka, 0), Member(CharType.Toyohime, 0),
+			Member(CharType.Reimu, 0), Member(CharType.Marisa, 0), Member(CharType.Reimu, 1), Member(CharType.Marisa, 1), Member(CharType.Cirno, 0), Member(CharType.Rumia, 0) });
+		StopAI();
+		Watch();
+		Cast c;
+		// A full note loop of each music card ends on its top tier.
+		foreach (var party in batman.AllParties(0).ToArray()) {
+			Reset();
+			Assert.True(CastAcross(party, x => On<BuffGuarneri>(x.allies) || On<BuffHinoPhantasm>(x.allies) || On<BuffFazioli>(x.allies), out c), party.leaderChar.speca.specaEffect);
+		}
+		// 天女の檄雷's ring and 雷雲棘魚's probe strike the enemy across the lane.
+		foreach (var party in new[] { batman.parties[0, 0], batman.parties[0, 1] }) {
+			Reset();
+			party.ChangeLeader();
+			party.leaderChar.SwapSpeca();
+			Assert.True(CastAcross(party, Hit, out c), party.leaderChar.speca.specaEffect);
+		}
+		// 光風霽月 hurts enemies and heals allies, whoever stands beside them.
+		var toyohime = batman.parties[0, 2];
+		toyohime.ChangeLeader();
+		Reset();
+		Assert.True(CastAcross(toyohime, x => Hit(x) && Healed(x), out c));
+		Assert.DoesNotContain(c.hits, h => h.Value == toyohime && h.Key.teamID == 0);
+
+		// 天女の檄雷 (the whole field) with the enemy party-and-outpost filter takes neither a summon of the enemy's nor
+		// anything of the caster's team.
+		var speca = batman.parties[0, 0].leaderChar.speca;
+		speca.filter = SpecaBehaviour.FilterType.EnemyPartyAndOutpost;
+		var turret = ((GameObject)Object.Instantiate(Resources.LoadAsset("Fx/AliceDollTurret", typeof(GameObject)))).GetComponent<CreatureBehaviour>();
+		turret.Initialize(batman.parties[1, 0], 0, 30f);
+		var targets = speca.FilterSpecaTargets(batman.parties[0, 0], batman.allActors, Quaternion.identity, 0f);
+		Assert.Equal(batman.allActors.Where(a => a.teamID == 1 && a.isAlive && (a is PartyBehaviour || a is OutpostBehaviour)).OrderBy(a => a.actorID),
+			targets.OrderBy(a => a.actorID));
+		Assert.Empty(Engine.exceptions);
+	}
+
 	/// <summary>What a card works on that the field does not hold by itself: hurt allies to heal, the caster's hearts and
 	/// circles to command, marks to reap, and an enemy who hits the caster while its cold lingers.</summary>
 	static readonly Dictionary<string, Action<Cast>> setups = new Dictionary<string, Action<Cast>> {
