@@ -388,7 +388,7 @@ public static class SpecaEffects
 				// out take 0 but are still knocked back.
 				float time = Mathf.Max(0, 1 - diff.sqrMagnitude / 25);
 				target.Damage(param.caster, Mathf.FloorToInt(230 * time), false);
-				target.Reborn(diff.normalized * 20);
+				target.Reborn(-diff.normalized * 20);
 			}
 
 			param.caster.InstantiateSpecaFxOverNetwork(
