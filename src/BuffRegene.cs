@@ -93,6 +93,9 @@ public class BuffRegene : BuffBase {
         victimParty.regeneFx.Play ();
     }
     protected override void OnDestroy() {
+        if (!BattleManager.exists) {
+            return;
+        }
         victimParty.regeneration -= amount;
         // Only the last regeneration effect stops the shared particle effect.
         if(!IsExistOther<BuffRegene>()) {

@@ -37,8 +37,8 @@ public class OnmyoCutin : MonoBehaviour
 		flash.color = Color.white;
 		TweenColor.Begin(flash.gameObject, 0.2f, Color.black);
 		
-		baseRenderer.enabled = false;
-		shadowRenderer.enabled = false;
+		baseRenderer.enabled = true;
+		shadowRenderer.enabled = true;
 		overlayCamera.enabled = false;
 		
 		BattleManager batman = BattleManager.instance;

@@ -127,9 +127,7 @@ public class SpecaAreaRenderer : MonoBehaviour
 			v = t;
 		}
 
-		// The int cast drops the fraction, so an angle like 90.5 draws no closing segment and
-		// leaves a thin gap.
-		if ((int)angle % 10 != 0)
+		if (angle % Division != 0)
 		{
 			UnityEngine.GL.Begin(UnityEngine.GL.LINES);
 
@@ -214,7 +212,7 @@ public class SpecaAreaRenderer : MonoBehaviour
 			i0 = i2;
 		}
 
-		if ((int)angle % 10 != 0)
+		if (angle % Division != 0)
 		{
 			UnityEngine.GL.Begin(UnityEngine.GL.LINES);
 

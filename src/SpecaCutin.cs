@@ -26,10 +26,12 @@ public class SpecaCutin : MonoBehaviour {
 	// Adjust particle renderQueue
 	void Awake() {
 		// Pushes the counter-effect particles, and every child system, 3000 render-queue steps
-		// later so they draw over the overlay textures.
+		// later so they draw over the overlay textures. The child lookup also returns the root,
+		// which is raised once above.
 		particles[3].particleSystem.renderer.material.renderQueue += 3000;
 		foreach (var p in particles[3].GetComponentsInChildren<ParticleSystem>())
-			p.renderer.material.renderQueue += 3000;
+			if (p != particles[3])
+				p.renderer.material.renderQueue += 3000;
 	}
 
 	/// <summary>
