@@ -356,8 +356,7 @@ public class SpecaTests : GameTest
 	[Fact]
 	public void MusicReachesItsTopTierThunderStrikesTheEnemyItReachesTheLightHurtsNoAllyAndThePartyAndOutpostFilterSkipsSummons()
 	{
-		Open(new[] { Member(CharType.Runasa, 0), Member(CharType.Udonge, 0), Member(CharType.Meruran, 0), Member(CharType.Udonge, 1), Member(CharType.Ririka, 0), Member(CharType.Toyohime, 0),
-			Member(CharType.Reimu, 0), Member(CharType.Marisa, 0), Member(CharType.Reimu, 1), Member(CharType.Marisa, 1), Member(CharType.Cirno, 0), Member(CharType.Rumia, 0) });
+		Open(new[] { Member(CharType.Runasa, 0), Member(CharType.Udonge, 0), Member(CharType.Meruran, 0), Member(CharType.Udonge, 1), Member(CharType.Ririka, 0), Member(CharType.Toyohime, 0) });
 		StopAI();
 		Watch();
 		Cast c;
