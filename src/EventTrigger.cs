@@ -208,6 +208,7 @@ public class EventTrigger
 		if(primeCondition != Condition.PreSpellcardEnemy) { return false; }
 		if(!IsInTime(t)) { return false; }
 		if((target != Target.None) && (target != opponent)) { return false; }
+		if(!IsHitEventConditions()) { return false; }
 		return true;
 	}
 

@@ -224,6 +224,17 @@ public class ScenarioTests : GameTest
 	}
 
 	[Fact]
+	public void AnEnemyCastTriggerThatNeedsAnEventWaitsUntilThatEventIsSeenInTheBattle()
+	{
+		var trigger = new EventTrigger(0, 1, EventData.CategoryBattle, 1, new PermanentCharID[0], 20f, 250f,
+			new[] { EventTrigger.Condition.PreSpellcardEnemy, EventTrigger.Condition.Event01 }, EventTrigger.Target.EnemyParty1);
+		EventData.ClearFlags();
+		Assert.False(trigger.IsCastingSpellcardByEnemy(30f, EventTrigger.Target.EnemyParty1));
+		EventData.OpenFlag(EventData.FindTrigger(0, 1, 0));
+		Assert.True(trigger.IsCastingSpellcardByEnemy(30f, EventTrigger.Target.EnemyParty1));
+	}
+
+	[Fact]
 	public void Chapter1_3WonAfterCirnosSpellCardHitAddsTheExtraEndingAndItsUnlocksOpenThePartyBuild()
 	{
 		SaveData.UnlockChapter(1, 2, true);
