@@ -76,7 +76,7 @@ public static class SaveData
 					instance = formatter.Deserialize(stream) as SaveInstance;
 				}
 			}
-		} catch (System.Runtime.Serialization.SerializationException) {
+		} catch (Exception e) when (e is System.Runtime.Serialization.SerializationException || e is IOException || e is UnauthorizedAccessException || e is System.Security.Cryptography.CryptographicException) {
 			Debug.LogError("SaveData is broken.");
 			
 			instance = new SaveInstance();
@@ -168,7 +168,7 @@ public static class SaveData
 		instance.hasOnmyoPartsYAN.SetAll(true);
 		
 		if (charDB != null)
-			instance.charList.AddRange(charDB.allPlayableChar.Select(s => s.charID));
+			instance.charList.AddRange(charDB.allPlayableChar.Select(s => s.charID).Except(instance.charList));
 		
 		if (eventDB != null) {
 			for (int i = 0; i < eventDB.db.Length; i++) {

@@ -125,6 +125,40 @@ public class SaveTests : GameTest
 		Assert.True(SaveData.IsCharUnlocked(new CharID(CharType.Marisa, 2)));
 	}
 
+	[Fact]
+	public void ASaveThatCannotBeOpenedStartsWithDefaultsAndClearingAnEmptyOnmyoSlotKeepsUnsavedChanges()
+	{
+		SaveData.playerName = "Alice";
+		SaveData.Save();
+		// Another program holds the file open, as a second copy of the game reading it would.
+		using (File.OpenRead(SaveData.filePath))
+			Assert.False(SaveData.Load());
+		Assert.Equal("", SaveData.playerName);
+
+		SaveData.volumeSE = 0.1f;
+		SaveData.SetOnmyoDama(5, null);
+		SaveData.Save();
+		Restart();
+		Assert.Equal(0.1f, SaveData.volumeSE);
+	}
+
+	[Fact]
+	public void AnOldSaveWithAHalfFilledDeckIsCarriedOverWithTheEmptySlotsLeftEmpty()
+	{
+		var type = typeof(SaveData).Assembly.GetType("SaveFile");
+		var old = Activator.CreateInstance(type, true);
+		var party = (Array)type.GetField("partyData", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(old);
+		var deck = Activator.CreateInstance(party.GetType().GetElementType());
+		deck.GetType().GetField("member").SetValue(deck, new[] { 0, 2, -1, -1, -1, -1 });
+		party.SetValue(deck, 0);
+		WriteOld(type, old);
+
+		Assert.False(SaveData.Load());
+		Assert.True(SaveData.isOverrided);
+		Assert.Equal(new[] { "Reimu 0", "Marisa 0", "None 0", "None 0", "None 0", "None 0" },
+			SaveData.GetSavedParty(0).member.Select(id => id.ToString()));
+	}
+
 	/// <summary>Writes the old save as SaveFile's own loader reads it: BinaryFormatter inside DES with its key.</summary>
 	static void WriteOld(Type type, object old)
 	{
