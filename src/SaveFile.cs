@@ -209,6 +209,7 @@ class SaveFile {
             newDeck.name = "パーティ " + partyNo.ToString();
 			
 			for(int i=0; i<6; ++i) {
+				if (deck.member[i] < 0) continue;
 				newDeck.member[i].Apply(oldCharList[deck.member[i]].ToCharDBID());
 			}
             newSaveData.savedParty.Add(newDeck);
