@@ -325,15 +325,15 @@ public class PartyMenu : MonoBehaviour
 			detailSpecaNameWidth = detailSpecaName.width;
 		}
 
-		// speca must not be null and its name must not be empty, because the last character is
-		// read.
-		string specaName = speca.specaName;
+		// A character without a speca shows なし, as the member panel does; a name must not be
+		// empty, because the last character is read.
+		string specaName = speca ? speca.specaName : "なし";
 		detailSpecaName.text = specaName;
 		detailSpecaName.transform.localPosition = (specaName[specaName.Length-1] == '」') ? Vector3.right*4f : Vector3.zero;
 		UTG.Utils.AdjustLabelWidth(detailSpecaName, detailSpecaNameWidth);
 
-		detailSpecaDesc.text = speca.specaDesc;
-		detailSpecaCost.text = speca.cost.ToString();
+		detailSpecaDesc.text = speca ? speca.specaDesc : string.Empty;
+		detailSpecaCost.text = speca ? speca.cost.ToString() : "0";
 		detailSpecaArea.SetSpeca(speca, detailSpecaAreaRoot);
 	}
 	

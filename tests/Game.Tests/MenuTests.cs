@@ -363,6 +363,22 @@ public class MenuTests : GameTest
 	}
 
 	[Fact]
+	public void TheDetailOfACharacterWithoutASpellCardOpensAndShowsNone()
+	{
+		// The trial never unlocks 毛玉, who has no speca: its double click is tried from behind that check.
+		Load("Party");
+		Run(0.6f);
+		var menu = Object.FindObjectOfType<PartyMenu>();
+		menu.ShowDetail(battleData.charDB.GetCharStatus(new CharID(CharType.Zako, 0)));
+		Run(0.5f);
+		Assert.Equal(0f, menu.detailPanel.transform.localPosition.x);
+		Assert.Equal("なし", menu.detailSpecaName.text);
+		Assert.Equal("0", menu.detailSpecaCost.text);
+		Assert.False(menu.detailSpecaSwitch.gameObject.activeSelf);
+		Assert.Empty(Engine.exceptions);
+	}
+
+	[Fact]
 	public void ChallengeFromTheTitleStartsAtLevelFiveWithARandomEnemyAndStageAndOffersOnlyTheTrialsUnlockedStages()
 	{
 		SaveData.UnlockStage("Koumakan", true);
