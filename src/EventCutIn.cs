@@ -131,6 +131,7 @@ public partial class EventCutIn : MonoBehaviour
 		skipping = false;
 
 		skip.SetActive(true);
+		foreach (var cast in casts.Values) Destroy(cast.paperdoll.gameObject);
 		casts.Clear();
 
 		// Only the first ten triggers have an event number sprite, named from 1 upward.
@@ -161,8 +162,8 @@ public partial class EventCutIn : MonoBehaviour
 	/// </summary>
 	private void EndPlot()
 	{
-		// Portraits are faded out but not destroyed, and the dictionary is cleared at the next
-		// BeginPlot.
+		// Portraits are faded out here; they are destroyed and the dictionary is cleared at the
+		// next BeginPlot.
 		foreach (var paperdoll in casts.Values.Select(c => c.paperdoll))
 		{
 			TweenAlpha.Begin(paperdoll.gameObject, 0.2f, 0.0f);

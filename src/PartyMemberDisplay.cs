@@ -46,6 +46,7 @@ public class PartyMemberDisplay : MonoBehaviour
 		else
 		{
 			specaName.text = "なし";
+			specaName.transform.localPosition = Vector3.zero;
 		}
 		Utils.AdjustLabelWidth(specaName, defaultSpecaNameWidth);
 	}
