@@ -231,6 +231,7 @@ partial class NetworkBehaviour
                 if (time > timeOut)
                 {
                     Disconnect();
+                    break;
                 }
                 else if (time > 2.0) //2秒待つ
                 {

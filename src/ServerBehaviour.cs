@@ -377,9 +377,9 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		waitingPlayers.Clear();
 
 		// If a disconnect during the wait left the session not ready, the whole battle is
-		// cancelled and everyone returns to the room.
+		// cancelled and everyone returns to the room, unless OnPlayerDisconnected cancelled it.
 		if (!isReady){
-			CancelBattle();
+			if (isInBattle) CancelBattle();
 		}else{
 			BroadcastRPC("ImReady");
 		}
