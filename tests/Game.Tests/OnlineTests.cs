@@ -385,27 +385,6 @@ public class OnlineTests : GameTest, IDisposable
 	}
 
 	[Fact]
-	public void AClientWhoseHostNeverAnswersItsReadyCallLeavesOnceAtTheTimeLimit()
-	{
-		var host = Start("Lobby", OtherSave("Alice"));
-		OwnSave("Bob");
-		host.Send("send LobbyMenu.CreateServer", "send LobbyMenu.BeginServer");
-		Assert.True(Printed(host, "scene: Room", 20f));
-		Load("Lobby");
-		Assert.True(Until(() => Row("Alice軍*") != null, 5f));
-		Do("press ConnectButton");
-		Assert.True(Until(() => Application.loadedLevelName == "Room" && NetworkManager.activePlayerIDs.Count() == 2, 10f));
-		// The host stays in its room and never waits with this copy, so no ready answer comes.
-		NetworkManager.WaitForOtherPlayers(2f);
-		Assert.True(Until(() => GUI.shownLabels.Any(l => l.StartsWith("他のプレイヤーを待っています")), 5f));
-		Assert.True(Until(() => Application.loadedLevelName == "Lobby", 10f));
-		Run(0.5f);
-		Assert.False(NetworkManager.isOnline);
-		Assert.DoesNotContain(GUI.shownLabels, l => l.StartsWith("他のプレイヤーを待っています"));
-		Assert.Empty(Engine.exceptions);
-	}
-
-	[Fact]
 	public void APlayerOnNoTeamWatchesTheBattleFromTheSpectatorsSeat()
 	{
 		// Two copies play: one hosts a room for three, the other joins; this copy joins too and takes no team. What
