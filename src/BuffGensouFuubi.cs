@@ -19,7 +19,9 @@ public sealed class BuffGensouFuubi : UberBuff
 	public void StopFx ()
 	{
 		// Detaches the effect and lets the particles finish before they destroy themselves.
-		// Clearing fx afterwards makes OnDestroy skip it.
+		// Clearing fx afterwards makes OnDestroy skip it. A dash that began before the buff came
+		// has no effect to stop.
+		if (!fx) return;
 		victimParty.RemoveFx (fx);
 		fx.particleSystem.Stop ();
 		fx.AddComponent<AutoDestroyParticle> ();
