@@ -39,18 +39,18 @@ public sealed class BuffGensouFuubi : UberBuff
 		victim.status.extraSPD += 3;
 		victim.NotifyStatusUpdate ();
 		// Rampage is only switched when the party has a dash skill; OnDestroy checks the same way.
-		if ((bool)victimParty.dashSkill) victimParty.dashSkill.Rampage (true);
+		if (victimParty.dashSkill) victimParty.dashSkill.Rampage (true);
 	}
 
 	protected override void OnDestroy ()
 	{
 		if (!BattleManager.exists) return;
-		if ((bool)victimParty.dashSkill) victimParty.dashSkill.Rampage (false);
+		if (victimParty.dashSkill) victimParty.dashSkill.Rampage (false);
 		victim.status.extraSPD -= 3;
 		victim.NotifyStatusUpdate ();
 
 		base.OnDestroy ();
-		if ((bool)fx) {
+		if (fx) {
 			victimParty.RemoveFx (fx);
 			// A living victim lets the effect fade out. A dead one has it destroyed at once.
 			if (victim.isAlive) {

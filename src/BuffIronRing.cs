@@ -13,7 +13,7 @@ public sealed class BuffIronRing : UberBuff
 		victim.status.extraINT += 10;
 		victim.NotifyStatusUpdate ();
 
-		if ((bool)victimParty.laserSkill) {
+		if (victimParty.laserSkill) {
 			victimParty.laserSkill.Rampage (true);
 		}
 	}
@@ -22,7 +22,7 @@ public sealed class BuffIronRing : UberBuff
 	{
 		if (!BattleManager.exists) return;
 
-		if ((bool)victimParty.laserSkill) {
+		if (victimParty.laserSkill) {
 			victimParty.laserSkill.Rampage (false);
 		}
 		victim.status.extraINT -= 10;

@@ -27,7 +27,7 @@ public sealed class BuffKirenai : UberBuff
 
 		victim.status.extraGrazeChance += 85;
 		victimParty.AddSkill<SkillDash> (1);
-		if ((bool)victimParty.meleeSkill) victimParty.meleeSkill.Rampage (true);
+		if (victimParty.meleeSkill) victimParty.meleeSkill.Rampage (true);
 		victimParty.meleeDamageBonus += 50;
 		fx = (GameObject)GameObject.Instantiate (casterChar.specaFx [1]);
 		fxParticle = fx.GetComponentInChildren<ParticleSystem> ();
@@ -41,14 +41,14 @@ public sealed class BuffKirenai : UberBuff
 
 		// Unsubscribe first so a late hit cannot reach a handler whose fx is already destroyed.
 		victim.onDamage -= OnDamage;
-		if ((bool)fx) {
+		if (fx) {
 			victimParty.RemoveFx (fx);
 			GameObject.Destroy (fx);
 		}
 		// These fixed amounts must match what was added when the buff was applied, or the stats
 		// drift on every cast.
 		victimParty.meleeDamageBonus -= 50;
-		if ((bool)victimParty.meleeSkill) victimParty.meleeSkill.Rampage (false);
+		if (victimParty.meleeSkill) victimParty.meleeSkill.Rampage (false);
 		victimParty.RemoveSkill<SkillDash> ();
 		victim.status.extraGrazeChance -= 85;
 

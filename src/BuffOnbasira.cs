@@ -15,7 +15,7 @@ public sealed class BuffOnbasira : UberBuff
 
 		// The laser Rampage only runs when the party has a laser skill, and teardown mirrors that
 		// check.
-		if ((bool)victimParty.laserSkill) {
+		if (victimParty.laserSkill) {
 			victimParty.laserSkill.Rampage (true);
 		}
 	}
@@ -24,7 +24,7 @@ public sealed class BuffOnbasira : UberBuff
 	{
 		if (!BattleManager.exists) return;
 
-		if ((bool)victimParty.laserSkill) {
+		if (victimParty.laserSkill) {
 			victimParty.laserSkill.Rampage (false);
 		}
 		victim.status.extraINT -= 10;

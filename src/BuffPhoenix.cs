@@ -33,7 +33,7 @@ public sealed class BuffPhoenix : UberBuff
 
 		// The fx is removed only after the base teardown has run.
 		base.OnDestroy ();
-		if ((bool)fx) {
+		if (fx) {
 			victimParty.RemoveFx (fx);
 			GameObject.Destroy (fx);
 		}

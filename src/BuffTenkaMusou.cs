@@ -21,7 +21,7 @@ public sealed class BuffTenkaMusou : UberBuff
 		// next line and again in OnDestroy.
 		victimParty.AddSkill<SkillDash> (1);
 		victimParty.dashSkill.Rampage (true);
-		if ((bool)victimParty.meleeSkill) {
+		if (victimParty.meleeSkill) {
 			victimParty.meleeSkill.Rampage (true);
 			// The flag is set only when a melee skill exists. OnDestroy clears it before switching
 			// Rampage off.
@@ -33,7 +33,7 @@ public sealed class BuffTenkaMusou : UberBuff
 	{
 		if (!BattleManager.exists) return;
 
-		if ((bool)victimParty.meleeSkill) {
+		if (victimParty.meleeSkill) {
 			victimParty.meleeSkill.isTenkaMusou = false;
 			victimParty.meleeSkill.Rampage (false);
 		}
