@@ -278,7 +278,7 @@ public static class SpecaEffects
 	// スペルカードの発動。
 	public static IEnumerator 恐怖催眠術(SpecaBehaviour speca, Params param)
 	{
-		PartyBehaviour caster = (PartyBehaviour)param.caster;
+		PartyBehaviour caster = param.caster;
 		BattleCamera batcam = BattleManager.instance.battleCamera;
 		PartyBehaviour target = (PartyBehaviour)param.targets[0];
 
@@ -352,7 +352,7 @@ public static class SpecaEffects
 		{
 			nsentabi--;
 			yield return new WaitForSeconds(0.5f);
-			BattleActor target = batman.GetPerson((PartyBehaviour)param.caster, param.direction, 90, 20);
+			BattleActor target = batman.GetPerson(param.caster, param.direction, 90, 20);
 
 			speca.SetCooldownTime(InstantCoolDown);
 
@@ -1044,7 +1044,7 @@ public static class SpecaEffects
 		float llerpTime = 0;
 		// The window covers every target's slot: each index waits 1.2 s + 0.5 s after the previous
 		// one, plus a 0.5 s lead. With 3 targets: 3.6 + 1.5 + 0.5 = 5.6 s.
-		float totalTime = (float)(time * param.targets.Length + param.targets.Length * 0.5f + 0.5f);
+		float totalTime = time * param.targets.Length + param.targets.Length * 0.5f + 0.5f;
 
 		while (llerpTime <= totalTime)
 		{
@@ -1673,7 +1673,7 @@ public static class SpecaEffects
 	public static IEnumerator 仙人様のお説教(SpecaBehaviour speca, Params param)
 	{
 		// INT 12 gives 5 + 4 = 9 s, used for both the cooldown and the buff.
-		float time = (float)(5 + param.caster.status.INT / 3.0f);
+		float time = 5 + param.caster.status.INT / 3.0f;
 		// Squared radius as an int: radius 6 gives 36.
 		int range = Mathf.FloorToInt(speca.area.width_radius * speca.area.width_radius);
 		BattleCamera batcam = BattleManager.instance.battleCamera;
@@ -2558,7 +2558,7 @@ public static class SpecaEffects
 	{
 		BattleManager batman = BattleManager.instance;
 		// Cooldown is set before the first yield, so it applies even if the coroutine stops early.
-		float time = (float)(9 + param.caster.status.INT / 3.0f);
+		float time = 9 + param.caster.status.INT / 3.0f;
 		BattleCamera batcam = batman.battleCamera;
 		speca.SetCooldownTime(time);
 		// Direction toward the caster's own outpost; the effect spawns behind the caster.
@@ -2793,7 +2793,7 @@ public static class SpecaEffects
 	{
 		BattleCamera batcam = BattleManager.instance.battleCamera;
 		// Used as both the duration and the cooldown, counting down. INT 9 gives 12 + 3 = 15 s.
-		float llerpTime = (float)(12 + param.caster.status.INT / 3.0f);
+		float llerpTime = 12 + param.caster.status.INT / 3.0f;
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide);
