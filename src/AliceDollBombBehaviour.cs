@@ -26,8 +26,7 @@ public sealed class AliceDollBombBehaviour : CreatureBehaviour
 
         nextSearchTime = BattleTime.time;
 
-        var count = NGUITools.AddChild(batman.hud.gameObject, countDownPrefab);
-        count.GetComponent<CreatureCountDown>().Initialize(this);
+        NGUITools.AddChild(batman.hud.gameObject, countDownPrefab).GetComponent<CreatureCountDown>().Initialize(this);
 
         // Integer math: with INT 30, damage is 550 + 150/3 = 600, and outpost damage is 50 + 15 =
         // 65.

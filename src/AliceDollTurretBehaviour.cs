@@ -41,8 +41,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
         ++exists[teamID];
         // While under capacity the skill is usable again after one second; at capacity it waits
         // until this turret expires.
-        var cd = exists[teamID] < capacity ? 1.0f : timeRemain;
-        summonerChar.speca.SetCooldownTime(cd);
+        summonerChar.speca.SetCooldownTime(exists[teamID] < capacity ? 1.0f : timeRemain);
 
         onDead += (attacker) =>
         {

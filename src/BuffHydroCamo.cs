@@ -77,10 +77,9 @@ public sealed class BuffHydroCamo : BuffCloak {
         Dismiss();
     }
     void OnUpdate() {
-        float delta = BattleTime.deltaTime;
         // Keep the fractional total in fValue so small frame deltas are not lost to integer
         // rounding.
-        fValue += delta*BoostParSec;
+        fValue += BattleTime.deltaTime*BoostParSec;
         int iValue = Mathf.FloorToInt(fValue);
         if (iValue > bonus) {
             caster.meleeDamageBonus += iValue - bonus;

@@ -69,8 +69,7 @@ public class BuffSampoHissatsu : UberBuff {
 						// caster's team.
 						if (p && p.teamID == caster.teamID) {
 								var direction = p.cursorPosition - caster.position;
-								var absAngle = direction.magnitude;
-								dir = speca.GetCurrentDir (caster.teamID, dir, direction, absAngle);
+								dir = speca.GetCurrentDir (caster.teamID, dir, direction, direction.magnitude);
 						}
 						var targets = speca.FilterSpecaTargets (caster, batman.allActors, dir, offset);
 						batman.FireSpellCard (caster, amount, targets, dir * Vector3.forward, offset);

@@ -40,8 +40,7 @@ public partial class BuffSanaMeteor : BuffEffect {
 			var p = UnityEngine.Object.FindObjectOfType<PlayerController>();
 			if (p && p.teamID == caster.teamID) {
 				var direction = p.cursorPosition - caster.position;
-				var absAngle = direction.magnitude;
-				dir = speca.GetCurrentDir(caster.teamID, dir, direction, absAngle);
+				dir = speca.GetCurrentDir(caster.teamID, dir, direction, direction.magnitude);
 			}
 			var targets = speca.FilterSpecaTargets(caster, batman.allActors, dir, offset);
 			batman.FireSpellCard(caster, caster.GetCharIndex(casterChar), targets, dir * Vector3.forward, offset);

@@ -94,8 +94,7 @@ public class ParseeShadowBehaviour : CreatureBehaviour
         {
             if (target && lastAttackTime + summoner.status.fireInterval < BattleTime.time)    //攻撃可能かチェック
             {
-                var distance = target.position - position;
-                if (distance.sqrMagnitude <= Mathf.Pow(summoner.status.attackRange, 2f))               //射程距離内かチェック
+                if ((target.position - position).sqrMagnitude <= Mathf.Pow(summoner.status.attackRange, 2f))               //射程距離内かチェック
                 {
                     lastAttackTime = BattleTime.time;
                     // Damage is applied only on the controlling side, while the animation and

@@ -140,9 +140,7 @@ public sealed class SpecaBehaviour : MonoBehaviour
     {
         // The aimed range may move at most freeRange either side of offset; with offset 4,
         // freeRange 2 and distance 9, the range is 6.
-        float p = Mathf.Clamp(distance - area.offset, -area.freeRange, area.freeRange);
-
-        return area.offset + p;
+        return area.offset + Mathf.Clamp(distance - area.offset, -area.freeRange, area.freeRange);
     }
 
     static bool IsMatch(BattleActor caster, BattleActor target, FilterType filter)
