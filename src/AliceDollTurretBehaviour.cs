@@ -66,9 +66,9 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
                 // Lead grows with squared distance: at 10 units the target's velocity is scaled by
                 // 1, so the aim is one second ahead.
                 var rate = sqrDistance * 0.01f;
-                Vector3 spGrave = (target.position - lastTargetPos) / BattleTime.deltaTime * rate;
+                Vector3 prediction = (target.position - lastTargetPos) / BattleTime.deltaTime * rate;
                 transform.rotation = Quaternion.RotateTowards(transform.rotation,
-                                                              Quaternion.LookRotation(diff + spGrave),
+                                                              Quaternion.LookRotation(diff + prediction),
                                                               BattleTime.deltaTime * TurnSpeed);
             }
             lastTargetPos = target.position;

@@ -61,10 +61,10 @@ public sealed class BuffHydroCamo : BuffCloak {
             // Grants the follow-up buff when the caster ended it by attacking or revealing, or
             // when it was not dispelled.
             if (!isDispeled || endByMySelf) {
-                int power = BoostParSec;
+                int duration = BoostParSec;
                 caster.AddBuff<BuffHydroCamoUp>(caster,
-                    (bonus - BoostStart) / BoostParSec, power);
-                casterChar.speca.SetCooldownTime(power);
+                    (bonus - BoostStart) / BoostParSec, duration);
+                casterChar.speca.SetCooldownTime(duration);
             }
         }
     }

@@ -16,16 +16,16 @@ public class BuffSpecaReplace : BuffEffect
         // is borrowed.
         target = BattleManager.instance.parties[1 - caster.teamID, amount];
 
-        var c = target.leaderChar;
+        var leader = target.leaderChar;
 
         // The caster's own special attack and effects are kept so OnDestroy can restore them.
         defaultFxList = casterChar.specaFx;
         defaultSpeca = casterChar.speca;
 
-        if (c.speca)
+        if (leader.speca)
         {
             // A copy is used so the borrowed one never touches the source unit's cooldown or area.
-            replacedSpeca = JALDADOR.Utils.Instantiate(c.speca);
+            replacedSpeca = JALDADOR.Utils.Instantiate(leader.speca);
             replacedSpeca.enabled = true;
             replacedSpeca.SetCooldownTime(0);
 
@@ -53,7 +53,7 @@ public class BuffSpecaReplace : BuffEffect
         }
 
         casterChar.ReplaceSpeca(replacedSpeca);
-        casterChar.specaFx = c.specaFx;
+        casterChar.specaFx = leader.specaFx;
 
         // Only the controlling side times the expiry.
         if (caster.isUnderControl)

@@ -71,8 +71,8 @@ public class SpecaCutin : MonoBehaviour {
 		concertGauge.SetActive(false);
 		foreach (var go in musicNotes)
 			go.SetActive(false);
-		foreach (var go in flashTween)
-			go.gameObject.SetActive(false);
+		foreach (var t in flashTween)
+			t.gameObject.SetActive(false);
 
 		// Setup overlay effects
 		var battleHud    = BattleManager.instance ? BattleManager.instance.hud : FindObjectOfType<BattleHUD>();
