@@ -337,7 +337,7 @@ public static class SpecaEffects
 	{
 		BattleManager batman = BattleManager.instance;
 		BattleCamera batcam = batman.battleCamera;
-		int nsentabi = 3;
+		int strikesLeft = 3;
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistSelf);
@@ -348,9 +348,9 @@ public static class SpecaEffects
 			param.caster.position + param.direction * param.distance,
 			Quaternion.LookRotation(param.direction));
 
-		while (nsentabi > 0)
+		while (strikesLeft > 0)
 		{
-			nsentabi--;
+			strikesLeft--;
 			yield return new WaitForSeconds(0.5f);
 			BattleActor target = batman.GetPerson(param.caster, param.direction, 90, 20);
 
@@ -386,8 +386,8 @@ public static class SpecaEffects
 				// Linear falloff on squared distance, reaching zero at 5 units. At 3 units the
 				// factor is 1 − 9/25 = 0.64, so damage is floor(230 × 0.64) = 147. Targets farther
 				// out take 0 but are still knocked back.
-				float time = Mathf.Max(0, 1 - diff.sqrMagnitude / 25);
-				target.Damage(param.caster, Mathf.FloorToInt(230 * time), false);
+				float falloff = Mathf.Max(0, 1 - diff.sqrMagnitude / 25);
+				target.Damage(param.caster, Mathf.FloorToInt(230 * falloff), false);
 				target.Reborn(-diff.normalized * 20);
 			}
 
@@ -2726,7 +2726,7 @@ public static class SpecaEffects
 		Quaternion rot = Quaternion.LookRotation(Quaternion.Euler(0, UnityEngine.Random.Range(0, 360), 0) * (param.direction * 20));
 		GameObject specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject, pos, rot);
 
-		bool ecneived = false;
+		bool casterReached = false;
 
 		float llerpTime = 0;
 
@@ -2747,7 +2747,7 @@ public static class SpecaEffects
 
 			foreach (BattleActor target in batman.GetAllActiveParty().Where(
 				a => a is PartyBehaviour && a.teamID == param.caster.teamID && a.partyID != param.caster.partyID))
-				if (criteria(target) && !ecneived)
+				if (criteria(target) && !casterReached)
 				{
 					target.Damage(param.caster, 175, false);
 					target.Die(param.caster);
@@ -2778,7 +2778,7 @@ public static class SpecaEffects
 
 			// Set when the caster itself enters the radius, after which allies are no longer hit.
 			if (criteria(param.caster))
-				ecneived = true;
+				casterReached = true;
 
 			yield return null;
 			llerpTime += Time.deltaTime;
