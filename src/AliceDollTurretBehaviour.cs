@@ -13,7 +13,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
     /// <summary>
     /// Live turret count per team; it is static, so ResetCount must run between battles.
     /// </summary>
-    private static int[] exists = new int[2];
+    private static int[] exists = new int[BattleManager.TeamSize];
     private float nextAttackTime, sqrAttackRange, bulletSpeed;
     private BattleActor target;
     private Vector3 lastTargetPos;

@@ -34,8 +34,8 @@ public class CreatureCountDown : MonoBehaviour
         // The viewport point is changed into 1024 by 768 HUD pixels centred on the screen; floor
         // keeps the text on whole pixels.
         Vector3 pos = batcam.mainCamera.WorldToViewportPoint(target.position + UnityEngine.Vector3.up * 2.6f);
-        pos.x = Mathf.Floor((pos.x - 0.5f) * 1024.0f);
-        pos.y = Mathf.Floor((pos.y - 0.5f) * 768.0f);
+        pos.x = Mathf.Floor((pos.x - 0.5f) * BattleHUD.Width);
+        pos.y = Mathf.Floor((pos.y - 0.5f) * BattleHUD.Height);
         pos.z = 0.0f;
         transform.localPosition = pos;
 

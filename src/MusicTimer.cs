@@ -24,7 +24,7 @@ public const int MusicLevelMax = 3;
 	/// <summary>
 	/// Only teams 0 and 1 are supported; Find creates the timer on first use.
 	/// </summary>
-	static MusicTimer[] instances = new MusicTimer[2];
+	static MusicTimer[] instances = new MusicTimer[BattleManager.TeamSize];
 
 	public static MusicTimer Find(int teamID) {
 		// Create new instance if not exist

@@ -12,11 +12,11 @@ public class SpecaFxOugimaiBarrier : MonoBehaviour
     private IEnumerator Start()
     {
         var batman = BattleManager.instance;
-        for (int team = 0; team < 2; ++team)
+        for (int team = 0; team < BattleManager.TeamSize; ++team)
         {
-            for (int station = 0; station < 3; ++station)
+            for (int station = 0; station < BattleManager.PartySize; ++station)
             {
-                var rend = barrier[1 + team * 3 + station];
+                var rend = barrier[1 + team * BattleManager.PartySize + station];
                 var outpost = batman.outposts[team, station];
                 if (outpost && outpost.isAlive)
                 {
