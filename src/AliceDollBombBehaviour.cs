@@ -96,7 +96,7 @@ public sealed class AliceDollBombBehaviour : CreatureBehaviour
                              .Select(o => o.party);
             BattleActor next = candidates.FirstOrDefault();
             // With no selectable enemy party, it falls back to the enemy team's station-1 outpost.
-            if (next == null) next = batman.outposts[1 - teamID, 1];
+            if (next == null) next = batman.outposts[1 - teamID, OutpostBehaviour.HomebaseID];
 
             if (next != target)
             {

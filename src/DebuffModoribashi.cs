@@ -44,9 +44,9 @@ public sealed class DebuffModoribashi : DebuffDontEnterBase
 
         // When the target falls, the party is sent to outpost 1. If outpost 1 itself fell, the
         // debuff ends.
-        if (target.partyID != 1)
+        if (target.partyID != OutpostBehaviour.HomebaseID)
         {
-            target = BattleManager.instance.outposts[victim.teamID, 1];
+            target = BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID];
             victimParty.MoveTo(target.position + (victim.teamID == 0 ? Vector3.right : Vector3.left));
         }
         else

@@ -41,7 +41,7 @@ public sealed class DebuffOsekkyou : Debuff
         // The outpost at index 1 of the victim's team takes 40 plus the victim's COST when the
         // victim died under this debuff.
         if (caster.isUnderControl && victim.isDead)
-            BattleManager.instance.outposts[victim.teamID, 1].Damage(caster, 40 + victim.status.COST, false);
+            BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID].Damage(caster, 40 + victim.status.COST, false);
 
         base.OnDestroy();
     }
@@ -65,7 +65,7 @@ public sealed class DebuffOsekkyou : Debuff
     void OnEnterBase()
     {
         if (caster.isUnderControl)
-            BattleManager.instance.outposts[victim.teamID, 1].Damage(caster, 40 + victim.status.COST, false);
+            BattleManager.instance.outposts[victim.teamID, OutpostBehaviour.HomebaseID].Damage(caster, 40 + victim.status.COST, false);
 
         Dismiss();
     }

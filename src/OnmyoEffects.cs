@@ -178,7 +178,7 @@ public static class OnmyoEffects
 	public static IEnumerator 金城 (int teamID, OnmyoData data)
 	{
 		// Always uses slot 1, which is the home base (HomebaseID). There is no null check.
-		OutpostBehaviour outpost = BattleManager.instance.outposts [teamID, 1];
+		OutpostBehaviour outpost = BattleManager.instance.outposts [teamID, OutpostBehaviour.HomebaseID];
 		// At full HP neither the heal nor the sound happens. Below full, every copy plays the
 		// sound but only the controller heals.
 		if (outpost.currentHP < outpost.maxHP) {

@@ -907,13 +907,13 @@ public static class SpecaEffects
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide);
-		batcam.SetPos((param.caster.position + batman.outposts[param.caster.teamID, 1].position) / 2);
+		batcam.SetPos((param.caster.position + batman.outposts[param.caster.teamID, OutpostBehaviour.HomebaseID].position) / 2);
 
 		BattleActor[] others = batman.allParties.OfType<BattleActor>()
 			.Concat(batman.GetAllCreatures().OfType<BattleActor>()).ToArray();
 
 		foreach (BattleActor p in others)
-			if (param.caster.direction == p.ToDirection(batman.GetOutpost(param.caster.teamID, 1)))
+			if (param.caster.direction == p.ToDirection(batman.GetOutpost(param.caster.teamID, OutpostBehaviour.HomebaseID)))
 				p.Damage(param.caster, 13, false);
 
 		const float distance = 50;
@@ -947,7 +947,7 @@ public static class SpecaEffects
 			if (param.caster.direction == o.ToDirection(batman.GetOutpost(param.caster.teamID, 0)))
 			{
 				o.transform.rotation = Quaternion.LookRotation(o.position -
-					batman.GetOutpost(param.caster.teamID, 1).position);
+					batman.GetOutpost(param.caster.teamID, OutpostBehaviour.HomebaseID).position);
 				o.AddDebuffMove(param.caster, 0, time / 2, false);
 			}
 
@@ -2104,7 +2104,7 @@ public static class SpecaEffects
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide, true);
-		batcam.SetPos(batman.outposts[param.caster.teamID, 1].position);
+		batcam.SetPos(batman.outposts[param.caster.teamID, OutpostBehaviour.HomebaseID].position);
 
 		// スペルカードの効果。
 		if (param.caster.isUnderControl)
