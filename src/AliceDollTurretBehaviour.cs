@@ -13,7 +13,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
     /// <summary>
     /// Live turret count per team; it is static, so ResetCount must run between battles.
     /// </summary>
-    private static int[] exists = new int[2];
+    private static int[] exists = new int[BattleManager.TeamSize];
     private float nextAttackTime, sqrAttackRange, bulletSpeed;
     private BattleActor target;
     private Vector3 lastTargetPos;
@@ -41,8 +41,7 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
         ++exists[teamID];
         // While under capacity the skill is usable again after one second; at capacity it waits
         // until this turret expires.
-        var cd = exists[teamID] < capacity ? 1.0f : timeRemain;
-        summonerChar.speca.SetCooldownTime(cd);
+        summonerChar.speca.SetCooldownTime(exists[teamID] < capacity ? 1.0f : timeRemain);
 
         onDead += (attacker) =>
         {
@@ -67,9 +66,9 @@ public sealed class AliceDollTurretBehaviour : CreatureBehaviour
                 // Lead grows with squared distance: at 10 units the target's velocity is scaled by
                 // 1, so the aim is one second ahead.
                 var rate = sqrDistance * 0.01f;
-                Vector3 spGrave = (target.position - lastTargetPos) / BattleTime.deltaTime * rate;
+                Vector3 prediction = (target.position - lastTargetPos) / BattleTime.deltaTime * rate;
                 transform.rotation = Quaternion.RotateTowards(transform.rotation,
-                                                              Quaternion.LookRotation(diff + spGrave),
+                                                              Quaternion.LookRotation(diff + prediction),
                                                               BattleTime.deltaTime * TurnSpeed);
             }
             lastTargetPos = target.position;

@@ -61,10 +61,10 @@ public sealed class BuffHydroCamo : BuffCloak {
             // Grants the follow-up buff when the caster ended it by attacking or revealing, or
             // when it was not dispelled.
             if (!isDispeled || endByMySelf) {
-                int power = BoostParSec;
+                int duration = BoostParSec;
                 caster.AddBuff<BuffHydroCamoUp>(caster,
-                    (bonus - BoostStart) / BoostParSec, power);
-                casterChar.speca.SetCooldownTime(power);
+                    (bonus - BoostStart) / BoostParSec, duration);
+                casterChar.speca.SetCooldownTime(duration);
             }
         }
     }
@@ -77,10 +77,9 @@ public sealed class BuffHydroCamo : BuffCloak {
         Dismiss();
     }
     void OnUpdate() {
-        float delta = BattleTime.deltaTime;
         // Keep the fractional total in fValue so small frame deltas are not lost to integer
         // rounding.
-        fValue += delta*BoostParSec;
+        fValue += BattleTime.deltaTime*BoostParSec;
         int iValue = Mathf.FloorToInt(fValue);
         if (iValue > bonus) {
             caster.meleeDamageBonus += iValue - bonus;

@@ -278,7 +278,7 @@ public static class SpecaEffects
 	// スペルカードの発動。
 	public static IEnumerator 恐怖催眠術(SpecaBehaviour speca, Params param)
 	{
-		PartyBehaviour caster = (PartyBehaviour)param.caster;
+		PartyBehaviour caster = param.caster;
 		BattleCamera batcam = BattleManager.instance.battleCamera;
 		PartyBehaviour target = (PartyBehaviour)param.targets[0];
 
@@ -337,7 +337,7 @@ public static class SpecaEffects
 	{
 		BattleManager batman = BattleManager.instance;
 		BattleCamera batcam = batman.battleCamera;
-		int nsentabi = 3;
+		int strikesLeft = 3;
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistSelf);
@@ -348,11 +348,11 @@ public static class SpecaEffects
 			param.caster.position + param.direction * param.distance,
 			Quaternion.LookRotation(param.direction));
 
-		while (nsentabi > 0)
+		while (strikesLeft > 0)
 		{
-			nsentabi--;
+			strikesLeft--;
 			yield return new WaitForSeconds(0.5f);
-			BattleActor target = batman.GetPerson((PartyBehaviour)param.caster, param.direction, 90, 20);
+			BattleActor target = batman.GetPerson(param.caster, param.direction, 90, 20);
 
 			speca.SetCooldownTime(InstantCoolDown);
 
@@ -386,8 +386,8 @@ public static class SpecaEffects
 				// Linear falloff on squared distance, reaching zero at 5 units. At 3 units the
 				// factor is 1 − 9/25 = 0.64, so damage is floor(230 × 0.64) = 147. Targets farther
 				// out take 0 but are still knocked back.
-				float time = Mathf.Max(0, 1 - diff.sqrMagnitude / 25);
-				target.Damage(param.caster, Mathf.FloorToInt(230 * time), false);
+				float falloff = Mathf.Max(0, 1 - diff.sqrMagnitude / 25);
+				target.Damage(param.caster, Mathf.FloorToInt(230 * falloff), false);
 				target.Reborn(-diff.normalized * 20);
 			}
 
@@ -907,13 +907,13 @@ public static class SpecaEffects
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide);
-		batcam.SetPos((param.caster.position + batman.outposts[param.caster.teamID, 1].position) / 2);
+		batcam.SetPos((param.caster.position + batman.outposts[param.caster.teamID, OutpostBehaviour.HomebaseID].position) / 2);
 
 		BattleActor[] others = batman.allParties.OfType<BattleActor>()
 			.Concat(batman.GetAllCreatures().OfType<BattleActor>()).ToArray();
 
 		foreach (BattleActor p in others)
-			if (param.caster.direction == p.ToDirection(batman.GetOutpost(param.caster.teamID, 1)))
+			if (param.caster.direction == p.ToDirection(batman.GetOutpost(param.caster.teamID, OutpostBehaviour.HomebaseID)))
 				p.Damage(param.caster, 13, false);
 
 		const float distance = 50;
@@ -947,7 +947,7 @@ public static class SpecaEffects
 			if (param.caster.direction == o.ToDirection(batman.GetOutpost(param.caster.teamID, 0)))
 			{
 				o.transform.rotation = Quaternion.LookRotation(o.position -
-					batman.GetOutpost(param.caster.teamID, 1).position);
+					batman.GetOutpost(param.caster.teamID, OutpostBehaviour.HomebaseID).position);
 				o.AddDebuffMove(param.caster, 0, time / 2, false);
 			}
 
@@ -1044,7 +1044,7 @@ public static class SpecaEffects
 		float llerpTime = 0;
 		// The window covers every target's slot: each index waits 1.2 s + 0.5 s after the previous
 		// one, plus a 0.5 s lead. With 3 targets: 3.6 + 1.5 + 0.5 = 5.6 s.
-		float totalTime = (float)(time * param.targets.Length + param.targets.Length * 0.5f + 0.5f);
+		float totalTime = time * param.targets.Length + param.targets.Length * 0.5f + 0.5f;
 
 		while (llerpTime <= totalTime)
 		{
@@ -1673,7 +1673,7 @@ public static class SpecaEffects
 	public static IEnumerator 仙人様のお説教(SpecaBehaviour speca, Params param)
 	{
 		// INT 12 gives 5 + 4 = 9 s, used for both the cooldown and the buff.
-		float time = (float)(5 + param.caster.status.INT / 3.0f);
+		float time = 5 + param.caster.status.INT / 3.0f;
 		// Squared radius as an int: radius 6 gives 36.
 		int range = Mathf.FloorToInt(speca.area.width_radius * speca.area.width_radius);
 		BattleCamera batcam = BattleManager.instance.battleCamera;
@@ -2104,7 +2104,7 @@ public static class SpecaEffects
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide, true);
-		batcam.SetPos(batman.outposts[param.caster.teamID, 1].position);
+		batcam.SetPos(batman.outposts[param.caster.teamID, OutpostBehaviour.HomebaseID].position);
 
 		// スペルカードの効果。
 		if (param.caster.isUnderControl)
@@ -2558,7 +2558,7 @@ public static class SpecaEffects
 	{
 		BattleManager batman = BattleManager.instance;
 		// Cooldown is set before the first yield, so it applies even if the coroutine stops early.
-		float time = (float)(9 + param.caster.status.INT / 3.0f);
+		float time = 9 + param.caster.status.INT / 3.0f;
 		BattleCamera batcam = batman.battleCamera;
 		speca.SetCooldownTime(time);
 		// Direction toward the caster's own outpost; the effect spawns behind the caster.
@@ -2726,7 +2726,7 @@ public static class SpecaEffects
 		Quaternion rot = Quaternion.LookRotation(Quaternion.Euler(0, UnityEngine.Random.Range(0, 360), 0) * (param.direction * 20));
 		GameObject specaFx = (GameObject)Object.Instantiate(param.casterChar.specaFx[0].gameObject, pos, rot);
 
-		bool ecneived = false;
+		bool casterReached = false;
 
 		float llerpTime = 0;
 
@@ -2747,7 +2747,7 @@ public static class SpecaEffects
 
 			foreach (BattleActor target in batman.GetAllActiveParty().Where(
 				a => a is PartyBehaviour && a.teamID == param.caster.teamID && a.partyID != param.caster.partyID))
-				if (criteria(target) && !ecneived)
+				if (criteria(target) && !casterReached)
 				{
 					target.Damage(param.caster, 175, false);
 					target.Die(param.caster);
@@ -2778,7 +2778,7 @@ public static class SpecaEffects
 
 			// Set when the caster itself enters the radius, after which allies are no longer hit.
 			if (criteria(param.caster))
-				ecneived = true;
+				casterReached = true;
 
 			yield return null;
 			llerpTime += Time.deltaTime;
@@ -2793,7 +2793,7 @@ public static class SpecaEffects
 	{
 		BattleCamera batcam = BattleManager.instance.battleCamera;
 		// Used as both the duration and the cooldown, counting down. INT 9 gives 12 + 3 = 15 s.
-		float llerpTime = (float)(12 + param.caster.status.INT / 3.0f);
+		float llerpTime = 12 + param.caster.status.INT / 3.0f;
 
 		// カメラワーク。
 		batcam.SetDistance(CamDistWide);
