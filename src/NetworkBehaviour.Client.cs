@@ -119,7 +119,7 @@ partial class NetworkBehaviour
             //観客として登録
             netman.battleData.controllerType = BattleData.ControllerType.Spectator;
             // The demo flag goes as 1 or 0 because PlayerConnected reads it back as isDemo == 1.
-            networkView.RPC("VerifyVersion", RPCMode.Server, "4.0.0", SaveData.playerGUID, SaveData.playerName, Version.isDemo ? 1 : 0);
+            networkView.RPC("VerifyVersion", RPCMode.Server, Version.version, SaveData.playerGUID, SaveData.playerName, Version.isDemo ? 1 : 0);
         }
 
         void OnDisconnectedFromServer(NetworkDisconnection info)

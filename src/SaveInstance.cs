@@ -41,7 +41,7 @@ sealed class SaveInstance {
 
     void Initialize()
     {
-        savedVersion = "4.0.0";
+        savedVersion = Version.version;
         player = new PlayerData();
 
         masterVolume = 1f;

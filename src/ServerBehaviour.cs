@@ -219,7 +219,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 
 		// Only an exact match of the version string is accepted. Any other client gets error code
 		// 0 and is disconnected before it is registered.
-		if (string.Compare(version , "4.0.0")!=0)
+		if (string.Compare(version , Version.version)!=0)
 		{
 			// バージョンが違ったら、
 			networkView.RPC("NotifyConnectionError", player, 0);

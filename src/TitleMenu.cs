@@ -103,11 +103,11 @@ public class TitleMenu : MonoBehaviour
 
         if (Version.isBeta)
         {
-            version.text = "4.0.0";
+            version.text = Version.version;
         }
         else
         {
-            version.text = "v4.0.0";
+            version.text = "v" + Version.version;
         }
 
         // ボタン色
