@@ -48,9 +48,9 @@ public class ChallengeMenu : MonoBehaviour {
 
 	public void BuildRandomParty() {
 		SoundManager.DecideSE();
-		for(var i = 0; i < 6; i++) {
+		for(var i = 0; i < BattleData.TeamMemberSize; i++) {
 			// -1 marks an enemy slot to be filled at random in Decide.
-			battleData.member[6 + i] = -1;
+			battleData.member[BattleData.TeamMemberSize + i] = -1;
 		}
 		UpdateCharList();
 	}
@@ -64,7 +64,7 @@ public class ChallengeMenu : MonoBehaviour {
 			battleData.sceneName = stageDB.GetRandomStageData().sceneName;
 		}
 		// Randomizing happens only when some enemy slot still holds -1.
-		if(battleData.member.Skip(6).Contains(-1)) {
+		if(battleData.member.Skip(BattleData.TeamMemberSize).Contains(-1)) {
 			RandomizeEnemyParty();
 		}
 		StageDB.GotoScene("Matching");
@@ -83,8 +83,8 @@ public class ChallengeMenu : MonoBehaviour {
 		battleData.gameMode = BattleData.GameMode.SingleChallenge;
 		if(StageDB.previousSceneName == "Title") {
 			battleData.AIDifficulty = 5;
-			for(var i = 0; i < 6; i++) {
-				battleData.member[6 + i] = -1;
+			for(var i = 0; i < BattleData.TeamMemberSize; i++) {
+				battleData.member[BattleData.TeamMemberSize + i] = -1;
 			}
 		}
 		// This is the inverse of ChangeAILevel: level 5 gives about 0.44.
@@ -98,7 +98,7 @@ public class ChallengeMenu : MonoBehaviour {
 	}
 
 	private void UpdateCharList() {
-		for(var i = 0; i < 12; i++) {
+		for(var i = 0; i < BattleData.MemberSize; i++) {
 			var si = battleData.member[i];
 			if(battleData.charDB.isValid(si)) {
 				display[i].Setup(battleData.charDB[si]);

@@ -229,11 +229,11 @@ public partial class EventCutIn : MonoBehaviour
 		PartyBehaviour foundPartyBehaviour = null;
 
 		//戦場に参加しているキャラから探す
-		for (int i = 0; i < 12; ++i)
+		for (int i = 0; i < BattleData.MemberSize; ++i)
 		{
 			// Slot order visited is 6..11 then 0..5, so an enemy whose name matches is picked
 			// before a player unit with the same name.
-			int memberSlotIndex = (i + 6) % 12; // 0~ 5がプレイヤー軍, 6~11が敵軍
+			int memberSlotIndex = (i + TeamMemberSize) % BattleData.MemberSize; // 0~ 5がプレイヤー軍, 6~11が敵軍
 			if (EventManager.instance.battleData.member[memberSlotIndex] < 0)
 			{
 				continue;
@@ -255,8 +255,8 @@ public partial class EventCutIn : MonoBehaviour
 				{
 					// Slot index splits into team (0 or 1), row (0 to 2) and place (0 or 1); e.g.
 					// slot 9 gives team 1, row 1, place 1.
-					int teamIndex = memberSlotIndex / 6;
-					int row = (memberSlotIndex - 6 * teamIndex) / 2;
+					int teamIndex = memberSlotIndex / TeamMemberSize;
+					int row = (memberSlotIndex - TeamMemberSize * teamIndex) / 2;
 					int place = memberSlotIndex % 2;
 					var party = BattleManager.instance.parties[teamIndex, row];
 					foundPartyBehaviour = party;
@@ -298,8 +298,8 @@ public partial class EventCutIn : MonoBehaviour
 			sb.AppendLine("Unloaded char " + charName + (rank < 0 ? "(any)" : new String('★', rank)));
 			sb.AppendLine("==== loaded char list ====");
 			sb.AppendLine("---- player ----");
-			int playerMemberLen = 6;
-			foreach (var status in Enumerable.Range(0, 12).Select(i => EventManager.instance.battleData.GetCharStatus(i)))
+			int playerMemberLen = TeamMemberSize;
+			foreach (var status in Enumerable.Range(0, BattleData.MemberSize).Select(i => EventManager.instance.battleData.GetCharStatus(i)))
 			{
 				if (status == null)
 				{

@@ -116,15 +116,15 @@ public class EventManager : MonoBehaviour {
 		}
 
 		// Ally.
-		for(int i = 0; i < 6; ++i) {
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
 			// Slots 0 to 5 hold the ally team and slots 6 to 11 hold the chapter's enemy team.
 			// Both teams always have exactly six entries.
 			battleData.member[i] = battleData.charDB.GetCharIndex(SaveData.lastSelectedParty.member[i]);
 		}
 
 		// Enemy.
-		for(int i = 0; i < 6; ++i) {
-			battleData.member[6 + i] = battleData.charDB.GetCharIndex(chapter.enemy.member[i]);
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
+			battleData.member[BattleData.TeamMemberSize + i] = battleData.charDB.GetCharIndex(chapter.enemy.member[i]);
 		}
 
 		// Onmyo.
@@ -157,7 +157,7 @@ public class EventManager : MonoBehaviour {
 		battleData.teamName[1] = chapter.enemy.name;
 
 		var allyStatusList = new List<CharStatus>();
-		for(int i = 0; i < 6; ++i) {
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
 			var status = battleData.GetCharStatus(i);
 			if(status == null) {
 				continue;

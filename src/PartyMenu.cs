@@ -524,14 +524,14 @@ public class PartyMenu : MonoBehaviour
 		}
 		
 		if (isBuildingEnemyParty) {
-			for (int i=0; i<6; i++) {
+			for (int i=0; i<BattleData.TeamMemberSize; i++) {
 				// The enemy party goes into indexes 6-11, the player's into 0-5.
-				battleData.member[6+i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
+				battleData.member[BattleData.TeamMemberSize+i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
 			}
 		}
 		else {
 			if (battleData.gameMode == BattleData.GameMode.SingleChallenge) {
-				for (int i=0; i<6; i++) {
+				for (int i=0; i<BattleData.TeamMemberSize; i++) {
 					battleData.member[i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
 				}
 			}
@@ -621,8 +621,8 @@ public class PartyMenu : MonoBehaviour
 		if (isBuildingEnemyParty) {
 			onmyoBuildButton.gameObject.SetActive(false);
 			currentDeck = new DeckData();
-			for (int i=0; i<6; i++) {
-				int charIndex = battleData.member[6+i];
+			for (int i=0; i<BattleData.TeamMemberSize; i++) {
+				int charIndex = battleData.member[BattleData.TeamMemberSize+i];
 				if (battleData.charDB.isValid(charIndex)) {
 					CharID charID = battleData.charDB.db[charIndex].charID;
 					currentDeck.member[i].Apply(charID);
