@@ -116,7 +116,7 @@ public class MatchingMenu : MonoBehaviour {
 				// Ten is the number of save slots; buttons are packed from index 0 in slot order,
 				// so itemIndex can fall behind i when slots are empty, while caller.index keeps
 				// the real slot.
-				for (int i = 0; i < 10; i++)
+				for (int i = 0; i < SaveData.OnmyoDamaCount; i++)
 				{
 					onmyoDama = SaveData.GetOnmyoDama(i);
 					if (onmyoDama == null)
@@ -142,7 +142,7 @@ public class MatchingMenu : MonoBehaviour {
 				}
 
 				// あまった保存枠を非表示に
-				for (int i = itemIndex; i < 10; i++)
+				for (int i = itemIndex; i < SaveData.OnmyoDamaCount; i++)
 				{
 					savedOnmyoDama[i].gameObject.SetActive(false);
 				}

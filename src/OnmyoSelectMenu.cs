@@ -40,7 +40,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 
 		// Looks at all ten slots for a duplicate pair before searching for an empty slot, so the
 		// same combination is never stored twice.
-		var onmyoDamas = Enumerable.Range(0, 10).Select((slot) => SaveData.GetOnmyoDama(slot));
+		var onmyoDamas = Enumerable.Range(0, SaveData.OnmyoDamaCount).Select((slot) => SaveData.GetOnmyoDama(slot));
 		foreach (var onmyoDama in onmyoDamas)
 		{
 			if (onmyoDama != null && onmyoDama.yin == selectedYin && onmyoDama.yan == selectedYan)
@@ -198,7 +198,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 		SystemMenu.SetNotificationBaseLine(-360);
 		// All ten slot buttons already exist; the empty ones are hidden so SaveCurrent can show
 		// them later by slot number.
-		for (int slot = 0; slot < 10; slot++)
+		for (int slot = 0; slot < SaveData.OnmyoDamaCount; slot++)
 		{
 			var onmyoDama = SaveData.GetOnmyoDama(slot);
 			if (onmyoDama != null)

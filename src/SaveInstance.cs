@@ -60,7 +60,7 @@ sealed class SaveInstance {
         savedParty = new List<DeckData>();
 
         lastSelectedOnmyoSlot = -1;
-        onmyoDama = new OnmyoDama[10];
+        onmyoDama = new OnmyoDama[SaveData.OnmyoDamaCount];
 
         selectableStage = 1;
 
