@@ -238,7 +238,7 @@ public class PartyMenu : MonoBehaviour
 		});
 		totalCost.text = cost.ToString();
 		
-		if (cost > 120) {
+		if (cost > DeckData.TotalCostLimit) {
 			totalCost.color = OverCostColor;
 		}
 		else {
@@ -433,8 +433,8 @@ public class PartyMenu : MonoBehaviour
 		string partyName = partyNameInput.value;
 		// Party names are cut to 10 characters; an empty name is allowed and gets a notice without
 		// a name.
-		if (partyName.Length > 10) {
-			partyName = partyName.Substring(0, 10);
+		if (partyName.Length > DeckData.DeckNameLength) {
+			partyName = partyName.Substring(0, DeckData.DeckNameLength);
 		}
 		partyNameInput.value = string.Empty;
 		currentDeck.name = partyName;

@@ -208,8 +208,8 @@ public static class SaveData
 			if (!ValidatePlayerName(value))
 				return;
 			
-			if (value.Length > 11)
-				value = value.Substring(0, 11);
+			if (value.Length > PlayerData.PlayerNameLength)
+				value = value.Substring(0, PlayerData.PlayerNameLength);
 			
 			if (instance.player.name != value) {
 				instance.player.name = value;
