@@ -30,7 +30,7 @@ public class RoomListItem : MonoBehaviour
 	{
 		// Team 2 or higher means not yet in battle, so the button asks to join; a player already
 		// on a team declines instead.
-		if (NetworkManager.GetTeamID(playerID) >= 2) {
+		if (NetworkManager.GetTeamID(playerID) >= NetworkBehaviour.WaitingTeamID) {
 			if (SaveData.lastSelectedParty.Validate(NetworkManager.charDB) != DeckError.NoError) {
 				SoundManager.NoticeSE();
 				SystemMenu.ShowDialog("不正なパーティ", "選択中のパーティではバトルに参加できません。\nパーティ編成画面でパーティを組み直して下さい。");
@@ -54,7 +54,7 @@ public class RoomListItem : MonoBehaviour
 	{
 		playerID = id;
 		teamName.text = name;
-		SetBattlePlayerState(2);
+		SetBattlePlayerState(NetworkBehaviour.WaitingTeamID);
 		// Only the host sees the kick button, and never on its own row.
 		kickButton.gameObject.SetActive(Network.isServer && playerID != Network.player);
 	}
@@ -63,7 +63,7 @@ public class RoomListItem : MonoBehaviour
 	{
 		// teamID 0 and 1 are battle teams and must index teamColor; 2 or more means waiting. The
 		// activeSelf checks make repeated calls with the same state do nothing.
-		if (teamID >= 2) {
+		if (teamID >= NetworkBehaviour.WaitingTeamID) {
 			if (playerCheckMark.activeSelf) {
 				playerCheckMark.SetActive(false);
 				colorOverlay.gameObject.SetActive(false);

@@ -28,7 +28,7 @@ public class RoomMenu : MonoBehaviour
 	{
 		// Team IDs below 2 mean the player has declared for battle, so party building is refused
 		// then and while the room is ready.
-		if (NetworkManager.isReady || NetworkManager.GetTeamID (Network.player) < 2) return;
+		if (NetworkManager.isReady || NetworkManager.GetTeamID (Network.player) < NetworkBehaviour.WaitingTeamID) return;
 
 		SoundManager.DecideSE ();
 		StageDB.GotoScene ("Party");
@@ -56,7 +56,7 @@ public class RoomMenu : MonoBehaviour
 	{
 		// A player who has joined a battle team (team ID below 2) may not leave; only a notice
 		// dialog is shown.
-		if (NetworkManager.GetTeamID (Network.player) < 2) {
+		if (NetworkManager.GetTeamID (Network.player) < NetworkBehaviour.WaitingTeamID) {
 			SoundManager.NoticeSE ();
 			SystemMenu.ShowDialog ("出陣要請中","バトルへの参加を表明した状態で、\nこの画面を抜けることはできません。");
 		} else if (NetworkManager.isOnline) {
@@ -125,7 +125,7 @@ public class RoomMenu : MonoBehaviour
 			if (set.Key == Network.player) {
 				// Overrides the ready-based value set above so a player already on a battle team
 				// cannot open party building.
-				if (teamID < 2) partyBuildButton.isEnabled = false;
+				if (teamID < NetworkBehaviour.WaitingTeamID) partyBuildButton.isEnabled = false;
 			}
 		}
 
