@@ -190,7 +190,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		// isInBattle is set only by StartMatching and StartBattle and cleared in EndBattle, so
 		// joins are refused from matching until the return to the room.
 		if (isInBattle){		// 対戦中に接続してきたら拒否する。
-			networkView.RPC("NotifyConnectionError", playerID, 1);
+			networkView.RPC("NotifyConnectionError", playerID, (int)ConnectionError.AlreadyInBattle);
 			Network.CloseConnection(playerID, true);
 		}
 	}
@@ -222,7 +222,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 		if (string.Compare(version , Version.version)!=0)
 		{
 			// バージョンが違ったら、
-			networkView.RPC("NotifyConnectionError", player, 0);
+			networkView.RPC("NotifyConnectionError", player, (int)ConnectionError.VersionMismatch);
 			Network.CloseConnection(player, true);
         }
 		else
@@ -338,7 +338,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 	void CancelWaiting()
 	{
 		foreach(NetworkPlayer player in activePlayerIDs.Except(waitingPlayers)){
-			networkView.RPC("NotifyConnectionError", player, 2);
+			networkView.RPC("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 			Network.CloseConnection(player, true);
 		}
 	}
@@ -356,7 +356,7 @@ public sealed class ServerBehaviour : NetworkBehaviour
 			// frame until the loop condition fails.
 			if (time > timeOut){
 				foreach(NetworkPlayer player in activePlayerIDs.Except(waitingPlayers)){
-					networkView.RPC("NotifyConnectionError", player, 2);
+					networkView.RPC("NotifyConnectionError", player, (int)ConnectionError.WaitingTimeOut);
 					Network.CloseConnection(player, true);
 				}
 			}else{
