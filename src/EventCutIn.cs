@@ -135,7 +135,7 @@ public partial class EventCutIn : MonoBehaviour
 		casts.Clear();
 
 		// Only the first ten triggers have an event number sprite, named from 1 upward.
-		if (trigger.id.index < 10)
+		if (trigger.id.index < EventData.MaxAchivement)
 		{
 			eventNo.gameObject.SetActive(true);
 			eventNo.spriteName = "event no " + (trigger.id.index + 1);
