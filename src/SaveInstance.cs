@@ -44,9 +44,9 @@ sealed class SaveInstance {
         savedVersion = Version.version;
         player = new PlayerData();
 
-        masterVolume = 1f;
-        volumeBGM = 0.3f;
-        volumeSE = 0.5f;
+        masterVolume = SoundManager.DEFAULT_MASTER_VOLUNE;
+        volumeBGM = SoundManager.DEFAULT_VOLUME_BGM;
+        volumeSE = SoundManager.DEFAULT_VOLUME_SE;
 
         autoBirdview = false;
         alwaysShowMiniMap = false;
