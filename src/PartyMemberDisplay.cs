@@ -41,7 +41,7 @@ public class PartyMemberDisplay : MonoBehaviour
 			specaName.text = str;
 			// When the special name ends in the character with code 12301, the label moves 4 units
 			// to the right; any other name sits at zero.
-			specaName.transform.localPosition = (str[str.Length - 1] == (char)12301) ? Vector3.right * 4 : Vector3.zero;
+			specaName.transform.localPosition = (str[str.Length - 1] == '」') ? Vector3.right * 4 : Vector3.zero;
 		}
 		else
 		{

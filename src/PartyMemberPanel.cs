@@ -56,7 +56,7 @@ public class PartyMemberPanel : MonoBehaviour {
 			// A name ending in character code 12301 is nudged 4 units right; any other ending
 			// stays at the origin.
 			specaName.transform.localPosition =
-				name[name.Length - 1] == 12301 ? Vector3.right * 4 : Vector3.zero;
+				name[name.Length - 1] == '」' ? Vector3.right * 4 : Vector3.zero;
 			UTG.Utils.AdjustLabelWidth(specaName, width);
 		} else {
 			width = specaName.width;
