@@ -41,7 +41,7 @@ class DictionaryBit32<T> where T : struct
             if (IsBitOn(flags[key], index))
                 return;
 
-            flags[key] |= 1 << (index & 0x1f);
+            flags[key] |= 1 << index;
         }
         else
         {
@@ -54,7 +54,7 @@ class DictionaryBit32<T> where T : struct
     {
         if (IsOpen(key, index))
         {
-            flags[key] ^= 1 << (index & 0x1f);
+            flags[key] ^= 1 << index;
             dirty = true;
         }
     }

@@ -540,12 +540,12 @@ public static class SaveData
 		
 		if (unlock) {
 			if ((instance.selectableStage & flag) == 0) {
-				instance.selectableStage |= (1 << (index & 0x1F));
+				instance.selectableStage |= (1 << index);
 				isDirty = true;
 			}
 		} else {
 			if ((instance.selectableStage & flag) != 0) {
-				instance.selectableStage ^= (1 << (index & 0x1F));
+				instance.selectableStage ^= (1 << index);
 				isDirty = true;
 			}
 		}
