@@ -70,8 +70,8 @@ public static class SaveData
 		
 		try {
 			using (var fs = File.Open(fullPath, FileMode.Open)) {
-				var tripleDES = new System.Security.Cryptography.DESCryptoServiceProvider();
-				using (var stream = new System.Security.Cryptography.CryptoStream(fs, tripleDES.CreateDecryptor(System.Text.Encoding.ASCII.GetBytes(KeyCode64), System.Text.Encoding.ASCII.GetBytes(IVCode64)), System.Security.Cryptography.CryptoStreamMode.Read)) {
+				var des = new System.Security.Cryptography.DESCryptoServiceProvider();
+				using (var stream = new System.Security.Cryptography.CryptoStream(fs, des.CreateDecryptor(System.Text.Encoding.ASCII.GetBytes(KeyCode64), System.Text.Encoding.ASCII.GetBytes(IVCode64)), System.Security.Cryptography.CryptoStreamMode.Read)) {
 					var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 					instance = formatter.Deserialize(stream) as SaveInstance;
 				}
@@ -112,8 +112,8 @@ public static class SaveData
 			Directory.CreateDirectory(dir);
 		
 		using (var fs = File.Open(fullPath, FileMode.Create)) {
-			var tripleDES = new System.Security.Cryptography.DESCryptoServiceProvider();
-			using (var stream = new System.Security.Cryptography.CryptoStream(fs, tripleDES.CreateEncryptor(System.Text.Encoding.ASCII.GetBytes(KeyCode64), System.Text.Encoding.ASCII.GetBytes(IVCode64)), System.Security.Cryptography.CryptoStreamMode.Write)) {
+			var des = new System.Security.Cryptography.DESCryptoServiceProvider();
+			using (var stream = new System.Security.Cryptography.CryptoStream(fs, des.CreateEncryptor(System.Text.Encoding.ASCII.GetBytes(KeyCode64), System.Text.Encoding.ASCII.GetBytes(IVCode64)), System.Security.Cryptography.CryptoStreamMode.Write)) {
 				var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 				formatter.Serialize(stream, instance);
 			}
