@@ -138,11 +138,11 @@ public class EventTrigger
 		public int category;
 		public int index;
 
-		public EventID(int s, int ch, int ca, int i) {
-			this.scenario = s;
-			this.chapter = ch;
-			this.category = ca;
-			this.index = i;
+		public EventID(int scenario, int chapter, int category, int index) {
+			this.scenario = scenario;
+			this.chapter = chapter;
+			this.category = category;
+			this.index = index;
 		}
 	}
 
