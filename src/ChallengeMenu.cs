@@ -26,9 +26,9 @@ public class ChallengeMenu : MonoBehaviour {
 
 	public void ChangeAILevel(float value) {
 		// The slider value 0..1 maps to levels 1..10, with 1.0 giving 10.
-		var i = 1 + Mathf.FloorToInt(value * 9f);
-		if(battleData.AIDifficulty == i) { return; }
-		battleData.AIDifficulty = i;
+		var level = 1 + Mathf.FloorToInt(value * 9f);
+		if(battleData.AIDifficulty == level) { return; }
+		battleData.AIDifficulty = level;
 		// No select sound plays while the screen is faded or fading, as when Awake sets the
 		// slider.
 		if(!FadeManager.isFaded && !FadeManager.isFading) { SoundManager.SelectSE(); }
@@ -99,9 +99,9 @@ public class ChallengeMenu : MonoBehaviour {
 
 	private void UpdateCharList() {
 		for(var i = 0; i < BattleData.MemberSize; i++) {
-			var si = battleData.member[i];
-			if(battleData.charDB.isValid(si)) {
-				display[i].Setup(battleData.charDB[si]);
+			var charIndex = battleData.member[i];
+			if(battleData.charDB.isValid(charIndex)) {
+				display[i].Setup(battleData.charDB[charIndex]);
 			} else {
 				display[i].Setup(randomIcon, "　          ？？？", "？？？");
 			}
@@ -120,7 +120,7 @@ public class ChallengeMenu : MonoBehaviour {
 		for(int i = 6; i > 0; i--) {
 			var limit = costCap / i;
 			Utils.Log("Select : cost cap " + limit);
-			var cs = GetRandomCharIndex(limit, team);
+			var cs = GetRandomCharStatus(limit, team);
 			battleData.member[slot[i]] = battleData.charDB.GetCharIndex(cs.charID);
 			costCap -= cs.cost;
 			team.Add(cs);
@@ -140,7 +140,7 @@ public class ChallengeMenu : MonoBehaviour {
 	/// Picks a character whose type is not yet in the team and whose cost is in [min(30, cap-10),
 	/// cap]; with no candidate it falls back to the Zako character, which can repeat.
 	/// </summary>
-	private CharStatus GetRandomCharIndex(int costCap, List<CharStatus> except) {
+	private CharStatus GetRandomCharStatus(int costCap, List<CharStatus> except) {
 		var candidate = battleData.charDB.allPlayableChar
 			.Except(except, new CharTypeEqualityComparer())
 			.Where(s => s.cost <= costCap && s.cost >= Mathf.Min(30, costCap - 10))
