@@ -53,8 +53,8 @@ public class OnmyoSelectMenu : MonoBehaviour
 				return;
 			}
 		}
-		int slot2 = SaveData.SearchEmptyOnmyoSlot();
-		if (slot2 < 0)
+		int emptySlot = SaveData.SearchEmptyOnmyoSlot();
+		if (emptySlot < 0)
 		{
 			SoundManager.NoticeSE();
 			SystemMenu.ShowDialog(
@@ -63,13 +63,13 @@ public class OnmyoSelectMenu : MonoBehaviour
 			return;
 		}
 
-		var onmyoDama2 = new OnmyoDama(selectedYin, selectedYan);
-		SaveData.SetOnmyoDama(slot2, onmyoDama2);
+		var newOnmyoDama = new OnmyoDama(selectedYin, selectedYan);
+		SaveData.SetOnmyoDama(emptySlot, newOnmyoDama);
 		SaveData.Save();
 		// The saved-list button for a slot is tied to that slot's index, so a new save shows up in
 		// its own position.
-		savedItems[slot2].gameObject.SetActive(true);
-		savedItems[slot2].Setup(onmyoDama2, slot2, item =>
+		savedItems[emptySlot].gameObject.SetActive(true);
+		savedItems[emptySlot].Setup(newOnmyoDama, emptySlot, item =>
 		{
 			// Picking a saved charm also records it as the last used slot, and that value is what
 			// the matching screen starts with.
@@ -78,7 +78,7 @@ public class OnmyoSelectMenu : MonoBehaviour
 			savedList.SetActive(false);
 		});
 		SoundManager.SelectSE();
-		SystemMenu.Notify("陰陽玉を" + (slot2 + 1) + "番に保存しました");
+		SystemMenu.Notify("陰陽玉を" + (emptySlot + 1) + "番に保存しました");
 	}
 
 	public void OpenSavedList()
