@@ -498,9 +498,9 @@ public class PartyMenu : MonoBehaviour
 		SoundManager.PlaySE(slotSE);
 		// All slots are emptied first so that loading never meets a slot or type conflict left
 		// from the old party.
-		foreach (var slot in memberSlot.Select((PartyMemberSlot slot)=>slot.GetComponentInChildren<PartyMemberPanel>())) {
-			if (slot != null) {
-				SetMember(-1, slot);
+		foreach (var panel in memberSlot.Select((PartyMemberSlot slot)=>slot.GetComponentInChildren<PartyMemberPanel>())) {
+			if (panel != null) {
+				SetMember(-1, panel);
 			}
 		}
 
