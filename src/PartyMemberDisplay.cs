@@ -37,11 +37,11 @@ public class PartyMemberDisplay : MonoBehaviour
 
 		if (status.specaPrefab)
 		{
-			string str = status.specaPrefab.specaName;
-			specaName.text = str;
+			string specaNameStr = status.specaPrefab.specaName;
+			specaName.text = specaNameStr;
 			// When the special name ends in the character with code 12301, the label moves 4 units
 			// to the right; any other name sits at zero.
-			specaName.transform.localPosition = (str[str.Length - 1] == '」') ? Vector3.right * 4 : Vector3.zero;
+			specaName.transform.localPosition = (specaNameStr[specaNameStr.Length - 1] == '」') ? Vector3.right * 4 : Vector3.zero;
 		}
 		else
 		{
