@@ -174,13 +174,13 @@ public class EventManager : MonoBehaviour {
 		for(int i = 0; i < eventCharIDs.Length; ++i) {
 			// Each callback needs its own copy of the index. A closure over the loop variable
 			// would not keep the right slot for the asynchronous load.
-			int mid = i;
-			var status = battleData.charDB[eventCharIDs[mid]];
+			int memberIndex = i;
+			var status = battleData.charDB[eventCharIDs[memberIndex]];
 			// Loads finish asynchronously, and isLoaded stays false until every slot in the array
 			// is filled.
 			StartCoroutine(AssetBundleLoader.Load(status.assetName, (GameObject o) => {
-				eventMember_[mid] = o.GetComponent<BattleChar>();
-				eventMember_[mid].SetCharStatus(status);
+				eventMember_[memberIndex] = o.GetComponent<BattleChar>();
+				eventMember_[memberIndex].SetCharStatus(status);
 			}));
 		}
 
