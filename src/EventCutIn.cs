@@ -409,25 +409,25 @@ public partial class EventCutIn : MonoBehaviour
 	}
 
 	//キャラが喋る（デフォルトでは白文字表示）
-	private IEnumerator PlotText(string charName, string str)
+	private IEnumerator PlotText(string charName, string text)
 	{
-		return PlotText(charName, str, defaultDelay, Color.white);
+		return PlotText(charName, text, defaultDelay, Color.white);
 	}
 
 	//キャラが喋る（スクロール速度指定あり）
-	private IEnumerator PlotText(string charName, string str, float delay)
+	private IEnumerator PlotText(string charName, string text, float delay)
 	{
-		return PlotText(charName, str, delay, Color.white);
+		return PlotText(charName, text, delay, Color.white);
 	}
 
 	//キャラが喋る（文字色指定あり）
-	private IEnumerator PlotText(string charName, string str, Color color)
+	private IEnumerator PlotText(string charName, string text, Color color)
 	{
-		return PlotText(charName, str, defaultDelay, color);
+		return PlotText(charName, text, defaultDelay, color);
 	}
 
 	//キャラが喋る（文字色、スクロール速度指定あり）
-	private IEnumerator PlotText(string charName, string str, float delay, Color color)
+	private IEnumerator PlotText(string charName, string text, float delay, Color color)
 	{
 		content.text = string.Empty;
 		content.color = color;
@@ -464,7 +464,7 @@ public partial class EventCutIn : MonoBehaviour
 		if (delay == 0f)
 		{
 			//ノータイムの場合は瞬時に台詞を表示
-			content.text = str;
+			content.text = text;
 		}
 		else
 		{
@@ -473,13 +473,13 @@ public partial class EventCutIn : MonoBehaviour
 			clicked = false;
 			var maxLineTmp = maxLine;
 			int lineCount;
-			for (int i = 0; i < str.Length; i++)
+			for (int i = 0; i < text.Length; i++)
 			{
 				// A click or skip shows the whole line at once and jumps the text up by 36 per
 				// line beyond maxLine without animating.
 				if (clicked || skipping)
 				{
-					content.text = str;
+					content.text = text;
 					lineCount = content.text.Count(c => c == '\n') + 1;
 					if (lineCount > maxLineTmp)
 					{
@@ -488,8 +488,8 @@ public partial class EventCutIn : MonoBehaviour
 					break;
 				}
 
-				var current = str[i];
-				var next = i < str.Length - 1 ? str[i + 1] : default(char);
+				var current = text[i];
+				var next = i < text.Length - 1 ? text[i + 1] : default(char);
 				content.text += current;
 
 				//テキストの表示終わり⇒全文表示用ウェイト

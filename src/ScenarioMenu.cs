@@ -343,12 +343,12 @@ public class ScenarioMenu : MonoBehaviour
 	/// Types the text one character at a time; Japanese punctuation pauses longer, 5x for commas
 	/// and ellipses, 10x for a full stop.
 	/// </summary>
-	private IEnumerator PlotText(UILabel label, string str, float delay)
+	private IEnumerator PlotText(UILabel label, string text, float delay)
 	{
 		label.text = string.Empty;
-		for (var i = 0; i < str.Length; i++) {
-			var c = str[i];
-			var nextChar = i < (str.Length - 1) ? str[i + 1] : '\0';
+		for (var i = 0; i < text.Length; i++) {
+			var c = text[i];
+			var nextChar = i < (text.Length - 1) ? text[i + 1] : '\0';
 			label.text += c;
 			switch (c) {
 			case '、':
