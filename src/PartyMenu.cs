@@ -441,8 +441,7 @@ public class PartyMenu : MonoBehaviour
 
 		SaveData.SaveParty(currentDeck);
 		SaveData.Save();
-		GameObject childObj = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab);
-		PartySavedItem item = childObj.GetComponent<PartySavedItem>();
+		PartySavedItem item = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab).GetComponent<PartySavedItem>();
 		// The list item holds a copy so later edits to currentDeck do not change the saved entry
 		// it shows.
 		item.Setup(this, currentDeck.Clone());
@@ -645,8 +644,7 @@ public class PartyMenu : MonoBehaviour
 				continue;
 			}
 			
-			GameObject childObj = NGUITools.AddChild(memberGrid.gameObject, memberPanelPrefab);
-			PartyMemberPanel item = childObj.GetComponent<PartyMemberPanel>();
+			PartyMemberPanel item = NGUITools.AddChild(memberGrid.gameObject, memberPanelPrefab).GetComponent<PartyMemberPanel>();
 			item.Setup(this, -1, status);
 			memberGrid.AddChild(item, false);
 				
@@ -670,8 +668,7 @@ public class PartyMenu : MonoBehaviour
 		int savedPartyCount = SaveData.savedPartyCount;
 		for (int i=0; i<savedPartyCount; i++) {
 			DeckData data = SaveData.GetSavedParty(i);
-			GameObject childObj = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab);
-			PartySavedItem item = childObj.GetComponent<PartySavedItem>();
+			PartySavedItem item = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab).GetComponent<PartySavedItem>();
 			item.Setup(this, data);
 		}
 		
