@@ -26,9 +26,9 @@ public class ChallengeMenu : MonoBehaviour {
 
 	public void ChangeAILevel(float value) {
 		// The slider value 0..1 maps to levels 1..10, with 1.0 giving 10.
-		var i = 1 + Mathf.FloorToInt(value * 9f);
-		if(battleData.AIDifficulty == i) { return; }
-		battleData.AIDifficulty = i;
+		var level = 1 + Mathf.FloorToInt(value * 9f);
+		if(battleData.AIDifficulty == level) { return; }
+		battleData.AIDifficulty = level;
 		// No select sound plays while the screen is faded or fading, as when Awake sets the
 		// slider.
 		if(!FadeManager.isFaded && !FadeManager.isFading) { SoundManager.SelectSE(); }
@@ -48,9 +48,9 @@ public class ChallengeMenu : MonoBehaviour {
 
 	public void BuildRandomParty() {
 		SoundManager.DecideSE();
-		for(var i = 0; i < 6; i++) {
+		for(var i = 0; i < BattleData.TeamMemberSize; i++) {
 			// -1 marks an enemy slot to be filled at random in Decide.
-			battleData.member[6 + i] = -1;
+			battleData.member[BattleData.TeamMemberSize + i] = -1;
 		}
 		UpdateCharList();
 	}
@@ -64,7 +64,7 @@ public class ChallengeMenu : MonoBehaviour {
 			battleData.sceneName = stageDB.GetRandomStageData().sceneName;
 		}
 		// Randomizing happens only when some enemy slot still holds -1.
-		if(battleData.member.Skip(6).Contains(-1)) {
+		if(battleData.member.Skip(BattleData.TeamMemberSize).Contains(-1)) {
 			RandomizeEnemyParty();
 		}
 		StageDB.GotoScene("Matching");
@@ -83,8 +83,8 @@ public class ChallengeMenu : MonoBehaviour {
 		battleData.gameMode = BattleData.GameMode.SingleChallenge;
 		if(StageDB.previousSceneName == "Title") {
 			battleData.AIDifficulty = 5;
-			for(var i = 0; i < 6; i++) {
-				battleData.member[6 + i] = -1;
+			for(var i = 0; i < BattleData.TeamMemberSize; i++) {
+				battleData.member[BattleData.TeamMemberSize + i] = -1;
 			}
 		}
 		// This is the inverse of ChangeAILevel: level 5 gives about 0.44.
@@ -98,10 +98,10 @@ public class ChallengeMenu : MonoBehaviour {
 	}
 
 	private void UpdateCharList() {
-		for(var i = 0; i < 12; i++) {
-			var si = battleData.member[i];
-			if(battleData.charDB.isValid(si)) {
-				display[i].Setup(battleData.charDB[si]);
+		for(var i = 0; i < BattleData.MemberSize; i++) {
+			var charIndex = battleData.member[i];
+			if(battleData.charDB.isValid(charIndex)) {
+				display[i].Setup(battleData.charDB[charIndex]);
 			} else {
 				display[i].Setup(randomIcon, "　          ？？？", "？？？");
 			}
@@ -120,7 +120,7 @@ public class ChallengeMenu : MonoBehaviour {
 		for(int i = 6; i > 0; i--) {
 			var limit = costCap / i;
 			Utils.Log("Select : cost cap " + limit);
-			var cs = GetRandomCharIndex(limit, team);
+			var cs = GetRandomCharStatus(limit, team);
 			battleData.member[slot[i]] = battleData.charDB.GetCharIndex(cs.charID);
 			costCap -= cs.cost;
 			team.Add(cs);
@@ -140,7 +140,7 @@ public class ChallengeMenu : MonoBehaviour {
 	/// Picks a character whose type is not yet in the team and whose cost is in [min(30, cap-10),
 	/// cap]; with no candidate it falls back to the Zako character, which can repeat.
 	/// </summary>
-	private CharStatus GetRandomCharIndex(int costCap, List<CharStatus> except) {
+	private CharStatus GetRandomCharStatus(int costCap, List<CharStatus> except) {
 		var candidate = battleData.charDB.allPlayableChar
 			.Except(except, new CharTypeEqualityComparer())
 			.Where(s => s.cost <= costCap && s.cost >= Mathf.Min(30, costCap - 10))

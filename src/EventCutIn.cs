@@ -135,7 +135,7 @@ public partial class EventCutIn : MonoBehaviour
 		casts.Clear();
 
 		// Only the first ten triggers have an event number sprite, named from 1 upward.
-		if (trigger.id.index < 10)
+		if (trigger.id.index < EventData.MaxAchivement)
 		{
 			eventNo.gameObject.SetActive(true);
 			eventNo.spriteName = "event no " + (trigger.id.index + 1);
@@ -229,11 +229,11 @@ public partial class EventCutIn : MonoBehaviour
 		PartyBehaviour foundPartyBehaviour = null;
 
 		//戦場に参加しているキャラから探す
-		for (int i = 0; i < 12; ++i)
+		for (int i = 0; i < BattleData.MemberSize; ++i)
 		{
 			// Slot order visited is 6..11 then 0..5, so an enemy whose name matches is picked
 			// before a player unit with the same name.
-			int memberSlotIndex = (i + 6) % 12; // 0~ 5がプレイヤー軍, 6~11が敵軍
+			int memberSlotIndex = (i + TeamMemberSize) % BattleData.MemberSize; // 0~ 5がプレイヤー軍, 6~11が敵軍
 			if (EventManager.instance.battleData.member[memberSlotIndex] < 0)
 			{
 				continue;
@@ -255,8 +255,8 @@ public partial class EventCutIn : MonoBehaviour
 				{
 					// Slot index splits into team (0 or 1), row (0 to 2) and place (0 or 1); e.g.
 					// slot 9 gives team 1, row 1, place 1.
-					int teamIndex = memberSlotIndex / 6;
-					int row = (memberSlotIndex - 6 * teamIndex) / 2;
+					int teamIndex = memberSlotIndex / TeamMemberSize;
+					int row = (memberSlotIndex - TeamMemberSize * teamIndex) / 2;
 					int place = memberSlotIndex % 2;
 					var party = BattleManager.instance.parties[teamIndex, row];
 					foundPartyBehaviour = party;
@@ -298,8 +298,8 @@ public partial class EventCutIn : MonoBehaviour
 			sb.AppendLine("Unloaded char " + charName + (rank < 0 ? "(any)" : new String('★', rank)));
 			sb.AppendLine("==== loaded char list ====");
 			sb.AppendLine("---- player ----");
-			int playerMemberLen = 6;
-			foreach (var status in Enumerable.Range(0, 12).Select(i => EventManager.instance.battleData.GetCharStatus(i)))
+			int playerMemberLen = TeamMemberSize;
+			foreach (var status in Enumerable.Range(0, BattleData.MemberSize).Select(i => EventManager.instance.battleData.GetCharStatus(i)))
 			{
 				if (status == null)
 				{
@@ -409,25 +409,25 @@ public partial class EventCutIn : MonoBehaviour
 	}
 
 	//キャラが喋る（デフォルトでは白文字表示）
-	private IEnumerator PlotText(string charName, string str)
+	private IEnumerator PlotText(string charName, string text)
 	{
-		return PlotText(charName, str, defaultDelay, Color.white);
+		return PlotText(charName, text, defaultDelay, Color.white);
 	}
 
 	//キャラが喋る（スクロール速度指定あり）
-	private IEnumerator PlotText(string charName, string str, float delay)
+	private IEnumerator PlotText(string charName, string text, float delay)
 	{
-		return PlotText(charName, str, delay, Color.white);
+		return PlotText(charName, text, delay, Color.white);
 	}
 
 	//キャラが喋る（文字色指定あり）
-	private IEnumerator PlotText(string charName, string str, Color color)
+	private IEnumerator PlotText(string charName, string text, Color color)
 	{
-		return PlotText(charName, str, defaultDelay, color);
+		return PlotText(charName, text, defaultDelay, color);
 	}
 
 	//キャラが喋る（文字色、スクロール速度指定あり）
-	private IEnumerator PlotText(string charName, string str, float delay, Color color)
+	private IEnumerator PlotText(string charName, string text, float delay, Color color)
 	{
 		content.text = string.Empty;
 		content.color = color;
@@ -464,7 +464,7 @@ public partial class EventCutIn : MonoBehaviour
 		if (delay == 0f)
 		{
 			//ノータイムの場合は瞬時に台詞を表示
-			content.text = str;
+			content.text = text;
 		}
 		else
 		{
@@ -473,13 +473,13 @@ public partial class EventCutIn : MonoBehaviour
 			clicked = false;
 			var maxLineTmp = maxLine;
 			int lineCount;
-			for (int i = 0; i < str.Length; i++)
+			for (int i = 0; i < text.Length; i++)
 			{
 				// A click or skip shows the whole line at once and jumps the text up by 36 per
 				// line beyond maxLine without animating.
 				if (clicked || skipping)
 				{
-					content.text = str;
+					content.text = text;
 					lineCount = content.text.Count(c => c == '\n') + 1;
 					if (lineCount > maxLineTmp)
 					{
@@ -488,8 +488,8 @@ public partial class EventCutIn : MonoBehaviour
 					break;
 				}
 
-				var current = str[i];
-				var next = i < str.Length - 1 ? str[i + 1] : default(char);
+				var current = text[i];
+				var next = i < text.Length - 1 ? text[i + 1] : default(char);
 				content.text += current;
 
 				//テキストの表示終わり⇒全文表示用ウェイト

@@ -116,15 +116,15 @@ public class EventManager : MonoBehaviour {
 		}
 
 		// Ally.
-		for(int i = 0; i < 6; ++i) {
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
 			// Slots 0 to 5 hold the ally team and slots 6 to 11 hold the chapter's enemy team.
 			// Both teams always have exactly six entries.
 			battleData.member[i] = battleData.charDB.GetCharIndex(SaveData.lastSelectedParty.member[i]);
 		}
 
 		// Enemy.
-		for(int i = 0; i < 6; ++i) {
-			battleData.member[6 + i] = battleData.charDB.GetCharIndex(chapter.enemy.member[i]);
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
+			battleData.member[BattleData.TeamMemberSize + i] = battleData.charDB.GetCharIndex(chapter.enemy.member[i]);
 		}
 
 		// Onmyo.
@@ -157,7 +157,7 @@ public class EventManager : MonoBehaviour {
 		battleData.teamName[1] = chapter.enemy.name;
 
 		var allyStatusList = new List<CharStatus>();
-		for(int i = 0; i < 6; ++i) {
+		for(int i = 0; i < BattleData.TeamMemberSize; ++i) {
 			var status = battleData.GetCharStatus(i);
 			if(status == null) {
 				continue;
@@ -174,13 +174,13 @@ public class EventManager : MonoBehaviour {
 		for(int i = 0; i < eventCharIDs.Length; ++i) {
 			// Each callback needs its own copy of the index. A closure over the loop variable
 			// would not keep the right slot for the asynchronous load.
-			int mid = i;
-			var status = battleData.charDB[eventCharIDs[mid]];
+			int memberIndex = i;
+			var status = battleData.charDB[eventCharIDs[memberIndex]];
 			// Loads finish asynchronously, and isLoaded stays false until every slot in the array
 			// is filled.
 			StartCoroutine(AssetBundleLoader.Load(status.assetName, (GameObject o) => {
-				eventMember_[mid] = o.GetComponent<BattleChar>();
-				eventMember_[mid].SetCharStatus(status);
+				eventMember_[memberIndex] = o.GetComponent<BattleChar>();
+				eventMember_[memberIndex].SetCharStatus(status);
 			}));
 		}
 

@@ -238,7 +238,7 @@ public class PartyMenu : MonoBehaviour
 		});
 		totalCost.text = cost.ToString();
 		
-		if (cost > 120) {
+		if (cost > DeckData.TotalCostLimit) {
 			totalCost.color = OverCostColor;
 		}
 		else {
@@ -433,16 +433,15 @@ public class PartyMenu : MonoBehaviour
 		string partyName = partyNameInput.value;
 		// Party names are cut to 10 characters; an empty name is allowed and gets a notice without
 		// a name.
-		if (partyName.Length > 10) {
-			partyName = partyName.Substring(0, 10);
+		if (partyName.Length > DeckData.DeckNameLength) {
+			partyName = partyName.Substring(0, DeckData.DeckNameLength);
 		}
 		partyNameInput.value = string.Empty;
 		currentDeck.name = partyName;
 
 		SaveData.SaveParty(currentDeck);
 		SaveData.Save();
-		GameObject childObj = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab);
-		PartySavedItem item = childObj.GetComponent<PartySavedItem>();
+		PartySavedItem item = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab).GetComponent<PartySavedItem>();
 		// The list item holds a copy so later edits to currentDeck do not change the saved entry
 		// it shows.
 		item.Setup(this, currentDeck.Clone());
@@ -498,9 +497,9 @@ public class PartyMenu : MonoBehaviour
 		SoundManager.PlaySE(slotSE);
 		// All slots are emptied first so that loading never meets a slot or type conflict left
 		// from the old party.
-		foreach (var slot in memberSlot.Select((PartyMemberSlot slot)=>slot.GetComponentInChildren<PartyMemberPanel>())) {
-			if (slot != null) {
-				SetMember(-1, slot);
+		foreach (var panel in memberSlot.Select((PartyMemberSlot slot)=>slot.GetComponentInChildren<PartyMemberPanel>())) {
+			if (panel != null) {
+				SetMember(-1, panel);
 			}
 		}
 
@@ -524,14 +523,14 @@ public class PartyMenu : MonoBehaviour
 		}
 		
 		if (isBuildingEnemyParty) {
-			for (int i=0; i<6; i++) {
+			for (int i=0; i<BattleData.TeamMemberSize; i++) {
 				// The enemy party goes into indexes 6-11, the player's into 0-5.
-				battleData.member[6+i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
+				battleData.member[BattleData.TeamMemberSize+i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
 			}
 		}
 		else {
 			if (battleData.gameMode == BattleData.GameMode.SingleChallenge) {
-				for (int i=0; i<6; i++) {
+				for (int i=0; i<BattleData.TeamMemberSize; i++) {
 					battleData.member[i] = battleData.charDB.GetCharIndex(currentDeck.member[i]);
 				}
 			}
@@ -621,8 +620,8 @@ public class PartyMenu : MonoBehaviour
 		if (isBuildingEnemyParty) {
 			onmyoBuildButton.gameObject.SetActive(false);
 			currentDeck = new DeckData();
-			for (int i=0; i<6; i++) {
-				int charIndex = battleData.member[6+i];
+			for (int i=0; i<BattleData.TeamMemberSize; i++) {
+				int charIndex = battleData.member[BattleData.TeamMemberSize+i];
 				if (battleData.charDB.isValid(charIndex)) {
 					CharID charID = battleData.charDB.db[charIndex].charID;
 					currentDeck.member[i].Apply(charID);
@@ -645,8 +644,7 @@ public class PartyMenu : MonoBehaviour
 				continue;
 			}
 			
-			GameObject childObj = NGUITools.AddChild(memberGrid.gameObject, memberPanelPrefab);
-			PartyMemberPanel item = childObj.GetComponent<PartyMemberPanel>();
+			PartyMemberPanel item = NGUITools.AddChild(memberGrid.gameObject, memberPanelPrefab).GetComponent<PartyMemberPanel>();
 			item.Setup(this, -1, status);
 			memberGrid.AddChild(item, false);
 				
@@ -670,8 +668,7 @@ public class PartyMenu : MonoBehaviour
 		int savedPartyCount = SaveData.savedPartyCount;
 		for (int i=0; i<savedPartyCount; i++) {
 			DeckData data = SaveData.GetSavedParty(i);
-			GameObject childObj = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab);
-			PartySavedItem item = childObj.GetComponent<PartySavedItem>();
+			PartySavedItem item = NGUITools.AddChild(savedPartyList.gameObject, savedPartyPrefab).GetComponent<PartySavedItem>();
 			item.Setup(this, data);
 		}
 		

@@ -41,12 +41,12 @@ sealed class SaveInstance {
 
     void Initialize()
     {
-        savedVersion = "4.0.0";
+        savedVersion = Version.version;
         player = new PlayerData();
 
-        masterVolume = 1f;
-        volumeBGM = 0.3f;
-        volumeSE = 0.5f;
+        masterVolume = SoundManager.DEFAULT_MASTER_VOLUNE;
+        volumeBGM = SoundManager.DEFAULT_VOLUME_BGM;
+        volumeSE = SoundManager.DEFAULT_VOLUME_SE;
 
         autoBirdview = false;
         alwaysShowMiniMap = false;
@@ -60,7 +60,7 @@ sealed class SaveInstance {
         savedParty = new List<DeckData>();
 
         lastSelectedOnmyoSlot = -1;
-        onmyoDama = new OnmyoDama[10];
+        onmyoDama = new OnmyoDama[SaveData.OnmyoDamaCount];
 
         selectableStage = 1;
 
