@@ -58,7 +58,7 @@ public abstract class AITactics : MonoBehaviour {
 	/// </summary>
 	void QueueDelayByDifficulty()
 	{
-		if (0 < aiman.difficulty && aiman.difficulty < 10) {
+		if (0 < aiman.difficulty && aiman.difficulty < AIManager.DifficultyMax) {
 			var waiting = AIState.Execute<AIStateWait> (aiman, party);
 			waiting.time = 1f / (float)aiman.difficulty;
 			waiting.enabled = false;

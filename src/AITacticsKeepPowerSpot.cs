@@ -6,7 +6,7 @@ public class AITacticsKeepPowerSpot : AITactics
 	protected override void ThinkNewState()
 	{
 		// About 5.2 units from the map origin, so a squad wandering past that radius walks back.
-		if (party.position.sqrMagnitude > 27.039997f)
+		if (party.position.sqrMagnitude > PowerSpotBehaviour.SqrRange)
 			MoveToRandomPosition(Vector3.zero, 5f);
 		else
 		{
