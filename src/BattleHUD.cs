@@ -238,7 +238,7 @@ public sealed class BattleHUD : MonoBehaviour {
 		}
 	}
 	public void SetSpecaPowerValue(float value) {
-		value = Mathf.Clamp(value, 0.0f, 12.0f);
+		value = Mathf.Clamp(value, 0.0f, SPECA_POWER_MAX);
 		for (int i = 0; i < SPECA_POWER_MAX; i++) {
 			// Orb i fills with the part of value above i; 3.4 fills orbs 0 to 2 and orb 3 to 0.4.
 			specaPower[i].fillAmount = Mathf.Clamp01(value - i);

@@ -504,7 +504,7 @@ public sealed class BattleManager : MonoBehaviour
 			var counter = enemy.party.GetComponent<BuffSpecaCounter>();
 			if (counter && counter.Invoke(speca, caster, enemy.sqrDistance))
 			{
-				packet |= enemy.party.actorID << (4 + 1); // counter(4) + caster(4) + char(1) = 9 bits
+				packet |= enemy.party.actorID << (BattleActor.ActorIDBit + 1); // counter(4) + caster(4) + char(1) = 9 bits
 				if (Network.isClient)
 				{
 					NetworkUtility.RPC<int, Vector3, string>(this, RPCMode.Server, RequestSpellCounter, packet, dirdis, targetIDs);
@@ -768,7 +768,7 @@ public sealed class BattleManager : MonoBehaviour
 				{
 					for (var partyID = 0; partyID < PartySize; partyID++)
 					{
-						var dataIndex = 6 * teamID + 2 * partyID;
+						var dataIndex = BattleData.TeamMemberSize * teamID + 2 * partyID;
 						if (!batdat.charDB.isValid(batdat.member[dataIndex]) ||
 							!batdat.charDB.isValid(batdat.member[dataIndex + 1]))
 						{
@@ -1112,7 +1112,7 @@ public sealed class BattleManager : MonoBehaviour
 		actorTable = new Dictionary<int, BattleActor>();
 
 		timeRemain = time;
-		specaPower = new float[2];
+		specaPower = new float[TeamSize];
 		specaPowerMax = new[] { MaxSpecaPower, MaxSpecaPower };
 		specaPowerBoost = new bool[TeamSize];
 

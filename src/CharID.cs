@@ -34,7 +34,7 @@ public sealed class CharID : IEquatable<CharID> {
 	/// <summary> 有効な値 </summary>
 	public bool isValid { get { return type != CharType.None && type != CharType.NonPlayable; } }
 	/// <summary> プレイヤー使用可能な値 </summary>
-	public bool isPlayable { get { return type != CharType.None && (int)type < 1000; } }
+	public bool isPlayable { get { return type != CharType.None && (int)type < (int)CharType.NonPlayable; } }
 
 	/*************/
 	// じぇねれ１

@@ -77,9 +77,9 @@ public class EndGameCutin : MonoBehaviour
 		int lastAttackParty = batman.GetLastAttackParty(teamID);
 		// Parties are visited starting from the one that made the last attack, so it fills slots 2
 		// and 3; the next fill 4 and 5, then 0 and 1 (indices wrap mod 6).
-		for(int i=0; i<3; i++)
+		for(int i=0; i<BattleManager.PartySize; i++)
 		{
-			var party = batman.parties[teamID, (lastAttackParty+i)%3];
+			var party = batman.parties[teamID, (lastAttackParty+i)%BattleManager.PartySize];
 			// 存在チーム分
 			if(!party) continue;
 			

@@ -218,7 +218,7 @@ public sealed class OutpostBehaviour : BattleActor
 		// Slot 1 is the home base on the main gauge. Slots 0 and others go to the sub gauges.
 		if (partyID == 0) {
 			batman.hud.SetSubGauge1Value (teamID, (float)currentHP / (float)maxHP);
-		} else if (partyID == 1) {
+		} else if (partyID == HomebaseID) {
 			batman.hud.SetGaugeValue (teamID, (float)currentHP / (float)maxHP);
 		} else {
 			batman.hud.SetSubGauge2Value (teamID, (float)currentHP / (float)maxHP);
@@ -246,7 +246,7 @@ public sealed class OutpostBehaviour : BattleActor
 	void OnHeal (BattleActor healer, int amount, int actualAmount, bool overdose)
 	{
 		// Heal is passed on to the home base in the same way.
-		if (isUnderControl && partyID != 1) {
+		if (isUnderControl && partyID != HomebaseID) {
 			batman.outposts [teamID, HomebaseID].Heal (null, actualAmount, false);
 		}
 		

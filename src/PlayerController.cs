@@ -68,7 +68,7 @@ public sealed class PlayerController : ControllerBase
 		// Moves through the slots 0 to 2, skipping empty ones. If all three are empty this loops
 		// forever.
 		do {
-			currentPartyIndex = (currentPartyIndex + 1) % 3;
+			currentPartyIndex = (currentPartyIndex + 1) % BattleManager.PartySize;
 		} while (batman.parties [teamID, currentPartyIndex] == null);
 		// With only one party the loop comes back to the same slot, and nothing is refreshed.
 		if (currentPartyIndex != prev) {
@@ -81,7 +81,7 @@ public sealed class PlayerController : ControllerBase
 		if (index != currentPartyIndex) {
 			// The range check runs before the array is read, so an out-of-range index cannot
 			// throw.
-			if (index < 0 || index >= 3) return;
+			if (index < 0 || index >= BattleManager.PartySize) return;
 			if (batman.parties [teamID, index] == null) return;
 			currentPartyIndex = index;
 			UpdateCurrentParty (false);

@@ -27,7 +27,7 @@ public sealed class PowerSpotBehaviour : MonoBehaviour {
 	{
 		// Game modes below 3 run locally. In other modes only the server applies power changes,
 		// and the visuals run everywhere.
-		get { return (int)this.batman.battleData.gameMode < 3 || Network.isServer; }
+		get { return this.batman.battleData.gameMode < BattleData.GameMode.Public || Network.isServer; }
 	}
 
 	Color GetFxColor(float value) {
