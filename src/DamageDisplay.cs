@@ -100,8 +100,8 @@ public class DamageDisplay : MonoBehaviour {
 
 		var p = batcam.mainCamera.WorldToViewportPoint(victim.position + 2.6f*Vector3.up);
 		// Converts viewport 0..1 into a 1024×768 space centred on 0, e.g. x 0.75 becomes 256.
-		p.x = Mathf.Floor((p.x-0.5f)*1024);
-		p.y = Mathf.Floor((p.y-0.5f)*768);
+		p.x = Mathf.Floor((p.x-0.5f)*BattleHUD.Width);
+		p.y = Mathf.Floor((p.y-0.5f)*BattleHUD.Height);
 		p.z = 0;
 
 		// 画面に出ている別のダメダメを選択

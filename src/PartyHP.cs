@@ -20,7 +20,7 @@ public class PartyHP : MonoBehaviour {
 	private static readonly Color SkillGaugeColor = UTG.Utils.ColorRGB(255,  40,  40);
 
 	/// <summary>
-	/// HP shown by one full bar. The 1000f divisors in SetHP must match this value.
+	/// HP shown by one full bar.
 	/// </summary>
 	private const int HPGaugeMax = 1000;
 
@@ -101,14 +101,14 @@ public class PartyHP : MonoBehaviour {
 		int val = value % HPGaugeMax;
 
 		if (ex_idx > 0) {
-			this.gaugeEx.fillAmount = val / 1000f;
+			this.gaugeEx.fillAmount = val / (float)HPGaugeMax;
 			this.gaugeHP.fillAmount = 1f;
 
 			this.gaugeEx.color = GaugeColor[ex_idx];
 			this.gaugeHP.color = GaugeColor[ex_idx - 1];
 		} else {
 			this.gaugeEx.fillAmount = 0f;
-			this.gaugeHP.fillAmount = val / 1000f;
+			this.gaugeHP.fillAmount = val / (float)HPGaugeMax;
 
 			this.gaugeEx.color = GaugeColor[1];
 			this.gaugeHP.color = GaugeColor[0];
@@ -238,8 +238,8 @@ public class PartyHP : MonoBehaviour {
 			var worldPos = this.party.position + Vector3.up * 2.5f;
 			var scrPos = cam.mainCamera.WorldToViewportPoint(worldPos);
 			// Maps viewport 0..1 onto a 1024x768 UI space centred on the origin.
-			scrPos.x = (scrPos.x - 0.5f) * 1024f;
-			scrPos.y = (scrPos.y - 0.5f) * 768f;
+			scrPos.x = (scrPos.x - 0.5f) * BattleHUD.Width;
+			scrPos.y = (scrPos.y - 0.5f) * BattleHUD.Height;
 			scrPos.z = 0f;
 			this.root.transform.localPosition = scrPos + shake;
 		}
