@@ -84,13 +84,13 @@ public class EndGameCutin : MonoBehaviour
 			if(!party) continue;
 			
 			UITexture leaderPD = paperdolls[(2 + i*2)%6];
-			Texture2D leaderTex = (Texture2D)party.leaderChar.paperdoll;
+			Texture2D leaderTex = party.leaderChar.paperdoll;
 			leaderPD.gameObject.SetActive(true);
 			leaderPD.mainTexture = leaderTex;
 			leaderPD.SetDimensions(leaderTex.width, leaderTex.height);
 			
 			UITexture fellowPD = paperdolls[(2 + (i*2+1))%6];
-			Texture2D fellowTex = (Texture2D)party.fellowChar.paperdoll;
+			Texture2D fellowTex = party.fellowChar.paperdoll;
 			fellowPD.gameObject.SetActive(true);
 			fellowPD.mainTexture = fellowTex;
 			fellowPD.SetDimensions(fellowTex.width, fellowTex.height);
