@@ -3,7 +3,6 @@ using System.Linq;
 
 public abstract class AIState : MonoBehaviour {
 	protected AIState(){
-		return;
 	}
 
 	protected AIManager aiman{ get; private set; }

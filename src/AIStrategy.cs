@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 public abstract class AIStrategy : MonoBehaviour {
 	protected AIStrategy(){
-		return;
 	}
 
 	protected AIManager aiman{ get; private set; }

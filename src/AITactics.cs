@@ -7,7 +7,6 @@ public abstract class AITactics : MonoBehaviour {
 	float specaOrderTimer;
 
 	protected AITactics(){
-		return;
 	}
 
 	/// <summary>

@@ -326,8 +326,7 @@ public sealed class BattleHUD : MonoBehaviour {
 	private void ColoredFillAmount(UISprite target, float value) {
 		// Colour runs from red when empty to green when full; at 0.5 both are at full strength,
 		// giving yellow.
-		Color colorZero = new Color(Mathf.Min(1.0f, (1.0f - value) * 2.0f), Mathf.Min(1.0f, value * 2.0f), 0.0f);
-		target.color = colorZero;
+		target.color = new Color(Mathf.Min(1.0f, (1.0f - value) * 2.0f), Mathf.Min(1.0f, value * 2.0f), 0.0f);
 		target.fillAmount = value;
 	}
 }

@@ -450,7 +450,7 @@ public sealed class BattleManager : MonoBehaviour
 		if (isGameOver)
 			return;
 
-		specaPowerBoost[teamID] = active != 0 ? true : false;
+		specaPowerBoost[teamID] = active != 0;
 	}
 
 	public void SetSpellCardDisplay(PartyBehaviour caster, bool swapEffect)

@@ -242,10 +242,9 @@ public sealed class PlayerController : ControllerBase
 			}
 		} else {
 			var ray = batcam.mainCamera.ScreenPointToRay (Input.mousePosition);
-			var plane = GroundPlane;
 			float distance;
 			// If the ray misses the plane, the cursor stays at the origin.
-			if (plane.Raycast (ray, out distance)) {
+			if (GroundPlane.Raycast (ray, out distance)) {
 				hitPosition = ray.GetPoint (distance);
 				BattleManager.ClampInField (ref hitPosition);
 			}
