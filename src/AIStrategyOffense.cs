@@ -21,16 +21,16 @@ public class AIStrategyOffense : AIStrategy {
 						continue;
 					}
 
-					var killm = party.otherParties.FirstOrDefault(o => o.party.teamID != party.teamID && o.party.IsSelectable(party.teamID) 
+					var killTarget = party.otherParties.FirstOrDefault(o => o.party.teamID != party.teamID && o.party.IsSelectable(party.teamID) 
 					                                     && !aiman.IsDanger(o.party));
-					if(killm.party != null){
+					if(killTarget.party != null){
 						// Sums cost differences of allies already hunting this target. Joining is
 						// allowed only while it is at most zero, for example 80 vs 100 gives -20.
-						var costMargin = tactics.Sum(p => (p.Value is AITacticsKill && ((AITacticsKill)p.Value).target == killm.party)
-						                             ? p.Key.status.COST - killm.party.status.COST : 0);
+						var costMargin = tactics.Sum(p => (p.Value is AITacticsKill && ((AITacticsKill)p.Value).target == killTarget.party)
+						                             ? p.Key.status.COST - killTarget.party.status.COST : 0);
 						if(costMargin <= 0){
 							var kill = AITactics.Execute<AITacticsKill>(aiman, party);
-							kill.target = killm.party;
+							kill.target = killTarget.party;
 							tactics[party] = kill;
 							continue;
 						}
