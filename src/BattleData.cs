@@ -85,11 +85,11 @@ public sealed class BattleData : ScriptableObject {
 		for (int i = 0; i < MemberSize; i++) {
 			if (charDB.isValid(member[i])) {
 				// Copy of the loop index so each callback writes its own slot.
-				int isp = i;
+				int index = i;
 				CharStatus status = charDB[member[i]];
 				loader.StartCoroutine(AssetBundleLoader.Load(status.assetName, o => {
 					o.GetComponent<BattleChar>().SetCharStatus(status);
-					prefabs[isp] = o;
+					prefabs[index] = o;
 				}));
 			}
 		}
@@ -145,23 +145,23 @@ public sealed class BattleData : ScriptableObject {
 		if (0 > onmyoDama[target.teamID].yin || onmyoDama[target.teamID].yin >= onmyoDB.dbYin.Length) {
 			return;
 		}
-		OnmyoData c = onmyoDB.dbYin[onmyoDama[target.teamID].yin];
-		string funcName = c.effect;
+		OnmyoData onmyo = onmyoDB.dbYin[onmyoDama[target.teamID].yin];
+		string funcName = onmyo.effect;
 		// The effect name must match a public static method on OnmyoEffects; an empty or unknown
 		// name does nothing.
 		MethodInfo m = string.IsNullOrEmpty(funcName) ? null : typeof(OnmyoEffects).GetMethod(funcName, BindingFlags.Public | BindingFlags.Static);
 		if (m != null) {
-			m.Invoke(null, new object[]{ target, c });
+			m.Invoke(null, new object[]{ target, onmyo });
 		}
 	}
 	public IEnumerator GetOnmyoAction(int teamID) {
 		// Unlike GetOnmyoData, the index is not range checked here.
-		OnmyoData c = onmyoDB.dbYan[onmyoDama[teamID].yan];
-		string funcName = c.effect;
+		OnmyoData onmyo = onmyoDB.dbYan[onmyoDama[teamID].yan];
+		string funcName = onmyo.effect;
 		MethodInfo m = string.IsNullOrEmpty(funcName) ? null : typeof(OnmyoEffects).GetMethod(funcName, BindingFlags.Public | BindingFlags.Static);
 		if (m != null) {
 			// The method must return an IEnumerator; any other result gives null.
-			return m.Invoke(null, new object[]{ teamID, c }) as IEnumerator;
+			return m.Invoke(null, new object[]{ teamID, onmyo }) as IEnumerator;
 		}
 		return null;
 	}
