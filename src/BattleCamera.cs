@@ -96,15 +96,15 @@ public sealed class BattleCamera : MonoBehaviour
     if (backupStates.Count <= 0)
       return;
 
-    var args = backupStates.Pop();
-    zoomSpeed = args.zoomSpeed;
+    var state = backupStates.Pop();
+    zoomSpeed = state.zoomSpeed;
     // SetPos clears the target, so the target has to be set after it or it would be lost.
-    SetPos(args.position);
-    SetTarget(args.target);
-    SetDistance(args.distance);
+    SetPos(state.position);
+    SetTarget(state.target);
+    SetDistance(state.distance);
     // Birdview(false) reapplies lastDist, which SetDistance has just updated.
-    Birdview(args.isBirdview);
-    vignetting.intensity = args.vignetting;
+    Birdview(state.isBirdview);
+    vignetting.intensity = state.vignetting;
   }
 
   private Stack<CameraState> backupStates;
