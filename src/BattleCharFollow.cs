@@ -63,8 +63,8 @@ public sealed class BattleCharFollow : BattleCharState
     if (party.isAlive)
     {
       var distvec = target.position - party.position;
-      var destance = distvec.sqrMagnitude;
-      if (destance < sqrOpenRange)
+      var sqrDistance = distvec.sqrMagnitude;
+      if (sqrDistance < sqrOpenRange)
       {
         isInRange = true;
         if (party.isMovable && currentChar)

@@ -191,8 +191,8 @@ public sealed partial class PartyBehaviour : BattleActor
 
 	public void AddSkill<T>(int newLevel) where T : SkillBase
 	{
-		var ai = (SkillTypeAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(SkillTypeAttribute));
-		SkillType type = ai.type;
+		var attribute = (SkillTypeAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(SkillTypeAttribute));
+		SkillType type = attribute.type;
 		var curLv = GetCurrentSkillLevel(type);
 		if (curLv > 0)
 		{
@@ -225,8 +225,8 @@ public sealed partial class PartyBehaviour : BattleActor
 	}
 	public void RemoveSkill<T>() where T : SkillBase
 	{
-		var ai = (SkillTypeAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(SkillTypeAttribute));
-		SkillType type = ai.type;
+		var attribute = (SkillTypeAttribute)System.Attribute.GetCustomAttribute(typeof(T), typeof(SkillTypeAttribute));
+		SkillType type = attribute.type;
 		var curLv = GetCurrentSkillLevel(type);
 		int newLv = curLv - 1;
 		var skill = gameObject.GetComponent<T>();
@@ -487,12 +487,11 @@ public sealed partial class PartyBehaviour : BattleActor
 		foreach (var state in charRoot[1].GetComponents<ExclusiveBattleCharState>())
 			state.ExitState();
 		var dest = new Vector3(x, 0f, z);
-		// The fellow gets the same displacement as the leader. Despite its name, this variable
-		// holds the fellow's destination.
-		var offset = fellowCharRoot.transform.position + (dest - position);
+		// The fellow gets the same displacement as the leader.
+		var fellowDest = fellowCharRoot.transform.position + (dest - position);
 		charRoot[0].gameObject.AddComponent<BattleCharKnockBack>().Initialize(dest);
 		if (!dontChangeLeader)
-			charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(offset);
+			charRoot[1].gameObject.AddComponent<BattleCharKnockBack>().Initialize(fellowDest);
 	}
 	
 	public int FindNearestOutpostID(Vector3 targetPos, int targetTeamID)
