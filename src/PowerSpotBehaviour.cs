@@ -95,9 +95,9 @@ public sealed class PowerSpotBehaviour : MonoBehaviour {
 
 		var i = 0;
 		// The number of lit fires grows with balance. Example: 0.5 with 4 emitters lights 2.
-		var num = Mathf.FloorToInt(Mathf.Abs(value * this.fires.Length));
+		var litCount = Mathf.FloorToInt(Mathf.Abs(value * this.fires.Length));
 		foreach (var emitter in this.fires) {
-			if (i < num) {
+			if (i < litCount) {
 				if (!emitter.isPlaying) {
 					SoundManager.PlaySE(this.SEFire);
 
@@ -132,15 +132,15 @@ public sealed class PowerSpotBehaviour : MonoBehaviour {
 			// Only living squads inside the range are counted.
 			if (party.position.sqrMagnitude >= SqrRange)  continue;
 
-			var speca = party.GetCurrentSkillLevel(SkillType.術式);
-			if (speca >= 2) {
+			var skillLevel = party.GetCurrentSkillLevel(SkillType.術式);
+			if (skillLevel >= 2) {
 				if (this.cost[party.teamID] < party.status.COST) {
 					this.cost[party.teamID] = party.status.COST;
 				}
 			}
 			// A skill level of 1 or higher speeds capture by 1.5x. Level 2 or higher also adds the
 			// squad's COST to the open bonus.
-			if (speca >= 1)  this.rate[party.teamID] = 1.5f;
+			if (skillLevel >= 1)  this.rate[party.teamID] = 1.5f;
 
 			this.team[party.teamID]++;
 		}
