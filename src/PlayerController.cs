@@ -315,14 +315,14 @@ public sealed class PlayerController : ControllerBase
 		// 範囲枠
 		var speca = currentParty.leaderChar.speca;
 		var offset = hitPosition - currentParty.position;
-		var poweder = offset.magnitude;
+		var aimDistance = offset.magnitude;
 		// Near zero the aim direction falls back to the party's facing, so the direction is never
 		// undefined.
-		if (poweder < 0.001f) {
+		if (aimDistance < 0.001f) {
 			offset = currentParty.forward;
 		}
-		var rotation = speca.GetCurrentDir (teamID, currentParty.rotation, offset, poweder);
-		var range = speca.GetCurrentRange (poweder);
+		var rotation = speca.GetCurrentDir (teamID, currentParty.rotation, offset, aimDistance);
+		var range = speca.GetCurrentRange (aimDistance);
 		var targets = speca.FilterSpecaTargets (currentParty, batman.allActors, rotation, range);
 		batcam.specaAreaRenderer.SetSpeca (speca, currentParty, rotation, range);
 		bathud.specaAreaRenderer.SetSpeca (speca, currentParty, rotation, range);
