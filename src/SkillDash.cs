@@ -53,15 +53,15 @@ public sealed class SkillDash : ActiveSkill {
 
 		var goal = new Vector3(x, 0f, z);
 		var diff = goal - this.party.position;
-		var delta = Quaternion.LookRotation(diff);
+		var facing = Quaternion.LookRotation(diff);
 
 		// The fellow character dashes by the same offset, and both characters face the dash
 		// direction.
 		if (this.party.fellowChar.gameObject.activeInHierarchy) {
-			var fc_goal = this.party.fellowCharRoot.transform.position + diff;
-			this.party.fellowCharRoot.transform.rotation = delta;
-			this.party.fellowCharRoot.AddComponent<BattleCharDash>().Initialize(fc_goal, speed, false);
-			this.party.leaderCharRoot.transform.rotation = delta;
+			var fellowGoal = this.party.fellowCharRoot.transform.position + diff;
+			this.party.fellowCharRoot.transform.rotation = facing;
+			this.party.fellowCharRoot.AddComponent<BattleCharDash>().Initialize(fellowGoal, speed, false);
+			this.party.leaderCharRoot.transform.rotation = facing;
 		}
 
 		this.state = this.party.leaderCharRoot.AddComponent<BattleCharDash>();

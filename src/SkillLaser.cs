@@ -109,9 +109,9 @@ public sealed partial class SkillLaser : ActiveSkill
 			{
 				needCharge = false;
 
-				var n = BattleTime.deltaTime;
-				if (isRampage) n *= 2;
-				power = Mathf.Clamp(power + n, 0, MaxPower);
+				var gain = BattleTime.deltaTime;
+				if (isRampage) gain *= 2;
+				power = Mathf.Clamp(power + gain, 0, MaxPower);
 
 				if (power >= MaxPower)
 				{
@@ -150,7 +150,7 @@ public sealed partial class SkillLaser : ActiveSkill
 	{
 		// Bonus fraction from 0 to 1 over the charge beyond MinPower; MaxPower minus MinPower is
 		// exactly 3, so a full charge gives 1.
-		var pd = Mathf.Min(3, power - MinPower) / 3;
+		var chargeBonus = Mathf.Min(3, power - MinPower) / 3;
 
 		var onbasira = (party.GetComponent<BuffOnbasira>() != null);
 
@@ -180,7 +180,7 @@ public sealed partial class SkillLaser : ActiveSkill
 
 		// Total damage is split evenly, rounded up, e.g. 90 base, no bonus and 2 targets gives 45
 		// each.
-		var damage = Mathf.CeilToInt((baseDamage + party.status.INT * pd * 3 + (isRampage ? 125 : 0)) / targetCount);
+		var damage = Mathf.CeilToInt((baseDamage + party.status.INT * chargeBonus * 3 + (isRampage ? 125 : 0)) / targetCount);
 
 		foreach (var t in targets)
 		{

@@ -85,10 +85,10 @@ public sealed partial class SkillMelee : ActiveSkill
 
 	void DoDamage(PartyBehaviour target)
 	{
-		var zm = target.GetComponent<BuffZombieFairy>();
-		if (zm)
+		var zombieFairy = target.GetComponent<BuffZombieFairy>();
+		if (zombieFairy)
 		{
-			zm.Invoke(party);
+			zombieFairy.Invoke(party);
 		}
 		else
 		{
@@ -127,8 +127,8 @@ public sealed partial class SkillMelee : ActiveSkill
 
 			target.Damage(party, Mathf.CeilToInt(dmg * dmgBonus), isDashAttack);
 
-			var n = party.GetComponent<BuffRaiunKyokugyo>();
-			if (n) target.AddBuff<DebuffRaiunKyokugyo>(party, party.GetCharIndex(n.casterChar), 1.5f);
+			var raiun = party.GetComponent<BuffRaiunKyokugyo>();
+			if (raiun) target.AddBuff<DebuffRaiunKyokugyo>(party, party.GetCharIndex(raiun.casterChar), 1.5f);
 		}
 
 		UTG.NetworkUtility.RPC<int>(this, RPCMode.All, AttachMeleeEffect, target.actorID);
