@@ -238,7 +238,7 @@ public sealed class BattleHUD : MonoBehaviour {
 		}
 	}
 	public void SetSpecaPowerValue(float value) {
-		value = Mathf.Clamp(value, 0.0f, 12.0f);
+		value = Mathf.Clamp(value, 0.0f, SPECA_POWER_MAX);
 		for (int i = 0; i < SPECA_POWER_MAX; i++) {
 			// Orb i fills with the part of value above i; 3.4 fills orbs 0 to 2 and orb 3 to 0.4.
 			specaPower[i].fillAmount = Mathf.Clamp01(value - i);
@@ -326,8 +326,7 @@ public sealed class BattleHUD : MonoBehaviour {
 	private void ColoredFillAmount(UISprite target, float value) {
 		// Colour runs from red when empty to green when full; at 0.5 both are at full strength,
 		// giving yellow.
-		Color colorZero = new Color(Mathf.Min(1.0f, (1.0f - value) * 2.0f), Mathf.Min(1.0f, value * 2.0f), 0.0f);
-		target.color = colorZero;
+		target.color = new Color(Mathf.Min(1.0f, (1.0f - value) * 2.0f), Mathf.Min(1.0f, value * 2.0f), 0.0f);
 		target.fillAmount = value;
 	}
 }

@@ -68,7 +68,7 @@ public sealed class PlayerController : ControllerBase
 		// Moves through the slots 0 to 2, skipping empty ones. If all three are empty this loops
 		// forever.
 		do {
-			currentPartyIndex = (currentPartyIndex + 1) % 3;
+			currentPartyIndex = (currentPartyIndex + 1) % BattleManager.PartySize;
 		} while (batman.parties [teamID, currentPartyIndex] == null);
 		// With only one party the loop comes back to the same slot, and nothing is refreshed.
 		if (currentPartyIndex != prev) {
@@ -81,7 +81,7 @@ public sealed class PlayerController : ControllerBase
 		if (index != currentPartyIndex) {
 			// The range check runs before the array is read, so an out-of-range index cannot
 			// throw.
-			if (index < 0 || index >= 3) return;
+			if (index < 0 || index >= BattleManager.PartySize) return;
 			if (batman.parties [teamID, index] == null) return;
 			currentPartyIndex = index;
 			UpdateCurrentParty (false);
@@ -242,10 +242,9 @@ public sealed class PlayerController : ControllerBase
 			}
 		} else {
 			var ray = batcam.mainCamera.ScreenPointToRay (Input.mousePosition);
-			var plane = GroundPlane;
 			float distance;
 			// If the ray misses the plane, the cursor stays at the origin.
-			if (plane.Raycast (ray, out distance)) {
+			if (GroundPlane.Raycast (ray, out distance)) {
 				hitPosition = ray.GetPoint (distance);
 				BattleManager.ClampInField (ref hitPosition);
 			}
@@ -316,14 +315,14 @@ public sealed class PlayerController : ControllerBase
 		// 範囲枠
 		var speca = currentParty.leaderChar.speca;
 		var offset = hitPosition - currentParty.position;
-		var poweder = offset.magnitude;
+		var aimDistance = offset.magnitude;
 		// Near zero the aim direction falls back to the party's facing, so the direction is never
 		// undefined.
-		if (poweder < 0.001f) {
+		if (aimDistance < 0.001f) {
 			offset = currentParty.forward;
 		}
-		var rotation = speca.GetCurrentDir (teamID, currentParty.rotation, offset, poweder);
-		var range = speca.GetCurrentRange (poweder);
+		var rotation = speca.GetCurrentDir (teamID, currentParty.rotation, offset, aimDistance);
+		var range = speca.GetCurrentRange (aimDistance);
 		var targets = speca.FilterSpecaTargets (currentParty, batman.allActors, rotation, range);
 		batcam.specaAreaRenderer.SetSpeca (speca, currentParty, rotation, range);
 		bathud.specaAreaRenderer.SetSpeca (speca, currentParty, rotation, range);
