@@ -70,8 +70,8 @@ public class OnmyoSelectButton : MonoBehaviour
 
 	void OnHover(bool over)
 	{
-		// The bool cast is Unity's object test, so a null or destroyed clip plays nothing.
-		if (over && (bool)hoverSE)
+		// Unity's object test: a null or destroyed clip plays nothing.
+		if (over && hoverSE)
 		{
 			SoundManager.PlaySE(hoverSE);
 		}

@@ -9,8 +9,8 @@ public class SiegeAttackBehaviour : MonoBehaviour {
 	private BattleCharSiege siegeState;
 
 	public OutpostBehaviour target { get; private set; }
-	public bool isAttacking { get { return (bool)this.siegeState; } }
-	public float chargedRatio { get { return (bool)this.siegeState ? this.siegeState.chargedRatio : 0f; } }
+	public bool isAttacking { get { return this.siegeState; } }
+	public float chargedRatio { get { return this.siegeState ? this.siegeState.chargedRatio : 0f; } }
 
 	public void Disturb(float amount) {
 		if (this.siegeState) {
